@@ -1,0 +1,24 @@
+using CommonAI.Zone;
+using CommonAI.Zone.Instance;
+using XmdsCommonServer.Plugin.Scene;
+using XmdsCommonServer.Plugin.Units;
+using XmdsCommonServer.AI.BehaviorTree;
+using XmdsCommonServer.AI;
+using CommonLang.RandomNumber;
+
+namespace XmdsCommonServer.Plugin.Quest
+{
+    /// <summary>
+    /// A quest script with no start or dispose behaviour, for quests that need no scripted units.
+    /// </summary>
+    public class Quest_Simple : QuestScript
+    {
+        protected override void OnDispose()
+        {
+        }
+
+        protected override void OnStart()
+        {
+        }
+    }
+}
