@@ -1,4 +1,3 @@
-using CommonAI.Base;
 using CommonLang.Log;
 using CommonLang;
 using CommonLang.IO.Attribute;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using CommonLang;
 using CommonLang.Log;
-using CommonLang.Profiler;
 using CommonAI.Data;
 using CommonAI.Zone;
 using CommonAI.Zone.Formula;
@@ -12,7 +11,6 @@ using XmdsCommonServer.Plugin.Scene;
 using XmdsCommonServer.Plugin.Units;
 using XmdsCommonServer.Plugin.XmdsSkillTemplate;
 using XmdsCommonServer.Plugin.XmdsSkillTemplate.DamageCalculator;
-using XmdsCommonServer.Plugin.XmdsSkillTemplate.SkillManager;
 
 namespace XmdsCommonServer.Plugin
 {

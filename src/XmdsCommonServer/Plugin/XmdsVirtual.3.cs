@@ -1,52 +1,23 @@
 namespace XmdsCommonServer.Plugin
 {
-    using CommonAI.Attribute;
-    using CommonAI.Binding;
     using CommonAI.Data;
-    using CommonAI.Database;
-    using CommonAI.EventSystem;
-    using CommonAI.Instances;
     using CommonAI.Zone;
-    using CommonAI.Zone.AI;
-    using CommonAI.Zone.BattleStatusMachine;
     using CommonAI.Zone.Formula;
     using CommonAI.Zone.Instance;
-    using CommonAI.Zone.Message;
-    using CommonAI.Zone.Path;
-    using CommonAI.Zone.Transfer;
     using CommonLang;
-    using CommonLang.Core;
-    using CommonLang.Game;
     using CommonLang.IO;
-    using CommonLang.Network;
-    using CommonLang.Script;
-    using CommonLang.UnitVars;
-    using CommonLang.ValueType;
     using NPOI.HSSF.UserModel;
     using NPOI.SS.UserModel;
     using System;
     using System.Collections.Generic;
     using XmdsCommon;
-    using XmdsCommon.Entity;
     using XmdsCommon.Message;
     using XmdsCommon.Plugin;
-    using XmdsCommon.XLS.Table;
     using XmdsCommonServer;
-    using XmdsCommonServer.Activitys.Equip;
-    using XmdsCommonServer.Activitys.Pet;
-    using XmdsCommonServer.Logic.StateMachines;
-    using XmdsCommonServer.Logs;
-    using XmdsCommonServer.Plugin.XmdsBuffTemplate;
-    using XmdsCommonServer.Plugin.XmdsBuffTemplate.Buffs;
-    using XmdsCommonServer.Plugin.XmdsBuffTemplate.Events;
-    using XmdsCommonServer.Plugin.XmdsClassExt;
     using XmdsCommonServer.Plugin.XmdsSkillTemplate;
     using XmdsCommonServer.Plugin.XmdsSkillTemplate.DamageCalculator;
     using XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills;
-    using XmdsCommonServer.Role;
     using XmdsCommonServer.XLS.Data;
-    using XmdsCommonServer.XLS.Data.Other;
-    using XmdsCommonServer.XLS.XMLHandler;
 
     public partial class XmdsVirtual : VirtualUnitBase, IVirtualUnit
     {

@@ -7,7 +7,6 @@ using CommonAI.Zone.Instance;
 using CommonLang;
 using XmdsCommon.CYVATROModule.Interface;
 using XmdsCommon.Plugin;
-using XmdsCommon.Plugin.Formula;
 
 namespace XmdsCommonServer.Plugin
 {

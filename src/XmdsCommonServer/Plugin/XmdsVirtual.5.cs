@@ -8,23 +8,15 @@ using CommonAI.Zone.Helper;
 using CommonAI.Zone.Instance;
 using CommonLang;
 using XmdsCommon.CYVATROModule.Interface;
-using XmdsCommon.LogicEntry.Player;
-using XmdsCommon.LogicEntry.Unit;
 using XmdsCommon.Message;
 using XmdsCommon.Plugin;
 using XmdsCommonServer.Message;
 using XmdsCommonServer.Plugin.Base;
-using XmdsCommonServer.Plugin.Components;
-using XmdsCommonServer.Plugin.DB.Interface;
-using XmdsCommonServer.Plugin.Cyvatro;
 using XmdsCommonServer.Plugin.Units;
 using XmdsCommonServer.Plugin.XmdsSkillTemplate.DamageCalculator;
 using XmdsCommonServer.XLS.Data;
-using XmdsCommonServer.XLS.File;
 using lg = CommonLang.Log;
 using zone = CommonAI.Zone;
-using static XmdsCommonServer.Plugin.Components.XmdsUnitEventDef;
-using static XmdsCommonServer.Plugin.Cyvatro.XmdsSkillDataDef;
 
 namespace XmdsCommonServer.Plugin
 {

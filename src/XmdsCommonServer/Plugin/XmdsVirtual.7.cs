@@ -3,23 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using CommonAI.Zone;
 using CommonLang;
-using CommonAI.Zone.Map;
 using CommonAI.Zone.Instance;
-using CommonAI.Common;
-using CommonAI.ZoneServer.ZoneProto;
 using CommonAI.ZoneServer;
 using CommonAI.ZoneServer.CYVATROModule;
-using CommonAI.ZoneServer.ZoneProto.Channel;
 using CommonLang.Log;
-using ProtoBuf;
 using CommonAI.Zone.Helper;
 using XmdsCommon.Plugin;
 using XmdsCommonServer.Plugin.XmdsSkillTemplate.DamageCalculator;
 using XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills;
 using CommonAI.Zone.Formula;
 using CommonAI.Data;
-using XmdsCommonServer.Plugin.Xbuff;
-using CommonAI.ZoneServer.ZoneProto.Unit;
 
 namespace XmdsCommonServer.Plugin
 {

@@ -1,6 +1,5 @@
 using CommonAI;
 using CommonAI.Data;
-using CommonAI.Skill;
 using CommonAI.ZoneClient;
 using CommonAI.Zone;
 using CommonAI.Zone.Instance;
@@ -9,9 +8,7 @@ using XmdsCommon.Message;
 using XmdsCommonServer;
 using XmdsCommonServer.XLS.Data;
 using XmdsCommonServer.Plugin.Units;
-using XmdsCommonServer.Plugin.AI;
 using XmdsCommonServer.Plugin;
-using XmdsCommonServer.XLS.Types;
 
 namespace XmdsCommonServer.Plugin
 {

@@ -5,19 +5,13 @@ using XmdsCommon.ZoneClient.XmdsClientVirtual;
 using XmdsCommonServer.Message;
 using XmdsCommon.Plugin;
 using XmdsCommon.Message;
-using XmdsCommonServer.Plugin.Robot;
-using XmdsCommon.ZoneClient.XmdsClientVirtual.CostomUI;
-using XmdsCommonServer.Plugin.Guild;
 using XmdsCommonServer.Plugin.Units;
 using CommonAI.Zone;
 using XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills;
-using XmdsCommon.XmdsInterface;
 using XmdsCommon.ZoneClient;
 using CommonAI.Zone.Helper;
 using CommonAI.Zone.ZoneEditor;
-using CommonAI.Zone.Script;
 using XmdsCommonServer.Plugin.Scene;
-using XmdsCommon.XmdsAssetFile;
 using CommonAI.Data;
 using CommonAI.Zone.Formula;
 using XmdsCommonServer.Plugin.XmdsSkillTemplate;
@@ -25,8 +19,6 @@ using CommonAI;
 using CommonLang;
 using CommonLang.Vector;
 using CommonAI.RTS.Manhattan;
-using XmdsCommonServer.Plugin.Script;
-using CommonAI.Zone.Formula.StatFunc;
 namespace XmdsCommonServer.Plugin
 {
     public class XmdsVirtual_Player : XmdsVirtual

@@ -1,15 +1,10 @@
 using System;
 using CommonLang;
 using CommonLang.IO;
-using CommonLang.Parser;
 using CommonAI;
 using CommonAI.Data;
-using CommonAI.Compile;
 using CommonAI.Zone;
 using CommonAI.Zone.Instance;
-using CommonAI.Quest;
-using CommonAI.Zone.Event;
-using CommonAI.Zone.Creation;
 using CommonAI.Zone.Helper;
 using XmdsCommon.Plugin;
 using XmdsCommon.Message;

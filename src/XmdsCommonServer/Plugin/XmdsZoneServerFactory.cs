@@ -1,5 +1,4 @@
 using CommonLang;
-using CommonAI.Zone.Event;
 using CommonAI.Zone.Instance;
 using CommonAI.Zone;
 using CommonAI.Zone.ZoneEditor;
@@ -11,7 +10,6 @@ using CommonAI.Data;
 using CommonAI.ZoneClient;
 using CommonAI.RTS.Manhattan;
 using XmdsCommonServer.Plugin.Quest;
-using CommonAI.Quest;
 using XmdsCommon.ZoneClient;
 using CommonLang.IO;
 using XmdsCommonServer.Plugin.Units;

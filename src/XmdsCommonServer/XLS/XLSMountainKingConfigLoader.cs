@@ -6,7 +6,6 @@ using NPOI.XSSF.UserModel;
 using NPOI.SS.UserModel;
 using CommonLang.IO;
 using XmdsCommonServer.XLS.Data;
-using XmdsCommonServer.XLS.Data.MonsterAI;
 using CommonAI.Data;
 using CommonLang;
 namespace XmdsCommonServer.XLS

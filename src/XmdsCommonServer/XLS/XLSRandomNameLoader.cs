@@ -6,8 +6,7 @@ using NPOI.XSSF.UserModel;
 using NPOI.SS.UserModel;
 using CommonLang.IO;
 using XmdsCommonServer.XLS.Data;
-using XmdsCommonServer.XLS.Data.RandomName;
-using XmdsCommonServer.XLS.Data.MonsterAI;
+using static XmdsCommonServer.XLS.Data.RandomName;
 using CommonAI.Data;
 namespace XmdsCommonServer.XLS
 {

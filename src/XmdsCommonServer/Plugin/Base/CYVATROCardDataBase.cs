@@ -1,11 +1,11 @@
 using System;
-using CommonAI.Base;
 using CommonLang.IO;
 using CommonLang;
 using XmdsCommonSkill.Plugin.CardSkill;
 using XmdsCommonServer.Plugin;
 using CommonAI.Zone;
 using CommonAI.Data;
+using CommonAI.data;
 using CommonLang.Log;
 using XmdsCommonServer.XLS.Data;
 

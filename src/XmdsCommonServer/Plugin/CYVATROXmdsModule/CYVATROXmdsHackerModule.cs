@@ -1,8 +1,6 @@
 using CommonAI.data;
-using CommonAI.Gameplay.Battle;
 using CommonAI.Zone.Formula;
 using CommonAI.Zone.Helper;
-using CommonAI.ZoneClient.ClientStruct;
 using CommonLang;
 using CommonLang.Log;
 using System;

@@ -4,11 +4,8 @@ using CommonAI.data;
 using CommonAI.Zone.Formula;
 using CommonAI.Data;
 using CommonLang.Log;
-using CommonAI.Base;
 using CommonAI;
 using XmdsCommon.CYVATROModule.Interface;
-using CommonAI.Zone.SkillTemplate;
-using XmdsCommon.Interface;
 using XmdsCommon.Plugin;
 using CommonAI.Zone;
 

@@ -4,7 +4,6 @@ using CommonAI.Zone.ZoneEditor;
 using CommonAI.Zone.ZoneEditor.EventTrigger;
 using CommonLang.Property;
 using XmdsCommon;
-using XmdsCommon.GuideUI;
 
 namespace XmdsCommonServer.Plugin.Editor
 {

@@ -1,4 +1,3 @@
-using CommonAI.XmdsConstConfig;
 using CommonAI.Zone.EventTrigger;
 using CommonAI.Zone.Instance;
 using CommonAI.Zone.ZoneEditor;

@@ -8,7 +8,7 @@ using XmdsCommonServer.Plugin.Units;
 using CommonAI.Data;
 using CommonAI.Zone;
 using XmdsCommonServer.Plugin;
-using CommonAI.Zone.SkillTemplate;
+using static CommonAI.Zone.SkillTemplate;
 using CommonAI.Zone.Attributes;
 
 namespace XmdsCommonServer.Plugin.Editor

@@ -8,7 +8,6 @@ using XmdsCommonServer.Plugin.Units;
 using CommonAI.Data;
 using CommonAI.Zone;
 using XmdsCommonServer.Plugin;
-using CommonAI.Zone.SkillTemplate;
 
 namespace XmdsCommonServer.Plugin.Editor
 {

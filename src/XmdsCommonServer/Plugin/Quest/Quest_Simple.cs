@@ -2,9 +2,6 @@ using CommonAI.Zone;
 using CommonAI.Zone.Instance;
 using XmdsCommonServer.Plugin.Scene;
 using XmdsCommonServer.Plugin.Units;
-using XmdsCommonServer.AI.BehaviorTree;
-using XmdsCommonServer.AI;
-using CommonLang.RandomNumber;
 
 namespace XmdsCommonServer.Plugin.Quest
 {

@@ -8,7 +8,7 @@ using CommonAI.Zone.Instance;
 using CommonAI.Data;
 using CommonAI.Zone;
 using CommonAI.Zone.Attributes;
-using CommonAI.Zone.SkillTemplate;
+using static CommonAI.Zone.SkillTemplate;
 using CommonAI;
 using CommonAI.ZoneServer.CYVATROModule;
 using CommonLang.Protocol;
@@ -16,7 +16,6 @@ using CommonLang;
 using CommonLang.Vector;
 using XmdsCommonServer.Plugin.Units;
 using XmdsCommon.Plugin;
-using XmdsCommonServer.Plugin.Battle;
 using XmdsCommonServer.Plugin.Quest;
 
 namespace XmdsCommonServer.Plugin.Scene

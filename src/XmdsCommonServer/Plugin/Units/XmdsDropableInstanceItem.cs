@@ -1,7 +1,6 @@
 using CommonAI.Zone.Instance;
 using CommonAI.Zone;
 using CommonAI;
-using CommonAI.RTS.SpaceDivision;
 using CommonAI.ZoneClient;
 using CommonLang.Vector;
 using XmdsCommon.Message;

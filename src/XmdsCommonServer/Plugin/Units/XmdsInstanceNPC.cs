@@ -1,6 +1,5 @@
 using CommonAI.Zone.Instance;
 using CommonAI.Zone;
-using CommonAI.Zone.Module;
 using XmdsCommon.Plugin;
 using CommonAI.Zone.Helper;
 using CommonLang;

@@ -8,7 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using XmdsCommon.Plugin;
-using XmdsCommon.Plugin.XmdsPetConifg;
+using static XmdsCommon.Plugin.XmdsPetConifg;
 using XmdsCommonServer.Plugin.XmdsSkillTemplate.DamageCalculator;
 
 namespace XmdsCommonServer.Plugin.Units

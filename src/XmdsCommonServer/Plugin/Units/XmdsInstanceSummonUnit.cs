@@ -3,7 +3,6 @@ using CommonAI.Data;
 using CommonAI.Zone;
 using CommonAI.Zone.Helper;
 using CommonAI.Zone.Instance;
-using CommonAI.Zone.SensorSys;
 using CommonLang;
 using CommonLang.Vector;
 using XmdsCommon.Plugin;

@@ -1,6 +1,5 @@
 using CommonLang;
 using CommonLang.IO;
-using CommonLang.Parser;
 using CommonAI.ZoneClient;
 using CommonLang.XCSV;
 using System;

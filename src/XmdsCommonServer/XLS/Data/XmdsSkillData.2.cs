@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using CommonLang;
 using CommonAI.Zone;
-using CommonAI.Zone.SkillTemplate;
 using CommonAI.Zone.Instance;
 using CommonAI.Zone.Formula;
 using CommonLang.Log;
@@ -14,7 +13,6 @@ using CommonAI.Data;
 using XmdsCommonServer.Plugin;
 using XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills;
 using XmdsCommonServer.Plugin.XmdsSkillTemplate.DamageCalculator;
-using CommonAI.RTS.SpaceDivision;
 using XmdsCommonServer.XLS;
 
 namespace XmdsCommonServer.XLS.Data

@@ -8,7 +8,6 @@ using CommonAI.Zone.Helper;
 using CommonLang;
 using XmdsCommon;
 using XmdsCommon.Plugin;
-using XmdsCommon.Plugin.MidAutumnEvent;
 using XmdsCommonServer.Plugin.CYVATROXmdsModule;
 
 namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.DamageCalculator

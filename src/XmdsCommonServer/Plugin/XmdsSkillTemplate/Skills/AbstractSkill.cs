@@ -1,11 +1,7 @@
 using System;
 using CommonLang.Property;
 using XmdsCommon.Plugin;
-using CommonLang.Core;
-using XmdsCommon.Plugin.SkillValueKey;
-using CommonLang.Constants;
 using CommonLang.Log;
-using XmdsCommonServer.Plugin.XmdsSkillTemplate.SkillValue;
 using XmdsCommonServer.XLS.Data;
 
 namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills

@@ -1,11 +1,8 @@
 using System;
 using CommonLang.Property;
-using CommonLang.Core;
 using XmdsCommon.Plugin;
-using XmdsCommon.Plugin.Constants;
 using XmdsCommonServer.XLS.Data;
 using CommonAI.Zone;
-using CommonLang.DataConvert;
 
 namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills
 {

@@ -1,9 +1,7 @@
 using XmdsCommon.Plugin;
-using CommonLang.Constants;
 using CommonAI.Zone.Instance;
 using CommonAI.Zone.Formula;
 using CommonAI.Zone;
-using CommonLang.DataConvert;
 using XmdsCommonServer.XLS.Data;
 
 namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills

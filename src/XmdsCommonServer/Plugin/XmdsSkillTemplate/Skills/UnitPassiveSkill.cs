@@ -1,9 +1,5 @@
 using CommonLang.Log;
-using CommonLang.Core;
 using XmdsCommon.Plugin;
-using XmdsCommon.Plugin.Constants;
-using XmdsCommonServer.Plugin.XmdsSkillTemplate.SkillValue;
-using CommonLang.DataConvert;
 
 namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills
 {

@@ -1,15 +1,9 @@
 using CommonLang.Log;
 using XmdsCommon.Plugin;
 using CommonAI.Zone.Formula;
-using CommonLang.Constants;
-using XmdsCommonServer.Plugin.XmdsSkillTemplate.SkillValue;
-using CommonLang.Core;
-using XmdsCommon.Plugin.Constants;
 using XmdsCommonServer.XLS.Data;
 using CommonAI.Zone;
-using CommonLang.DataConvert;
 using CommonAI.Zone.Instance;
-using CommonLang.Config;
 
 namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills
 {

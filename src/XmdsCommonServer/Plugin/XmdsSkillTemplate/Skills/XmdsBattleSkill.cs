@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
 using CommonLang.Log;
-using CommonLang.Core;
 using XmdsCommon.Plugin;
 using XmdsCommonServer.XLS.Data;
 using CommonAI.Zone;
-using XmdsCommon.Plugin.Template;
 using CommonLang.Property;
 using CommonAI.Zone.Instance;
-using CommonLang.Config;
-using XmdsCommon.Plugin.Action;
 using CommonAI.data;
 
 namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills
