@@ -363,7 +363,7 @@ namespace XmdsCommonServer.Plugin
 						{
 							value = mUnit.MaxMP / GlobalData.SHIELD_RECOVER_TIME;
 						}
-						AddMP(value);
+						AddMP(value, mUnit);
 					}
 				}
 			}
@@ -585,7 +585,7 @@ namespace XmdsCommonServer.Plugin
 				}
 			}
 			
-			DispatchBuffEvent(state, BuffEventType.Begin);
+			DispatchBuffEvent(state, BuffEventType.Begin, null);
 		}
 
 		public void OnBuffUpdate(InstanceUnit.BuffState state, int time)
@@ -858,7 +858,7 @@ namespace XmdsCommonServer.Plugin
 			return valuePer;
 		}
 	
-		public PropChangeOperation CreatePropChangeOpertation(XmdsSkillTemplate.Skills.UnitBuff buff)
+		public PropChangeOperation CreatePropChangeOpertation(XmdsSkillTemplate.Skills.UnitBuff buff = null)
 		{
 			return new PropChangeOperation(buff == null ? 0 : buff.GetBindBuffID());
 		}

@@ -291,7 +291,7 @@ namespace XmdsCommonServer.Plugin
             else
             {
                 // An unknown or already removed ID only logs an error and never throws.
-                base.FormatLog("RemovePropChangeOperation Error", new object[0]);
+                FormatLog("RemovePropChangeOperation Error", new object[0]);
             }
         }
 
@@ -641,31 +641,31 @@ namespace XmdsCommonServer.Plugin
             {
                 if (outClientState == 1L)
                 {
-                    base.FormatLog("【{0}】攻击【{1}】结果 =【{2}】，伤害 =【{3}】", new object[] { attacker.mInfo.Name, hitter.mInfo.Name, "暴击", num });
+                    FormatLog("【{0}】攻击【{1}】结果 =【{2}】，伤害 =【{3}】", new object[] { attacker.mInfo.Name, hitter.mInfo.Name, "暴击", num });
                 }
                 else if (outClientState == 2L)
                 {
                     XmdsAttackProperties properties = source.Attack.Properties as XmdsAttackProperties;
-                    base.FormatLog("{0}对目标{1}使用技能【{2}】被目标【闪避】", new object[] { attacker.mInfo.Name, hitter.mInfo.Name, properties.SkillTemplateID });
+                    FormatLog("{0}对目标{1}使用技能【{2}】被目标【闪避】", new object[] { attacker.mInfo.Name, hitter.mInfo.Name, properties.SkillTemplateID });
                     // An evade always deals zero, whatever the handlers or the flat attack added.
                     num = 0;
                 }
                 else if (outClientState == 4L)
                 {
-                    base.FormatLog("【{0}】攻击【{1}】结果 =【{2}】，伤害 =【{3}】", new object[] { attacker.mInfo.Name, hitter.mInfo.Name, "吸收", num });
+                    FormatLog("【{0}】攻击【{1}】结果 =【{2}】，伤害 =【{3}】", new object[] { attacker.mInfo.Name, hitter.mInfo.Name, "吸收", num });
                 }
                 else if (outClientState == 5L)
                 {
-                    base.FormatLog("【{0}】攻击【{1}】结果 =【{2}】，伤害 =【{3}】", new object[] { attacker.mInfo.Name, hitter.mInfo.Name, "免疫", num });
+                    FormatLog("【{0}】攻击【{1}】结果 =【{2}】，伤害 =【{3}】", new object[] { attacker.mInfo.Name, hitter.mInfo.Name, "免疫", num });
                 }
                 else if (outClientState == 6L)
                 {
-                    base.FormatLog("【{0}】攻击【{1}】结果 =【{2}】，伤害 =【{3}】", new object[] { attacker.mInfo.Name, hitter.mInfo.Name, "反伤", num });
+                    FormatLog("【{0}】攻击【{1}】结果 =【{2}】，伤害 =【{3}】", new object[] { attacker.mInfo.Name, hitter.mInfo.Name, "反伤", num });
                 }
             }
             else
             {
-                base.FormatLog("【{0}】攻击【{1}】结果 =【{2}】，伤害 =【{3}】", new object[] { attacker.mInfo.Name, hitter.mInfo.Name, "普攻", num });
+                FormatLog("【{0}】攻击【{1}】结果 =【{2}】，伤害 =【{3}】", new object[] { attacker.mInfo.Name, hitter.mInfo.Name, "普攻", num });
             }
             // The damage and hit timestamps are only stamped for non-zero results. Evades and
             // fully zeroed hits do not refresh them.

@@ -535,7 +535,7 @@ namespace XmdsCommonServer.Plugin
                         //如果跟随状态发生变化，则取消当前守护状态
                         if (oldState != nextState && cp.IsGuard) {
                             //玩家死亡时，跳过取消守护
-                            if (!p.is_dead()) {
+                            if (!p.IsDead()) {
                                 cp.cancelGuard();
                             }
                         }
@@ -580,7 +580,7 @@ namespace XmdsCommonServer.Plugin
                         //如果跟随状态发生变化，则取消当前守护状态
                         if (oldState != nextState && p.IsGuard) {
                             //玩家死亡时，跳过取消守护
-                            if (!leader.is_dead()) {
+                            if (!leader.IsDead()) {
                                 p.cancelGuard();
                             }
                         }

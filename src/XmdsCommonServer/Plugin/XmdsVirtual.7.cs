@@ -1023,6 +1023,7 @@ namespace XmdsCommonServer.Plugin
             MonsterRestraint_3,
             MonsterRestraint_4,
             MonsterRestraint_5,
+            MaxHP_Float = MaxHP,
         }
 
         /// <summary>

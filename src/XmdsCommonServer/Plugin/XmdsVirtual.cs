@@ -41,6 +41,7 @@ namespace XmdsCommonServer.Plugin
     private BattleStatus mInCombatState = 0;
     public XmdsServerSceneData ServerSceneData = null;
     public const byte COMBATSTATE_CHANGE_REASON_DORESET = 1;
+    public const int INIT_SWITCH_LV = 70;
 
     protected XmdsVirtual.OnCombatStateChangeEvent event_OnCombatStateChangeHandle;
     protected bool mTeamMemberVisible = true;

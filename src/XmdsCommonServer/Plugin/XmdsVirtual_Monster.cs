@@ -487,7 +487,7 @@ namespace XmdsCommonServer.Plugin
             if (sceneTypeTmp == "Dungeon-Hero" || sceneTypeTmp == "Dungeon-Elite")
                 sceneTypeTmp = "Dungeon-Normal";
 
-            MonsterData md = XmdsDataMgr.GetInstance().GetMonsterData(sceneTypeTmp, templateID);
+            MonsterData md = XmdsDataMgr.GetInstance().GetMonsterData(sceneTypeTmp, templateID, null);
 
             MonsterVisibleDataB2C info = new MonsterVisibleDataB2C();
 
@@ -796,7 +796,7 @@ namespace XmdsCommonServer.Plugin
 
             // skillType is a bit mask. The probabilities are in ten-thousandths, so 2500 gives a
             // 25% chance.
-            if ((skillType & (byte)MonsterSkills.SkillType.Active) > 0)//主动技能
+            if ((skillType & (byte)XLS.XLSRandomMonsterSkillLoader.MonsterRandomSkillType.OnlyActive) > 0)//主动技能
             {
                 if (mUnit.RandomN.Next(10000) < skills.Skill1Probability)
                 {
@@ -808,7 +808,7 @@ namespace XmdsCommonServer.Plugin
                 }
             }
 
-            if ((skillType & (byte)MonsterSkills.SkillType.Passive) > 0)//被动技能
+            if ((skillType & (byte)XLS.XLSRandomMonsterSkillLoader.MonsterRandomSkillType.OnlyPassive) > 0)//被动技能
             {
                 // Up to three passives are rolled independently. Each pick is packed at the next
                 // free slot, and the slots filled so far are passed to the picker.

@@ -1143,7 +1143,7 @@ namespace XmdsCommonServer.Plugin
                     }
                     else
                     {
-                        addHp = AddHP(evt.ChangeValueType, evt.ChangeValue);
+                        addHp = AddHP(evt.ChangeValueType, evt.ChangeValue, true);
                     }
                     break;
                 case PropertyChangeEventR2B.PropertyChangeType.NPC:

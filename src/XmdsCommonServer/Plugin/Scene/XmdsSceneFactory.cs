@@ -25,7 +25,7 @@ namespace XmdsCommonServer.Plugin.Scene
             if (m_FinishInit)
                 return;
 
-            Type[] sceneTypes = ReflectionUtil.GetNoneVirtualSubTypes(typeof(XmdsServerScene));
+            var sceneTypes = ReflectionUtil.GetNoneVirtualSubTypes(typeof(XmdsServerScene));
 
             foreach (Type T in sceneTypes)
             {
