@@ -66,9 +66,9 @@ public class CYVATROMountainKingModule {
 		// An unknown monster id stops the whole loop, so entries after it in the same list are not
 		// applied.
 		foreach (KingRefreshData data in refreshList) {
-			MountainKingData mm = mk.Get(data.monsterId);
+			MountainKingData mm = data == null ? null : mk.Get(data.monsterId);
 			if (data == null || mm == null) {
-				log.Warn("OnMonsterRefreshNotify找不到对应山大王：" + gameSrvId + ", " + data.monsterId.ToString() + ", " + data.nextRefreshTime.ToString());
+				log.Warn("OnMonsterRefreshNotify找不到对应山大王：" + gameSrvId + ", " + data?.monsterId.ToString() + ", " + data?.nextRefreshTime.ToString());
 				return;
 			}
 			mm.nextRefreshTime = data.nextRefreshTime;

@@ -9,7 +9,7 @@ using XmdsCommonServer.Plugin.Units;
 
 public class XmdsTeamVirtual
 {
-    private List<XmdsInstancePlayer> teamMembers = null;
+    private List<XmdsInstancePlayer> teamMembers = new List<XmdsInstancePlayer>();
     private XmdsInstancePlayer mTeamLeader;
     public XmdsInstancePlayer TeamLeader {
         get { return mTeamLeader; }
@@ -112,7 +112,7 @@ public class XmdsTeamVirtual
                  // Cancel follow before removal, since cancelAutoFollow only acts on players still
                  // in the list.
                  cancelAutoFollow(player);
-                 teamMembers.Remove(player);
+                 teamMembers.RemoveAt(i);
                 break;
             }
         }

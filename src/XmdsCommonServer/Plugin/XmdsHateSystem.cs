@@ -189,7 +189,7 @@ namespace XmdsCommonServer.Plugin
                     {
                         // HP is sent as a share of 10000, so 3000 of 6000 HP gives 5000. MaxHP
                         // must be nonzero here.
-                        int per = mHeirs.mUnit.current_hp * 10000 / mHeirs.mProp.ServerData.Prop.MaxHP;
+                        int per = (int)(mHeirs.mUnit.current_hp * 10000L / mHeirs.mProp.ServerData.Prop.MaxHP);
                         this.Virtual.SyncHeirsInfo(mHeirs.mProp.ServerData.BaseInfo.name, per, mHeirs.mProp.ServerData.BaseInfo.ProType);
 
                         mHeirs.OnHealEventHandle += MHeres_OnHealEventHandle;

@@ -861,7 +861,7 @@ namespace XmdsCommonServer.Plugin
                         tag = orgs;
                     }
                     // The target's listeners may replace the buff or veto it through isOk.
-                    target.DispatchTryAddBuffEvent(ref buff, target, ref isOk);
+                    target.DispatchTryAddBuffEvent(ref buff, this, ref isOk);
                 }
                 return isOk;
             }

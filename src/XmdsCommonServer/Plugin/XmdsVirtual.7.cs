@@ -345,10 +345,10 @@ namespace XmdsCommonServer.Plugin
             {
                 if (sk != null)
                 {
-                    // The incoming value is scaled down by XmdsDamageCalculator.PERER. Because it
-                    // is added to the current total, a negative argument removes a reduction that
-                    // was applied earlier. ReplaceSkill relies on this.
-                    int timePer = (int)(timeMS * 1.0f / XmdsDamageCalculator.PERER);
+                    // The incoming value is a percent of XmdsDamageCalculator.PERER of the skill's
+                    // total cooldown. Because it is added to the current total, a negative argument
+                    // removes a reduction that was applied earlier. ReplaceSkill relies on this.
+                    int timePer = (int)(sk.GetCDTotalTime() * (timeMS * 1.0f / XmdsDamageCalculator.PERER));
                     int oldTotal = sk.GetDecreaseTotalTimeMS();
                     int newTotal = oldTotal + timePer;
                     sk.SetDecreaseTotalTimeMS(newTotal);

@@ -561,7 +561,8 @@ namespace XmdsCommonServer.Plugin
                 towerRatio = XmdsDataMgr.GetInstance().GetTowerMonsterRatio(addPropFloor);
                 // In tower and abyss scenes the level comes from the floor's ratio row and
                 // replaces both the spawn level and the configured level.
-                monsterLv = towerRatio.TowMon_Lv;
+                if (towerRatio != null)
+                    monsterLv = towerRatio.TowMon_Lv;
             }
             else if (sceneType == SceneType.Abyss)//深渊副本
             {
@@ -571,7 +572,8 @@ namespace XmdsCommonServer.Plugin
                 if (addPropFloor > 80)
                     addPropFloor = 80;
                 towerRatio = XmdsDataMgr.GetInstance().GetAbyssMonsterRatio(addPropFloor);
-                monsterLv = towerRatio.TowMon_Lv;
+                if (towerRatio != null)
+                    monsterLv = towerRatio.TowMon_Lv;
             }
             else if (sceneType == SceneType.GuildMatch)
             {
@@ -634,18 +636,19 @@ namespace XmdsCommonServer.Plugin
             else if (sceneType == SceneType.Abyss && towerRatio != null)
             {
                 float configMutiplay = 1f;
+                float atkRatio = towerRatio.TowMon_Atk_Ratio, defRatio = towerRatio.TowMon_Def_Ratio, hpRatio = towerRatio.TowMon_Hp_Ratio;
                 if (scene.Data.isTeam)
                 {
                     //组队加成
                     AbyssMutilAddition ad = XmdsDataMgr.GetInstance().GetAbyssMutilAddition();
-                    // In team abyss runs, the team additions are multiplied into the ratios before
-                    // they are applied.
-                    towerRatio.TowMon_Atk_Ratio = towerRatio.TowMon_Atk_Ratio * ad.AttackAddition;
-                    towerRatio.TowMon_Def_Ratio = towerRatio.TowMon_Def_Ratio * ad.DefenceAddition;
-                    towerRatio.TowMon_Hp_Ratio = towerRatio.TowMon_Hp_Ratio * ad.HPAddition;
+                    // In team abyss runs, the team additions are multiplied into copies of the
+                    // ratios before they are applied; the shared row stays as loaded.
+                    atkRatio = atkRatio * ad.AttackAddition;
+                    defRatio = defRatio * ad.DefenceAddition;
+                    hpRatio = hpRatio * ad.HPAddition;
                 }
 
-                dynamicCalcBy(destProp, towerRatio.TowMon_Hp_Ratio * configMutiplay, towerRatio.TowMon_Atk_Ratio * configMutiplay, towerRatio.TowMon_Def_Ratio * configMutiplay,
+                dynamicCalcBy(destProp, hpRatio * configMutiplay, atkRatio * configMutiplay, defRatio * configMutiplay,
                     towerRatio.TowMon_Crit_Ratio * configMutiplay, towerRatio.TowMon_CritDamage_Ratio * configMutiplay, towerRatio.TowMon_IgnoreDef_Ratio * configMutiplay);
             }
 

@@ -1296,8 +1296,9 @@ namespace XmdsCommonServer.Plugin
                 // has already passed starts negative and never ticks.
                 mLifeTime = (int)(evt.TimestampMS - TimeUtil.GetTimestampMS());
                 // Tick count is the duration split into 500 ms steps; for example a 3000 ms
-                // duration gives 6 ticks, each adding one sixth of the total HP change.
-                mTimes = evt.Duration / CYCLE_TIME;
+                // duration gives 6 ticks, each adding one sixth of the total HP change; a shorter
+                // duration still gives one tick.
+                mTimes = Math.Max(1, evt.Duration / CYCLE_TIME);
                 showFloatTips = show;
             }
             private bool showFloatTips = false;

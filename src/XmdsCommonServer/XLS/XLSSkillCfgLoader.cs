@@ -109,6 +109,9 @@ namespace XmdsCommonServer.XLS
                     // Init must run before the row is stored, so that every stored skill already
                     // holds its parsed values.
                     data.Init();
+                    if (data.TalentData != null && data.TalentData.Length > 0)
+                        Plugin.Base.XmdsGlobalData.PutTalentData(data.SkillID, data.GetParamValue(XmdsSkillData.XmdsSkillDataKey.TalentData));
+                    Plugin.Base.XmdsGlobalData.PutSkillBreakShieldValue(data.SkillID, data.BreakShieldValue);
 
                     if (isCardSKill)
                         data.SkillType = 6;

@@ -16,7 +16,7 @@ namespace XmdsCommonServer.Plugin.Editor
         public int EventID = 0;
         public override string ToString()
         {
-            return string.Format("Xmds扩展事件-触发特殊战斗事件", Unit);
+            return string.Format("Xmds扩展事件-{0}触发特殊战斗事件", Unit);
         }
 
         /// <summary>

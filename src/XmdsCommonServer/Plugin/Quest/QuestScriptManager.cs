@@ -30,9 +30,9 @@ namespace XmdsCommonServer.Plugin.Quest
 
         static void LoadQuestDll()
         {
-            // The type map being non-empty is taken as "already loaded", so repeated Init calls do
-            // not rescan or hit duplicate-key adds.
-            if (QuestTypeTypes.Count > 0)
+            // Either type map being non-empty is taken as "already loaded", so repeated Init calls
+            // do not rescan or hit duplicate-key adds.
+            if (QuestTypeTypes.Count > 0 || QuestTypes.Count > 0)
                 return;
             try
             {

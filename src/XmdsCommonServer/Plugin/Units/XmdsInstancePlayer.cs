@@ -792,12 +792,12 @@ namespace XmdsCommonServer.Plugin.Units
             queueEvent(reply);
         }
         /// <summary>
-        /// Switches to the mock state when the current state is not the mock state or not a skill.
+        /// Switches to the mock state when the current state is neither the mock state nor a skill.
         /// A skill used inside mocking therefore is not interrupted.
         /// </summary>
         private void DoMockingAttack()
         {
-            if (!(CurrentState is XmdsInstanceUnitStateMachine.XmdsInstanceUnitStateMock) || !(CurrentState is StateSkill))
+            if (!(CurrentState is XmdsInstanceUnitStateMachine.XmdsInstanceUnitStateMock) && !(CurrentState is StateSkill))
             {
                 changeState(mMockTarget);
                 queueEvent(new PlayerFocuseTargetEvent(ID, mMockTarget.GetTargetUnit().ID, SkillTemplate.CastTarget.ENEMY));

@@ -94,19 +94,19 @@ namespace XmdsCommonServer.XLS.Data
                 // can never be chosen.
                 if (prob3end != prob4end && IsInRange(num, prob3end, prob4end))
                 {
-                    des = GetProbValue(this.Prob4);
+                    des = this.ReviveID4;
                 }
                 else if (prob2end != prob3end && IsInRange(num, prob2end, prob3end))
                 {
-                    des = GetProbValue(this.Prob3);
+                    des = this.ReviveID3;
                 }
                 else if (prob1end != prob2end && IsInRange(num, prob1end, prob2end))
                 {
-                    des = GetProbValue(this.Prob2);
+                    des = this.ReviveID2;
                 }
                 else if (prob1end != 0 && IsInRange(num, 0, prob1end))
                 {
-                    des = GetProbValue(this.Prob1);
+                    des = this.ReviveID1;
                 }
             }
 

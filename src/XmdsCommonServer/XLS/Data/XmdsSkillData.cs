@@ -203,8 +203,8 @@ namespace XmdsCommonServer.XLS.Data
 
                             for (int i = 0; i < contentSplits.Length; i++)
                             {
-                                valueInfos = contentSplits[i].Split(',');
-                                // A range such as "3:10,20" is split on ',' into a min and a max,
+                                valueInfos = contentSplits[i].Split('-');
+                                // A range such as "3:10-20" is split on '-' into a min and a max,
                                 // so negative numbers cannot be written in this form.
                                 tempValue = int.Parse(valueInfos[0]);
                                 configValueList.Add(tempValue);

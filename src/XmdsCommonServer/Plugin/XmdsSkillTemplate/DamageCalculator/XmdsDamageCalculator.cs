@@ -109,15 +109,15 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.DamageCalculator
             else
             {
                 parry = accRange - hit;
-                HitMinValue = 0;
+                HitMinValue = hit;
                 HitMaxValue = HitMinValue + parry;
                 // The parry band is empty (min equals max), so ParryAttack is never returned.
                 ParryMaxValue = HitMaxValue;
                 ParryMinValue = ParryMaxValue;
                 CritMinValue = 0;
-                // Normal band is [0, 100000-hit) and crit band is [0, hit), and normal is checked
-                // after crit. Example: criRate 0.3 gives crit [0,30000), so a dice of 10000 is a
-                // crit and a dice of 50000 is a normal hit.
+                // Normal band is [hit, 100000) and crit band is [0, hit). Example: criRate 0.3
+                // gives crit [0,30000), so a dice of 10000 is a crit and a dice of 50000 is a
+                // normal hit.
                 CritMaxValue = CritMinValue + hit;
             }
 
