@@ -1,0 +1,15 @@
+// Stand-in for the zone engine (not the engine itself): only what this project uses.
+namespace CommonAI.Data
+{
+    public enum DamageType
+    {
+        None = 0,
+        NONE = None,
+        Default = None,
+        PHY = 1,
+        MAGIC = 2,
+        Magic = MAGIC,
+        Cure = 3,
+        OTHER = 4,
+    }
+}
