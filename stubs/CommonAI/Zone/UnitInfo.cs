@@ -1,4 +1,5 @@
 // Stand-in for the zone engine (not the engine itself): only what this project uses.
+using System;
 using System.Collections.Generic;
 
 namespace CommonAI.Zone
@@ -41,6 +42,20 @@ namespace CommonAI.Zone
         public int TemplateID
         {
             get { return ID; }
+        }
+
+        /// <summary>
+        /// Each unit added to a zone gets its own copy; Properties is cloned too when it can be.
+        /// </summary>
+        public UnitInfo Clone()
+        {
+            UnitInfo ret = (UnitInfo)MemberwiseClone();
+            ICloneable props = Properties as ICloneable;
+            if (props != null)
+            {
+                ret.Properties = props.Clone();
+            }
+            return ret;
         }
     }
 }

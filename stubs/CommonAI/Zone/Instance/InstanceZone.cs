@@ -174,7 +174,7 @@ namespace CommonAI.Zone.Instance
         /// </summary>
         private InstanceUnit addUnit(UnitInfo info, string playerUUID, string name, int force, int alliesForce, int level, float x, float y, float direction, InstanceUnit summoner, bool pointLv)
         {
-            InstanceUnit unit = TemplateManager.Factory.CreateUnit(this, info, name, force, alliesForce, level);
+            InstanceUnit unit = TemplateManager.Factory.CreateUnit(this, info.Clone(), name, force, alliesForce, level);
             if (unit == null)
             {
                 return null;
