@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using CommonAI;
 using CommonAI.Data;
 using CommonAI.Zone;
@@ -75,16 +76,9 @@ namespace XmdsCommonServer.Tests
             return new Scene(Factory.CreateEditorScene(Templates, events, data, new GSCreateAreaData(), "gs1"), events);
         }
 
-        private static string FindDataRoot()
+        private static string FindDataRoot([CallerFilePath] string here = "")
         {
-            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-            {
-                if (Directory.Exists(Path.Combine(dir.FullName, "data", "data_config")))
-                {
-                    return Path.Combine(dir.FullName, "data");
-                }
-            }
-            throw new DirectoryNotFoundException("data/data_config");
+            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "..", "data"));
         }
     }
 
