@@ -26,6 +26,16 @@ namespace XmdsCommonServer.Tests
         private static IFormula TemplateManagerFormula() => CommonAI.Zone.TemplateManager.Formula;
 
         [Fact]
+        public void StartUpWithoutAWorkbookFailsWithTheLoadersMessage()
+        {
+            Zone.Start();
+            string empty = System.IO.Directory.CreateTempSubdirectory().FullName;
+            var e = Assert.ThrowsAny<System.Exception>(() => new XmdsFormula().InitPluginsData(new CommonAI.Zone.ZoneEditor.EditorTemplates(empty, new CommonAI.Zone.TemplateManager())));
+            Assert.Contains("Can not read xls file", e.Message);
+            Assert.Contains("Monster.xlsx", e.Message);
+        }
+
+        [Fact]
         public void HitThroughTheZoneLowersHPByTheDamageAndKills()
         {
             var scene = Zone.NewScene();
@@ -41,23 +51,15 @@ namespace XmdsCommonServer.Tests
             scene.Hit(player, monster);
             Assert.True(monster.CurrentHP < hp);
 
-            InstanceKiller killer = new InstanceKiller(monster);
+            CommonAI.Zone.Instance.InstanceUnit killer = null;
+            monster.OnDead += (u, k) => killer = k;
             for (int i = 0; i < 50 && !monster.IsDead(); i++)
             {
                 scene.Zone.Update(1000);
                 scene.Hit(player, monster);
             }
             Assert.True(monster.IsDead());
-            Assert.Same(player, killer.Killer);
-        }
-
-        private class InstanceKiller
-        {
-            public CommonAI.Zone.Instance.InstanceUnit Killer;
-            public InstanceKiller(CommonAI.Zone.Instance.InstanceUnit unit)
-            {
-                unit.OnDead += (u, k) => Killer = k;
-            }
+            Assert.Same(player, killer);
         }
 
         [Fact]
