@@ -226,7 +226,7 @@ namespace XmdsCommonServer.Plugin.Units {
 
 	public class XmdsInstanceUnitStateMachine {
 		public abstract class XmdsStateFollow : InstanceUnit.State {
-			public abstract bool IsActive{ get; }
+			public abstract override bool IsActive{ get; }
 			
 			/// <summary>
 			/// Starts in Move; onStart decides the real initial state.
