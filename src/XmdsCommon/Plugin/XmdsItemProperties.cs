@@ -7,6 +7,10 @@ namespace XmdsCommon.Plugin
     {
         public enum XmdsItemType
         {
+            /// <summary>
+            /// Any item that is not a pet: picked by the pick rules.
+            /// </summary>
+            Normal,
             Pet,
         }
 

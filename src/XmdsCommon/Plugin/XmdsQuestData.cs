@@ -59,6 +59,9 @@ namespace XmdsCommon.Plugin
             return GetInt(qd, Attribute_TargetSceneID);
         }
 
+        /// <summary>
+        /// The point "x:y" in the target scene; absent leaves the choice to the game server.
+        /// </summary>
         public static string GetTargetScenePoint(QuestData qd)
         {
             return qd.Attributes.Get(Attribute_TargetScenePoint);

@@ -17,9 +17,9 @@ namespace XmdsCommon.Plugin
         public string GuildID;
         public byte Testament;
         /// <summary>
-        /// Ratio applied to potion heals (1 = as is).
+        /// Share added to potion heals (0.2 = 20% more; 0 = as is).
         /// </summary>
-        public float potionAddition = 1f;
+        public float potionAddition;
 
         public XmdsUnitBaseInfo Clone()
         {

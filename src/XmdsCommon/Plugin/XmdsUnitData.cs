@@ -23,7 +23,7 @@ namespace XmdsCommon.Plugin
         public bool PlayerEntered;
 
         /// <summary>
-        /// Copy with its own stats, base info and skill lists; the other parts are shared.
+        /// Copy with its own stats, base info, skill lists and PK state; the other parts are shared.
         /// </summary>
         public XmdsUnitData Clone()
         {
@@ -32,6 +32,7 @@ namespace XmdsCommon.Plugin
             ret.BaseInfo = BaseInfo == null ? null : BaseInfo.Clone();
             ret.Skills = Skills == null ? null : Skills.Clone();
             ret.CardSkills = CardSkills == null ? null : CardSkills.Clone();
+            ret.UnitPKInfo = UnitPKInfo == null ? null : new PKInfo { CurPKValue = UnitPKInfo.CurPKValue, CurPKLevel = UnitPKInfo.CurPKLevel, CurPKMode = UnitPKInfo.CurPKMode };
             return ret;
         }
     }

@@ -501,6 +501,8 @@ namespace XmdsCommonServer.Plugin
 					{
 						AddMP(-final.breakShieldValue, attacker.mUnit, source);
 					}					
+					attacker.mCardModule.OnHitOther(this, source, damage, DamageType.None);
+					mCardModule.OnHitDamage(attacker, source, damage, DamageType.None);
 				}
 			}
 			return damage;
@@ -559,6 +561,7 @@ namespace XmdsCommonServer.Plugin
 			}
 
 			UpdateSkillHelper(intervalMS, slowRefresh);
+			mCardModule.Update(intervalMS, slowRefresh);
 		}
 		#endregion
 		
@@ -637,6 +640,7 @@ namespace XmdsCommonServer.Plugin
 			}
 			
 			DispatchBuffEvent(state, BuffEventType.End, result);
+			DispatchRemoveBuffEvent(template, this, replace ? XmdsCommon.CYVATROModule.Interface.BuffRemoveType.Replace : XmdsCommon.CYVATROModule.Interface.BuffRemoveType.Normal);
 		}
 		#endregion 
 		

@@ -449,7 +449,7 @@ namespace XmdsCommonServer.Plugin
                 if (pick != null)
                 {
                     // While the pick runs, OnCheckPickable decides if the target is still valid.
-                    // It returns true only while the target is alive.
+                    // It returns true only while the target is still dead.
                     pick.SetCheckTargetAcvite(OnCheckPickable);
                 }
             }
@@ -460,7 +460,7 @@ namespace XmdsCommonServer.Plugin
             if (pickable is InstanceUnit)
             {
                 InstanceUnit pickTarget = (InstanceUnit)pickable;
-                if (!pickTarget.IsDead())
+                if (pickTarget.IsDead())
                 {
                     res = true;
                 }
@@ -469,6 +469,12 @@ namespace XmdsCommonServer.Plugin
         }
         private void SendSaveMessage(InstanceUnit obj, InstanceUnit pickable)
         {
+            ShowRebirthDialogueB2R evt = new ShowRebirthDialogueB2R();
+            evt.playerId = (pickable as InstancePlayer).PlayerUUID;
+            evt.DeadUnitUUID = evt.playerId;
+            evt.SaverName = obj.Name;
+            evt.SaverUUID = (obj.Virtual as XmdsVirtual).GetPlayerUUID();
+            SendSaveMessage(evt);
         }
         public void SendSaveMessage(ShowRebirthDialogueB2R evt)
         {
@@ -593,10 +599,23 @@ namespace XmdsCommonServer.Plugin
         }
         private void CreateCreateCardModule()
         {
+            if (IsPlayerUnit())
+            {
+                mCardModule = new XmdsCommonSkill.Plugin.CardSkill.CYVATROPlayerCardModule(this);
+            }
+            else if (IsBoss())
+            {
+                mCardModule = new XmdsCommonSkill.Plugin.CardSkill.CYVATROMonsterCardModule(this);
+            }
+            else
+            {
+                mCardModule = new XmdsCommonSkill.Plugin.CardSkill.CYVATROOtherCardModule();
+            }
         }
 
         public void InitCardModule()
         {
+            mCardModule.Init(this);
         }
         protected void checkSkillData(XmdsUnitData data)
         {

@@ -307,6 +307,7 @@ namespace XmdsCommonServer.Plugin
       }
       // Dispose runs even when mUnit is null. It clears the timers, the event handlers and the
       // hate system.
+      mCardModule.Dispose();
       Dispose();
     }
 
@@ -933,9 +934,7 @@ namespace XmdsCommonServer.Plugin
 
       // Passive and pet skills are removed but null is returned. Only active skills are returned
       // to the caller.
-      if (skill.SkillType == XmdsSkillType.XmdsSkillType_MasterPassive
-
-          || skill.SkillType == XmdsSkillType.XmdsSkillType_PetSkill)
+      if (CommonAI.ZoneServer.CYVATROModule.CYVATROModule.IsPassiveSkill(skill.SkillType))
       {
         SkillHelper.RemovePassiveSkill(skillID);
 

@@ -487,7 +487,7 @@ namespace XmdsCommonServer.Plugin
             if (sceneTypeTmp == "Dungeon-Hero" || sceneTypeTmp == "Dungeon-Elite")
                 sceneTypeTmp = "Dungeon-Normal";
 
-            MonsterData md = XmdsDataMgr.GetInstance().GetMonsterData(sceneTypeTmp, templateID, null);
+            MonsterData md = XmdsDataMgr.GetInstance().GetMonsterData(sceneTypeTmp, templateID, mUnit.RandomN);
 
             MonsterVisibleDataB2C info = new MonsterVisibleDataB2C();
 

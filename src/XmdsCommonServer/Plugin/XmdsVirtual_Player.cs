@@ -843,6 +843,10 @@ namespace XmdsCommonServer.Plugin
             {
                 OnReceivePlayerRebirthOrder(status as PlayerRebirthEventR2B);
             }
+            else if (status is PlayerSaveEventR2B)
+            {
+                OnReceivePlayerSaveEventR2B(status as PlayerSaveEventR2B);
+            }
             else if (status is PlayerSummonMountEventR2B)
             {
                 OnReceivePlayerSummonMountEventR2B(status as PlayerSummonMountEventR2B);

@@ -95,7 +95,7 @@ namespace XmdsCommonServer.Plugin
         }
         public override InstanceItem CreateItem(InstanceZone zone, ItemTemplate item, string name, int force, InstanceUnit creater, string disPlayName, int from)
         {
-            return new XmdsDropableInstanceItem(zone, item, name, force, creater, disPlayName);
+            return new XmdsDropableInstanceItem(zone, item, name, force, creater, disPlayName) { mFrom = from };
         }
         public override HateSystem CreateHateSystem(InstanceUnit owner)
         {

@@ -107,8 +107,9 @@ namespace CommonAI.ZoneServer.CYVATROModule
                 return ret;
         }
 
-        public CardType GetCardByWeight(bool random)
+        public CardType GetCardByWeight(CardSkillData[] playerCardSkill, bool random)
         {
+           mCardWeightExt.Reset(playerCardSkill);
            return mCardWeightExt.GetCardOnlyByWeight(random);
         }
 

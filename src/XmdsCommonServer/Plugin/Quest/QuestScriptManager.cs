@@ -128,6 +128,12 @@ namespace XmdsCommonServer.Plugin.Quest
                                             TransUnitEventB2R transEvent = new TransUnitEventB2R();
                                             transEvent.playerId = script.Player.PlayerUUID;
                                             transEvent.SceneID = targetSceneID;
+                                            if (!string.IsNullOrEmpty(targetScenePoint))
+                                            {
+                                                string[] pt = targetScenePoint.Split(':');
+                                                transEvent.TargetX = int.Parse(pt[0]);
+                                                transEvent.TargetY = int.Parse(pt[1]);
+                                            }
                                             script.Player.queueEvent(transEvent);
                                         }
                                     }

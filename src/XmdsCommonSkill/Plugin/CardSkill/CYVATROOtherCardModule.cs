@@ -92,7 +92,7 @@ namespace XmdsCommonSkill.Plugin.CardSkill
             if (mTriggerSkill == null
                 || attacker == null || mOwner == null
                 || !attacker.IsPlayerUnit()
-                || source.FromSkillType != XmdsSkillType.Npc
+                || source.FromSkillType == XmdsSkillType.Npc
                 || mNextGetCardTime > CUtils.localTimeMS
                 || !CYVATROModule.RandomPrecent(mCardCfg.rate))
             {

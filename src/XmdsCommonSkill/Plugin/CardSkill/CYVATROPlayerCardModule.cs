@@ -189,7 +189,7 @@ namespace XmdsCommonSkill.Plugin.CardSkill
         public override void AddCard(int nums, bool useWeight)
         {
             // NONE means the weighted pick found nothing, for example when every weight is zero.
-            CardType type = mCardRateModule.GetCardByWeight(useWeight);
+            CardType type = mCardRateModule.GetCardByWeight(mPlayerCardSkill, useWeight);
             if (type == CardType.NONE)
             {
                 CYVATROCardModuleBase.log.Warn("CYVATROPlayerCardModule AddCard 没有随机到卡牌：" + mOwner.mUnit.PlayerUUID + ", " + nums.ToString());

@@ -35,6 +35,14 @@ namespace CommonAI.Zone.EventTrigger
             return name == null ? null : mEvents.Get(name);
         }
 
+        public void Update(int intervalMS)
+        {
+            foreach (EventTriggerAdapter api in mEvents.Values)
+            {
+                api.Update(intervalMS);
+            }
+        }
+
         public void Dispose()
         {
             foreach (EventTriggerAdapter api in mEvents.Values)

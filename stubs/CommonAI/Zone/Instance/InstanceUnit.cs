@@ -94,8 +94,8 @@ namespace CommonAI.Zone.Instance
         public UnitActionSubStatus CurrentActionSubstate { get; private set; }
         public InstanceUnit TracingTarget { get; protected set; }
 
-        /// <summary>The terrain area the unit stands in; the stand-in has no terrain, so null.</summary>
-        public ZoneArea CurrentArea { get { return null; } }
+        /// <summary>The terrain area the unit stands in; the stand-in has no terrain, so null unless set.</summary>
+        public ZoneArea CurrentArea { get; set; }
 
         public Random RandomN { get { return Parent.RandomN; } }
         public bool IsPlayer { get { return this is InstancePlayer; } }
@@ -142,7 +142,7 @@ namespace CommonAI.Zone.Instance
         public virtual bool IsNature { get { return false; } }
         public virtual bool IsMonster { get { return false; } }
         public virtual bool IsPet { get { return false; } }
-        public virtual bool IsPlayerUnit { get { return false; } }
+        public virtual bool IsPlayerUnit { get { return this is InstancePlayer; } }
         public virtual bool IsInvincible { get { return false; } }
 
         public bool IsDead()

@@ -1,6 +1,7 @@
 // Stand-in for the zone engine (not the engine itself): only what this project uses.
 using System;
 using System.Collections.Generic;
+using CommonAI.Data;
 using CommonAI.RTS.Manhattan;
 using CommonAI.Zone.Helper;
 using CommonLang;
@@ -21,9 +22,6 @@ namespace CommonAI.Zone.Instance
         public delegate void QuestStatusChangedHandler(InstancePlayer player, string quest, string key, string value);
         public delegate void PlayerReadyHandler(InstancePlayer player);
 
-        /// <summary>Every this many ms of updates one update is a slow refresh.</summary>
-        private const int SLOW_REFRESH_MS = 1000;
-
         private readonly TemplateManager mTemplates;
         private readonly InstanceZoneListener mListener;
         private readonly Random mRandom;
@@ -32,7 +30,7 @@ namespace CommonAI.Zone.Instance
         private readonly List<ObjectEvent> mEvents = new List<ObjectEvent>();
         private IQuestAdapter mQuestAdapter;
         private uint mNextID;
-        private int mSlowTimeMS;
+        private int mUpdateCount;
 
         protected int mSceneID;
         protected int mKingID;
@@ -188,6 +186,7 @@ namespace CommonAI.Zone.Instance
             if (summoner != null && unit is InstancePet)
             {
                 (unit as InstancePet).SummonerUnit = summoner;
+                (unit as InstancePet).Master = summoner;
             }
             unit.ID = ++mNextID;
             mObjects.Add(unit.ID, unit);
@@ -204,7 +203,6 @@ namespace CommonAI.Zone.Instance
             InstanceItem obj = TemplateManager.Factory.CreateItem(this, item, name, force, creater, disPlayName, from);
             obj.setPos(x, y);
             obj.Direction = direction;
-            obj.mFrom = from;
             obj.ID = ++mNextID;
             mObjects.Add(obj.ID, obj);
             obj.doAdded(false);
@@ -370,12 +368,8 @@ namespace CommonAI.Zone.Instance
         public void Update(int intervalMS)
         {
             UpdateIntervalMS = intervalMS;
-            mSlowTimeMS += intervalMS;
-            bool slowRefresh = mSlowTimeMS >= SLOW_REFRESH_MS;
-            if (slowRefresh)
-            {
-                mSlowTimeMS = 0;
-            }
+            // Every GlobalData.ZONE_UPDATE_SLOW-th update is a slow refresh.
+            bool slowRefresh = ++mUpdateCount % GlobalData.ZONE_UPDATE_SLOW == 0;
             foreach (InstanceZoneObject o in AllObjects)
             {
                 if (o.Enable)
@@ -390,7 +384,15 @@ namespace CommonAI.Zone.Instance
                     (flag as ZoneRegion).Update();
                 }
             }
+            onUpdate(intervalMS);
             flushEvents();
+        }
+
+        /// <summary>
+        /// The scene's own part of a step.
+        /// </summary>
+        protected virtual void onUpdate(int intervalMS)
+        {
         }
 
         public void queueEvent(ObjectEvent evt)
@@ -422,7 +424,10 @@ namespace CommonAI.Zone.Instance
             }
         }
 
-        internal void callback_OnPlayerReady(InstancePlayer player)
+        /// <summary>
+        /// The host tells the zone that the player's client has loaded the scene.
+        /// </summary>
+        public void callback_OnPlayerReady(InstancePlayer player)
         {
             if (OnPlayerReady != null)
             {

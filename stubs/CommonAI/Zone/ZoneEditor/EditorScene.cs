@@ -82,6 +82,14 @@ namespace CommonAI.Zone.ZoneEditor
             }
         }
 
+        /// <summary>
+        /// The editor events' timers run with the scene.
+        /// </summary>
+        protected override void onUpdate(int intervalMS)
+        {
+            Events.Update(intervalMS);
+        }
+
         protected virtual void ClearEvents()
         {
             Events.Dispose();

@@ -131,14 +131,15 @@ namespace XmdsCommonServer.Plugin.CardSkill.PlayerCardSkill
             // Only strengthen types 1 to 4 are recomputed. Slots 0 and 5 are left as they are.
             for (byte i = 1; i < 5; i++)
             {
+                // The slot is cleared first, so bonuses summed for an earlier skill do not carry
+                // over.
+                mCardStrengthInfo[i].data.ReSet();
                 if (GetStrengthInfo(skillData.type, (CardStrengthenType)i, sameNums, skillData.dmgType, mCardStrengthInfo[i].data))
                 {
                     mCardStrengthInfo[i].type = (CardStrengthenType)i;
                 }
                 else
                 {
-                    // On a miss the slot is cleared, so bonuses from an earlier skill do not carry
-                    // over.
                     mCardStrengthInfo[i].type = CardStrengthenType.None;
                     mCardStrengthInfo[i].data.ReSet();
                 }

@@ -9,7 +9,8 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills
     /// <summary>
     /// The default damage script (XmdsBattleSkill.DefaultSkillScriptID), used for every hit whose
     /// skill has no script of its own: the attacker's attack times the skill's DmgRate at its
-    /// level, a crit by the attacker's crit rate, then the target's defence.
+    /// level, a crit by the attacker's crit rate, then the target's defence; the attacker's hit-other
+    /// and the target's hit-damage handlers (shields, damage changes) then see the result.
     /// </summary>
     [SkillType("默认伤害", "Default")]
     public class XmdsSkillDefaultDamage : UnitSkill
@@ -42,6 +43,7 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills
                 source.OutClientState = 1;
             }
             damage = XmdsDamageCalculator.GetDamage(baseDamage, attacker, hitter, source);
+            attacker.DispatchHitEvents(ref damage, attacker, hitter, source, ref result, CommonAI.Data.DamageType.None);
             return true;
         }
     }
