@@ -319,6 +319,8 @@ namespace XmdsCommonServer.Tests
             var monster = scene.AddMonster();
             scene.Hit(player, monster);
             Assert.Equal(BattleStatus.PVE, v.CombatState);
+            // The monster would hit back and keep the player in combat.
+            scene.Zone.RemoveObject(monster);
             Run(scene, 4000);
             Assert.Equal(BattleStatus.PVE, v.CombatState);
             Run(scene, 1500);

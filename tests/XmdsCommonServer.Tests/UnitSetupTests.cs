@@ -60,6 +60,27 @@ namespace XmdsCommonServer.Tests
         }
 
         [Fact]
+        public void MonsterGuardsItsPlaceAndGoesHomeBeyondItsLimit()
+        {
+            var scene = Zone.NewScene();
+            var info = Zone.AddMonsterTemplate(1007, UnitInfo.UnitType.TYPE_MONSTER);
+            info.GuardRange = 5;
+            info.GuardRangeLimit = 8;
+            var monster = scene.AddMonster(1007, 2, 20, 20);
+            var player = scene.AddPlayer("guarded", 1, 23, 20);
+            ((XmdsInstancePlayer)player).PlayerReady();
+            scene.Zone.Update(100);
+            Assert.IsType<InstanceUnit.StateFollowAndAttack>(monster.CurrentState);
+
+            player.setPos(80, 20);
+            for (int i = 0; i < 60 && !(monster.CurrentState is InstanceUnit.StateBackToPosition); i++)
+            {
+                scene.Zone.Update(100);
+            }
+            Assert.IsType<InstanceUnit.StateBackToPosition>(monster.CurrentState);
+        }
+
+        [Fact]
         public void MonsterStatsComeFromTheRowOfItsFightType()
         {
             var scene = Zone.NewScene();

@@ -23,6 +23,20 @@ namespace CommonAI.Zone.Instance
             : base(zone, info, name, force, level)
         {
             mViewTrigger = new ViewTriggerRoundBody(info.GuardRange);
+            mNextCheckGuardLimit = new GuardTimer(GUARD_LIMIT_CHECK_MS);
+        }
+
+        /// <summary>
+        /// How often the distance from the origin is checked.
+        /// </summary>
+        public const int GUARD_LIMIT_CHECK_MS = 1000;
+
+        /// <summary>
+        /// An idle guard looks for something to attack.
+        /// </summary>
+        public override void doSomething()
+        {
+            guard();
         }
 
         protected override void onAdded(bool pointLv)
@@ -148,6 +162,14 @@ namespace CommonAI.Zone.Instance
             if (!IsDead())
             {
                 updateBackToOrgin();
+                if (CurrentState is StateIdle)
+                {
+                    doSomething();
+                }
+            }
+            if (mNextCheckGuardLimit != null && mNextCheckGuardLimit.IsTrigger())
+            {
+                mNextCheckGuardLimit = new GuardTimer(GUARD_LIMIT_CHECK_MS);
             }
         }
 
