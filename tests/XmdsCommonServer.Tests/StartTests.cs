@@ -63,6 +63,32 @@ namespace XmdsCommonServer.Tests
         }
 
         [Fact]
+        public void SheetRowsReadTextNumbersEnumsAndEmptyCells()
+        {
+            var book = new NPOI.XSSF.UserModel.XSSFWorkbook();
+            var sheet = book.CreateSheet("Monster");
+            string[] head = { "ID", "Name", "Level", "FateType" };
+            var header = sheet.CreateRow(1);
+            for (int i = 0; i < head.Length; i++)
+            {
+                header.CreateCell(i).SetCellValue(head[i]);
+            }
+            var row = sheet.CreateRow(3);
+            row.CreateCell(0).SetCellValue(7);
+            row.CreateCell(1).SetCellValue("Wolf");
+            row.CreateCell(2).SetCellValue("12");
+            row.CreateCell(3).SetCellValue("");
+            var second = sheet.CreateRow(4);
+            second.CreateCell(0).SetCellValue("8");
+            second.CreateCell(3).SetCellValue("2");
+
+            var rows = XmdsCommonServer.XLS.XLSLoader.LoadSheet<XmdsCommonServer.XLS.Data.MonsterData>(sheet);
+            Assert.Equal(2, rows.Count);
+            Assert.Equal((7, "Wolf", 12, default(CommonAI.Data.UnitFateType)), (rows[0].ID, rows[0].Name, rows[0].Level, rows[0].FateType));
+            Assert.Equal((8, (CommonAI.Data.UnitFateType)2), (rows[1].ID, rows[1].FateType));
+        }
+
+        [Fact]
         public void MessageToTheGameServerReadsBackFieldByField()
         {
             var sent = new KillBossEventB2R { PlayerUUID = "p1", instanceId = "zone-7" };
