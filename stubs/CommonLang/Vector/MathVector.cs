@@ -7,14 +7,12 @@ namespace CommonLang.Vector
     {
         public static float getDistance(float x1, float y1, float x2, float y2)
         {
-            return (float)Math.Sqrt(getDistanceSquare(x1, y1, x2, y2));
+            return CMath.getDistance(x1, y1, x2, y2);
         }
 
         public static float getDistanceSquare(float x1, float y1, float x2, float y2)
         {
-            float dx = x2 - x1;
-            float dy = y2 - y1;
-            return dx * dx + dy * dy;
+            return CMath.getDistanceSquare(x1, y1, x2, y2);
         }
 
         /// <summary>
