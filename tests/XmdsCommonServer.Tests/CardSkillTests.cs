@@ -8,14 +8,12 @@ using CommonAI.Data;
 using CommonAI.Zone;
 using CommonAI.Zone.Formula;
 using CommonAI.Zone.Instance;
-using CommonLang;
 using XmdsCommon.CYVATROModule.Interface;
 using XmdsCommon.Message;
 using XmdsCommon.Plugin;
 using XmdsCommonServer.Plugin;
 using XmdsCommonServer.Plugin.CardSkill;
 using XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills;
-using XmdsCommonServer.XLS;
 using XmdsCommonServer.XLS.Data;
 using XmdsCommonSkill.Plugin.CardSkill;
 using Xunit;
@@ -99,9 +97,9 @@ namespace XmdsCommonServer.Tests
         }
 
         /// <summary>
-        /// The tables hold no card skills: the rows a CardSkill sheet would give (SkillType 6,
-        /// DamageType 2 = physical) and the scripts' registration are put where start-up puts them,
-        /// with a template each.
+        /// The card skills' rows are in SkillData.xlsx (sheet CardSkill: 9913001-9913005 and the boss's
+        /// 1999000, DamageType 2 = physical), so start-up registers the scripts above; the engine's
+        /// templates are made here.
         /// </summary>
         private static void Register()
         {
@@ -112,18 +110,12 @@ namespace XmdsCommonServer.Tests
             sRegistered = true;
             Zone.Start();
             Zone.AddMonsterTemplate(BossID, UnitInfo.UnitType.TYPE_MONSTER);
-            const BindingFlags inst = BindingFlags.NonPublic | BindingFlags.Instance;
-            object loader = typeof(XmdsDataMgr).GetField("mXLSSkillCfgLoader", inst).GetValue(XmdsDataMgr.GetInstance());
-            var rows = (HashMap<int, XmdsSkillData>)typeof(XLSSkillCfgLoader).GetField("SkillDatas", inst).GetValue(loader);
-            var scripts = (IDictionary<int, Type>)typeof(XmdsBattleSkill).GetField("UnitSkillMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            foreach (Type t in new[] { typeof(CardTestSkill0), typeof(CardTestSkill1), typeof(CardTestSkill2), typeof(CardTestSkill3), typeof(CardTestSkill4), typeof(BossTestCardSkill) })
+            for (int i = 0; i < 5; i++)
             {
-                int id = ((CardTestSkill)Activator.CreateInstance(t)).SkillID;
-                rows.TryAdd(id, new XmdsSkillData { SkillID = id, SkillType = 6, DamageType = 2 });
-                scripts.TryAdd(id, t);
-                // The card system fires these; the boss's stays in cooldown so no unit casts it.
-                Zone.AddSkill(id, id == XmdsComSrvData.BOSS_CARD_SKILLID ? int.MaxValue : 0, XmdsSkillType.CARD);
+                Zone.AddSkill(FirstCardSkill + i, 0, XmdsSkillType.CARD);
             }
+            // The card system fires it; it stays in cooldown so no unit casts it.
+            Zone.AddSkill(XmdsComSrvData.BOSS_CARD_SKILLID, int.MaxValue, XmdsSkillType.CARD);
         }
 
         /// <summary>

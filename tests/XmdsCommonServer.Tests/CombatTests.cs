@@ -109,6 +109,22 @@ namespace XmdsCommonServer.Tests
         }
 
         [Fact]
+        public void ADungeonMonsterRepressesLowerLevels()
+        {
+            var scene = Zone.NewScene();
+            var p = scene.AddPlayer();
+            // Monster 1008: Type 1 (DUNGEON), LvRepress 1, level 20, attack 200 (single_mon 20_1).
+            Zone.AddMonsterTemplate(1008, UnitInfo.UnitType.TYPE_MONSTER);
+            var w = scene.AddMonster(1008);
+            Assert.True(Scene.V(w).IsLvRepress());
+            // Ten levels above a player without defence: 200 * (1 + 10 * 0.05).
+            scene.Hit(w, p);
+            Assert.Equal(5000 - 300, p.CurrentHP);
+            p.Level = 20;
+            Assert.Equal(200, OnHit(w, p));
+        }
+
+        [Fact]
         public void PlayerOnPlayerTakesThePvpFactorAndTheElementCounter()
         {
             var scene = Zone.NewScene();
@@ -144,6 +160,26 @@ namespace XmdsCommonServer.Tests
             }, new GameSkill(9999931), false);
             Assert.Equal(-300, OnHit(healer, p, new AttackSource(skill.Attack)));
             Assert.Equal(600, HateOf(m, healer));
+
+            // Cast through the zone, the negative result adds to the target's HP.
+            healer.AddSkill(skill, false, false);
+            p.CurrentHP = 1000;
+            Assert.NotNull(healer.launchSkill(9999931, new InstanceUnit.LaunchSkillParam(p.ID)));
+            scene.Zone.Update(100);
+            Assert.Equal(1300, p.CurrentHP);
+        }
+
+        [Fact]
+        public void AHealOverTimeShorterThanOneTickHealsAllAtOnce()
+        {
+            var scene = Zone.NewScene();
+            var p = scene.AddPlayer();
+            p.CurrentHP = 1000;
+            Scene.V(p).ReceiveMsgR2B(new PropertyChangeEventR2B { ChangeType = PropertyChangeEventR2B.PropertyChangeType.HP, ChangeValue = 300, Duration = 200, TimestampMS = CommonLang.TimeUtil.GetTimestampMS() + 200 });
+            scene.Zone.Update(100);
+            Assert.Equal(1300, p.CurrentHP);
+            scene.Zone.Update(500);
+            Assert.Equal(1300, p.CurrentHP);
         }
 
         private static long HateOf(InstanceUnit owner, InstanceUnit unit)
@@ -306,6 +342,43 @@ namespace XmdsCommonServer.Tests
             var bare = new XmdsInstanceMonster(zone, Zone.Templates.getUnit(Zone.MonsterID).Clone(), "bare", 2, 10);
             Assert.False(enemy(p, bare));
             Assert.False(zone.IsAttackable(bare, p, SkillTemplate.CastTarget.Enemy, AttackReason.Default, skill));
+        }
+
+        [Fact]
+        public void PetsAndSummonsSideWithTheirMaster()
+        {
+            var scene = Zone.NewScene();
+            var zone = scene.Zone;
+            var pet = new UnitInfo { ID = XmdsConstConfig.DEFAULT_PET_TEMPLATE_ID, Name = "Pet", UType = UnitInfo.UnitType.TYPE_Dynamic, MoveSpeedSEC = 6, BaseSkillID = new LaunchSkill { SkillID = Zone.DefaultSkill.ID }, Properties = new XmdsUnitProperties() };
+            Zone.Templates.Units[pet.ID] = pet;
+            var info = Zone.Templates.getUnit(XmdsConstConfig.DEFAULT_PLAYER_TEMPLATE_ID).Clone();
+            ((XmdsUnitProperties)info.Properties).ServerData.UnitPetData = new PetData { BaseInfo = new PetBaseInfo { level = 10 }, UnitProp = new XmdsUnitProp { BaseMaxHP = 300 }, SkillInfo = new XmdsUnitSkillInfo(), PetConfig = new XmdsPetConifg() };
+            var master = (XmdsInstancePlayer)zone.AddPlayer(info, "master", "master", 1, 1, 10, 10, 10, 0);
+            var p2 = (XmdsInstancePlayer)scene.AddPlayer("player-2", 1, 11, 10);
+            master.PlayerReady();
+            p2.PlayerReady();
+            var m = scene.AddMonster();
+            var p = zone.AllUnits.OfType<XmdsInstancePet>().Single(u => !(u is XmdsInstanceSummonUnit));
+            var sInfo = Zone.AddMonsterTemplate(3001, UnitInfo.UnitType.TYPE_SUMMON);
+            sInfo.LifeTimeMS = 60000;
+            AddUnitEvent added = null;
+            var s = zone.AddUnit(sInfo, "Summon", 1, 10, 12, 10, 0, ref added, master);
+            Func<InstanceUnit, InstanceUnit, bool> enemy = (a, t) => zone.IsAttackable(a, t, SkillTemplate.CastTarget.Enemy, AttackReason.Default, Zone.DefaultSkill);
+            bool Allies(InstanceUnit a, InstanceUnit t) => Scene.V(a).IsAllies(Scene.V(t), SkillTemplate.CastTarget.Enemy, AttackReason.Default);
+
+            Assert.True(enemy(p, m) && enemy(s, m));
+            Assert.False(enemy(p, master) || enemy(s, master) || enemy(m, p));
+            Assert.True(Allies(p, p2) && Allies(s, p2));
+            Assert.False(enemy(s, p2));
+
+            // The master's PK mode is theirs: the other player is now an enemy of the summon both
+            // ways, while a pet still touches no player but its master and no player targets it.
+            Scene.V(master).ReceiveMsgR2B(new PlayerPKModeChangeEventR2B { CurPKMode = PKMode.All });
+            Scene.V(p2).ReceiveMsgR2B(new PlayerPKModeChangeEventR2B { CurPKMode = PKMode.All });
+            Assert.False(Allies(p, p2) || Allies(s, p2));
+            Assert.True(enemy(s, p2) && enemy(p2, s));
+            Assert.False(enemy(p, p2) || enemy(p2, p));
+            Assert.True(Allies(p, master) && Allies(s, master));
         }
 
         [Fact]

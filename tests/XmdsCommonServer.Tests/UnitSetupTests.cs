@@ -69,8 +69,11 @@ namespace XmdsCommonServer.Tests
             var monster = scene.AddMonster(1007, 2, 20, 20);
             var player = scene.AddPlayer("guarded", 1, 23, 20);
             ((XmdsInstancePlayer)player).PlayerReady();
-            scene.Zone.Update(100);
-            Assert.IsType<InstanceUnit.StateFollowAndAttack>(monster.CurrentState);
+            for (int i = 0; i < 30 && player.CurrentHP == player.MaxHP; i++)
+            {
+                scene.Zone.Update(100);
+            }
+            Assert.True(player.CurrentHP < player.MaxHP);
 
             player.setPos(80, 20);
             for (int i = 0; i < 60 && !(monster.CurrentState is InstanceUnit.StateBackToPosition); i++)
