@@ -45,30 +45,22 @@ namespace CommonAI.Zone
 
         public UnitInfo getUnit(int id)
         {
-            UnitInfo ret;
-            Units.TryGetValue(id, out ret);
-            return ret;
+            return Units.GetValueOrDefault(id);
         }
 
         public SkillTemplate getSkill(int id)
         {
-            SkillTemplate ret;
-            Skills.TryGetValue(id, out ret);
-            return ret;
+            return Skills.GetValueOrDefault(id);
         }
 
         public SpellTemplate getSpell(int id)
         {
-            SpellTemplate ret;
-            Spells.TryGetValue(id, out ret);
-            return ret;
+            return Spells.GetValueOrDefault(id);
         }
 
         public BuffTemplate getBuff(int id)
         {
-            BuffTemplate ret;
-            Buffs.TryGetValue(id, out ret);
-            return ret;
+            return Buffs.GetValueOrDefault(id);
         }
     }
 }
