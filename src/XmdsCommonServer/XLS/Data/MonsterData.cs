@@ -118,34 +118,6 @@ namespace XmdsCommonServer.XLS.Data
             return value >= min && value < max;
         }
 
-        /// <summary>
-        /// The band is mapped back to its ID by comparing weight values. Two slots with the same
-        /// weight both resolve to the lower-numbered ReviveID.
-        /// </summary>
-        private int GetProbValue(int prob)
-        {
-            int des = 0;
-
-            if (prob == Prob1)
-            {
-                des = ReviveID1;
-            }
-            else if (prob == Prob2)
-            {
-                des = ReviveID2;
-            }
-            else if (prob == Prob3)
-            {
-                des = ReviveID3;
-            }
-            else if (prob == Prob4)
-            {
-                des = ReviveID4;
-            }
-
-            return des;
-        }
-
         // 用怪物技能ID表，初始化怪物技能列表
         public List<int> AbilityList = null;
 
