@@ -236,6 +236,33 @@ namespace XmdsCommonServer.Tests
         }
 
         [Fact]
+        public void GuardPetsAndSummonsHitTheMonsterTheirMasterFightsAndFollowPetsDoNot()
+        {
+            foreach (var mode in new[] { XmdsPetConifg.XmdsPetFollowMode.Guard, XmdsPetConifg.XmdsPetFollowMode.Follow })
+            {
+                var scene = Zone.NewScene();
+                var player = PlayerWithPet(scene, mode);
+                var pet = scene.Zone.AllUnits.OfType<XmdsInstancePet>().Single();
+                var info = Zone.AddMonsterTemplate(3001, UnitInfo.UnitType.TYPE_SUMMON);
+                info.LifeTimeMS = 60000;
+                AddUnitEvent added = null;
+                var summon = scene.Zone.AddUnit(info, "Summon", 1, 10, 11, 10, 0, ref added, player);
+                var monster = scene.AddMonster(x: 12);
+                int petHits = 0, summonHits = 0;
+                pet.OnSkillHitTarget += () => petHits++;
+                summon.OnSkillHitTarget += () => summonHits++;
+                for (int i = 0; i < 10; i++)
+                {
+                    monster.AddHP(monster.MaxHP);
+                    scene.Hit(player, monster);
+                    scene.Zone.Update(500);
+                }
+                Assert.Equal(mode == XmdsPetConifg.XmdsPetFollowMode.Guard, petHits > 0);
+                Assert.True(summonHits > 0);
+            }
+        }
+
+        [Fact]
         public void SummonTakesItsRowAndFollowsItsSummoner()
         {
             var scene = Zone.NewScene();

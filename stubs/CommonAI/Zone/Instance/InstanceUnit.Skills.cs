@@ -43,14 +43,12 @@ namespace CommonAI.Zone.Instance
         {
             private readonly InstanceUnit mOwner;
             private int mDecreaseTotalTimeMS;
-            private bool mAutoLaunch;
 
             public SkillState(InstanceUnit owner, SkillTemplate data, LaunchSkill launch)
             {
                 mOwner = owner;
                 Data = data;
                 LaunchSkill = launch;
-                mAutoLaunch = launch.AutoLaunch;
                 ActionIndex = -1;
                 PassTime = TotalCDTime;
             }
@@ -105,12 +103,12 @@ namespace CommonAI.Zone.Instance
 
             public bool CanAutoLaunch()
             {
-                return mAutoLaunch && !IsCD;
+                return LaunchSkill.AutoLaunch && !IsCD;
             }
 
             public void setAutoLaunch(bool auto)
             {
-                mAutoLaunch = auto;
+                LaunchSkill.AutoLaunch = auto;
             }
 
             public bool TryLaunch()
@@ -221,18 +219,18 @@ namespace CommonAI.Zone.Instance
         }
 
         /// <summary>
-        /// Replaces all skills with baseSkill (the default skill) and skills.
+        /// Replaces all skills with baseSkill (the default skill) and skills, all auto-launched.
         /// </summary>
         public void InitSkills(SkillTemplate baseSkill, SkillTemplate[] skills)
         {
             clearSkills();
             if (baseSkill != null)
             {
-                AddSkill(baseSkill, false, true);
+                AddSkill(baseSkill, true, true);
             }
             foreach (SkillTemplate st in skills)
             {
-                AddSkill(st, false, false);
+                AddSkill(st, true, false);
             }
         }
 
