@@ -238,6 +238,24 @@ namespace XmdsCommonServer.Tests
         }
 
         [Fact]
+        public void AKillListenerHearsItsUnitsKillAndNotAnothers()
+        {
+            var scene = Zone.NewScene();
+            var p = scene.AddPlayer();
+            var p2 = scene.AddPlayer("player-2", 1, 11, 10);
+            var heard = new System.Collections.Generic.List<(XmdsVirtual, XmdsVirtual)>();
+            Scene.V(p).RegistKillOtherEvent((a, d, info) => { heard.Add((a, d)); return true; }, null, 0);
+            var m2 = scene.AddMonster();
+            m2.CurrentHP = 1;
+            scene.Hit(p2, m2);
+            var m = scene.AddMonster();
+            m.CurrentHP = 1;
+            scene.Hit(p, m);
+            Assert.True(m2.IsDead() && m.IsDead());
+            Assert.Equal((Scene.V(p), Scene.V(m)), Assert.Single(heard));
+        }
+
+        [Fact]
         public void TheBossCreditsDamagePerPlayerAndTheHeirsTeamShares()
         {
             var scene = Zone.NewScene();

@@ -289,6 +289,29 @@ namespace XmdsCommonServer.Tests
         }
 
         [Fact]
+        public void CancelGuardEndsGuardingAndItsAttacks()
+        {
+            var (scene, player, monster) = Guarded(default(SceneType), 12);
+            Assert.True(player.IsGuard);
+            int launches = 0;
+            player.OnLaunchSkill += (u, s) => launches++;
+            scene.Zone.Update(1000);
+            Assert.True(launches > 0);
+
+            player.cancelGuard();
+            Assert.False(player.IsGuard);
+            launches = 0;
+            for (int i = 0; i < 10; i++)
+            {
+                monster.AddHP(monster.MaxHP);
+                scene.Zone.Update(500);
+            }
+            Assert.Equal(0, launches);
+            Assert.False(monster.IsDead());
+            Assert.Equal(0, scene.Events.Of<SetAutoBattleB2C>().Last().isAutoBattle);
+        }
+
+        [Fact]
         public void AMockedPlayerFinishesItsSkillAndIsMockedOnce()
         {
             var (scene, player, monster) = Guarded(default(SceneType), 12);

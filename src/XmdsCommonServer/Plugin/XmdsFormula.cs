@@ -133,6 +133,7 @@ namespace XmdsCommonServer.Plugin
                 // The target's death is handled before the killer's kill callback.
                 t.OnUnitDead(k);
                 k.OnKillUnit(t);
+                k.DispatchKillOtherEvent(k, t);
             }
         }
 

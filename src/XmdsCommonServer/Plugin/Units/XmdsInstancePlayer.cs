@@ -909,6 +909,7 @@ namespace XmdsCommonServer.Plugin.Units
 
             if (!act.guard)//输入切换执行动作
             {
+                IsGuard = false;
                 return;
             }
             else
