@@ -51,7 +51,6 @@ namespace XmdsCommonServer.Tests
     public class CardTestSkill2 : CardTestSkill { public override int SkillID => CardSkillTests.FirstCardSkill + 2; }
     public class CardTestSkill3 : CardTestSkill { public override int SkillID => CardSkillTests.FirstCardSkill + 3; }
     public class CardTestSkill4 : CardTestSkill { public override int SkillID => CardSkillTests.FirstCardSkill + 4; }
-    public class BossTestCardSkill : CardTestSkill { public override int SkillID => XmdsComSrvData.BOSS_CARD_SKILLID; }
 
     public class CardSkillTests : IDisposable
     {
@@ -98,8 +97,8 @@ namespace XmdsCommonServer.Tests
 
         /// <summary>
         /// The card skills' rows are in SkillData.xlsx (sheet CardSkill: 9913001-9913005 and the boss's
-        /// 1999000, DamageType 2 = physical), so start-up registers the scripts above; the engine's
-        /// templates are made here.
+        /// 1999000, DamageType 2 = physical), so start-up registers the scripts above and the boss
+        /// card script; the engine's templates are made here.
         /// </summary>
         private static void Register()
         {
@@ -335,9 +334,14 @@ namespace XmdsCommonServer.Tests
             Assert.All(launch.cardData, c => Assert.InRange(c, 0, 3));
             Assert.Equal(launch.cardData.GroupBy(c => c).Max(g => g.Count()), launch.layer);
 
+            // Out of the boss's own reach, its card skill alone hits back: DmgRate 10000 of its
+            // attack (200) on a player without defence.
+            player.setPos(60, 60);
+            scene.Zone.Update(100);
+            Scene.V(boss).MirrorProp.CritRate = 0;
+            int hp = player.CurrentHP;
             FirePending(scene);
-            var fired = CardTestSkill.Fired.Single();
-            Assert.Equal((XmdsComSrvData.BOSS_CARD_SKILLID, Scene.V(boss), Scene.V(player), (int)launch.layer), (fired.skill, fired.owner, fired.target, fired.sames));
+            Assert.Equal(hp - 200, player.CurrentHP);
         }
     }
 }

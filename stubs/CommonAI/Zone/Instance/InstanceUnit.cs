@@ -420,7 +420,7 @@ namespace CommonAI.Zone.Instance
         /// <summary>
         /// attacker's attack reaches this unit.
         /// </summary>
-        internal void hitAttack(InstanceUnit attacker, AttackSource source)
+        public void hitAttack(InstanceUnit attacker, AttackSource source)
         {
             doHitAttack(attacker, source);
             attacker.onSkillHitTarget();

@@ -22,6 +22,14 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills
             get { return XmdsBattleSkill.DefaultSkillScriptID; }
         }
 
+        /// <summary>
+        /// The skill row's DmgRate, read once per script type at load.
+        /// </summary>
+        protected virtual XmdsSkillValue DmgRate
+        {
+            get { return mDmgRate; }
+        }
+
         public override int GetSkillValue(AbstractSkillType type)
         {
             return 0;
@@ -35,7 +43,7 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills
         public override bool OnCallDamageProcess(XmdsVirtual attacker, XmdsVirtual hitter, AttackSource source, GameSkill gs, ref XmdsVirtual.AtkResult result, ref int damage)
         {
             int attack = attacker.MirrorProp.GetFinalAttack(hitter.mUnit.IsMonster);
-            int baseDamage = XmdsDamageCalculator.GetSkillDamage(attack, mDmgRate.GetValue(gs.SkillLevel), 0);
+            int baseDamage = XmdsDamageCalculator.GetSkillDamage(attack, DmgRate.GetValue(gs.SkillLevel), 0);
             float critRate = attacker.MirrorProp.CritRate / XmdsDamageCalculator.PERER;
             if (XmdsDamageCalculator.GetAttckRlt(1f, critRate, 0f, attacker.mUnit.RandomN) == XmdsVirtual.AttackRlt.CritAttack)
             {
