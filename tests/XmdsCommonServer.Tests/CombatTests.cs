@@ -377,10 +377,7 @@ namespace XmdsCommonServer.Tests
             p2.PlayerReady();
             var m = scene.AddMonster();
             var p = zone.AllUnits.OfType<XmdsInstancePet>().Single(u => !(u is XmdsInstanceSummonUnit));
-            var sInfo = Zone.AddMonsterTemplate(3001, UnitInfo.UnitType.TYPE_SUMMON);
-            sInfo.LifeTimeMS = 60000;
-            AddUnitEvent added = null;
-            var s = zone.AddUnit(sInfo, "Summon", 1, 10, 12, 10, 0, ref added, master);
+            var s = scene.AddSummon(master);
             Func<InstanceUnit, InstanceUnit, bool> enemy = (a, t) => zone.IsAttackable(a, t, SkillTemplate.CastTarget.Enemy, AttackReason.Default, Zone.DefaultSkill);
             bool Allies(InstanceUnit a, InstanceUnit t) => Scene.V(a).IsAllies(Scene.V(t), SkillTemplate.CastTarget.Enemy, AttackReason.Default);
 

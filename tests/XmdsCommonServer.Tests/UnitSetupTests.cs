@@ -243,10 +243,7 @@ namespace XmdsCommonServer.Tests
                 var scene = Zone.NewScene();
                 var player = PlayerWithPet(scene, mode);
                 var pet = scene.Zone.AllUnits.OfType<XmdsInstancePet>().Single();
-                var info = Zone.AddMonsterTemplate(3001, UnitInfo.UnitType.TYPE_SUMMON);
-                info.LifeTimeMS = 60000;
-                AddUnitEvent added = null;
-                var summon = scene.Zone.AddUnit(info, "Summon", 1, 10, 11, 10, 0, ref added, player);
+                var summon = scene.AddSummon(player, 11);
                 var monster = scene.AddMonster(x: 12);
                 int petHits = 0, summonHits = 0;
                 pet.OnSkillHitTarget += () => petHits++;
@@ -268,10 +265,7 @@ namespace XmdsCommonServer.Tests
             var scene = Zone.NewScene();
             var player = scene.AddPlayer();
             ((XmdsInstancePlayer)player).PlayerReady();
-            var info = Zone.AddMonsterTemplate(3001, UnitInfo.UnitType.TYPE_SUMMON);
-            info.LifeTimeMS = 60000;
-            AddUnitEvent added = null;
-            var summon = (XmdsInstanceSummonUnit)scene.Zone.AddUnit(info, "Summon", 1, 10, 12, 10, 0, ref added, player);
+            var summon = (XmdsInstanceSummonUnit)scene.AddSummon(player);
             Assert.IsType<XmdsVirtual_SummonUnit>(summon.Virtual);
             // Monster row 3001: Spirit Wolf, Fight_Type 2 at level 10 -> multiple_mon 10_0.
             Assert.Equal(("Spirit Wolf", 500, 10), (summon.DisplayName, summon.MaxHP, summon.Level));

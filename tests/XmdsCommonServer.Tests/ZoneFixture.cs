@@ -119,6 +119,17 @@ namespace XmdsCommonServer.Tests
             return Zone.AddUnit(templateID, "Monster", force, 10, x, y, 0);
         }
 
+        /// <summary>
+        /// A summon of monster row 3001 beside its master, living a minute.
+        /// </summary>
+        public InstanceUnit AddSummon(InstanceUnit master, float x = 12)
+        {
+            var info = Tests.Zone.AddMonsterTemplate(3001, UnitInfo.UnitType.TYPE_SUMMON);
+            info.LifeTimeMS = 60000;
+            AddUnitEvent added = null;
+            return Zone.AddUnit(info, "Summon", 1, 10, x, 10, 0, ref added, master);
+        }
+
         public static XmdsVirtual V(InstanceUnit unit) => (XmdsVirtual)unit.Virtual;
 
         /// <summary>

@@ -199,21 +199,21 @@ namespace CommonAI.Zone.Instance
         }
 
         /// <summary>
-        /// The template's skills: looked up by id and installed.
+        /// The template's skills: looked up by id and installed, each unit with its own LaunchSkill.
         /// </summary>
         public virtual void InitSkills(LaunchSkill baseSkill, LaunchSkill[] skills)
         {
             clearSkills();
             if (baseSkill != null && Templates.getSkill(baseSkill.SkillID) != null)
             {
-                addSkill(Templates.getSkill(baseSkill.SkillID), baseSkill, true);
+                AddSkill(Templates.getSkill(baseSkill.SkillID), baseSkill.AutoLaunch, true);
             }
             foreach (LaunchSkill ls in skills)
             {
                 SkillTemplate st = Templates.getSkill(ls.SkillID);
                 if (st != null)
                 {
-                    addSkill(st, ls, false);
+                    AddSkill(st, ls.AutoLaunch, false);
                 }
             }
         }
@@ -239,13 +239,8 @@ namespace CommonAI.Zone.Instance
             LaunchSkill ls = new LaunchSkill();
             ls.SkillID = skill.ID;
             ls.AutoLaunch = autoLaunch;
-            return addSkill(skill, ls, isDefault);
-        }
-
-        private SkillState addSkill(SkillTemplate skill, LaunchSkill launch, bool isDefault)
-        {
             RemoveSkill(skill.ID);
-            SkillState state = new SkillState(this, skill, launch);
+            SkillState state = new SkillState(this, skill, ls);
             mSkills.Add(state);
             if (isDefault)
             {
