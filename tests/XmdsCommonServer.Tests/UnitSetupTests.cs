@@ -243,8 +243,15 @@ namespace XmdsCommonServer.Tests
                 var scene = Zone.NewScene();
                 var player = PlayerWithPet(scene, mode);
                 var pet = scene.Zone.AllUnits.OfType<XmdsInstancePet>().Single();
-                var summon = scene.AddSummon(player, 11);
-                var monster = scene.AddMonster(x: 12);
+                var summon = scene.AddSummon(player, 10);
+                // The master walks a few steps and its pet and summon walk after it first.
+                player.setPos(14, 10);
+                for (int i = 0; i < 10; i++)
+                {
+                    scene.Zone.Update(100);
+                }
+                Assert.True(pet.X > 12 && summon.X > 12);
+                var monster = scene.AddMonster(x: 16);
                 int petHits = 0, summonHits = 0;
                 pet.OnSkillHitTarget += () => petHits++;
                 summon.OnSkillHitTarget += () => summonHits++;

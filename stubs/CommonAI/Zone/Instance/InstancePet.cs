@@ -1,5 +1,6 @@
 // Stand-in for the zone engine (not the engine itself): only what this project uses.
 using System;
+using CommonAI.Zone.Helper;
 
 namespace CommonAI.Zone.Instance
 {
@@ -79,6 +80,18 @@ namespace CommonAI.Zone.Instance
             public StateFollowMaster(InstancePet pet, InstanceUnit master)
                 : base(pet, master)
             {
+            }
+
+            /// <summary>
+            /// Following ends once the master is reached: the pet is idle.
+            /// </summary>
+            protected override void onUpdateFollowed(IPositionObject target)
+            {
+                IsDone = true;
+                if (unit.CurrentState == this)
+                {
+                    unit.startIdle();
+                }
             }
         }
     }
