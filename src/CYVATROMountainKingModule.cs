@@ -63,13 +63,12 @@ public class CYVATROMountainKingModule {
 			log.Warn("IsKingAlive没有找到服务器数据：" + gameSrvId + ", " + str);
 			return;
 		}
-		// An unknown monster id stops the whole loop, so entries after it in the same list are not
-		// applied.
+		// An unknown monster id is skipped; entries after it in the same list are still applied.
 		foreach (KingRefreshData data in refreshList) {
 			MountainKingData mm = data == null ? null : mk.Get(data.monsterId);
 			if (data == null || mm == null) {
 				log.Warn("OnMonsterRefreshNotify找不到对应山大王：" + gameSrvId + ", " + data?.monsterId.ToString() + ", " + data?.nextRefreshTime.ToString());
-				return;
+				continue;
 			}
 			mm.nextRefreshTime = data.nextRefreshTime;
 		}

@@ -312,6 +312,11 @@ namespace XmdsCommonServer.Tests
             hate.MockingInheritHatred(Scene.V(p));
             Assert.Equal((long)(top * 1.3), HateOf(m, p));
             Assert.Same(p, hate.GetHated());
+            // A weak taunter adds 100 times its own attack.
+            top = HateOf(m, p);
+            Scene.V(p2).MirrorProp.BaseAttack = 0;
+            hate.MockingInheritHatred(Scene.V(p2));
+            Assert.Equal(top + Scene.V(p2).MirrorProp.GetFinalAttack(true) * 100, HateOf(m, p2));
         }
 
         [Fact]
@@ -343,8 +348,14 @@ namespace XmdsCommonServer.Tests
             Func<InstanceUnit, InstanceUnit, bool> enemy = (a, t) => zone.IsAttackable(a, t, SkillTemplate.CastTarget.Enemy, AttackReason.Default, skill);
             Assert.True(enemy(p, m));
             Assert.False(enemy(m, scene.AddMonster(force: 2)));
+            Assert.True(zone.IsAttackable(p, m, SkillTemplate.CastTarget.EnemyNoSelf, AttackReason.Default, skill));
+            Assert.False(zone.IsAttackable(p, p, SkillTemplate.CastTarget.EnemyNoSelf, AttackReason.Default, skill));
             // Same force in peace mode: allies; in All mode anyone not one's own.
             Assert.False(enemy(p, p2));
+            // A summon's team-only check keeps to its summoner's team.
+            var summon = scene.AddSummon(p);
+            Assert.True(zone.IsAttackable(summon, p, SkillTemplate.CastTarget.TeamMemberWithMaster, AttackReason.Default, skill));
+            Assert.False(zone.IsAttackable(summon, p2, SkillTemplate.CastTarget.TeamMemberWithMaster, AttackReason.Default, skill));
             Scene.V(p).ReceiveMsgR2B(new PlayerPKModeChangeEventR2B { CurPKMode = PKMode.All });
             Assert.True(enemy(p, p2));
             Assert.True(zone.IsAttackable(p, p2, SkillTemplate.CastTarget.TeamMemberWithMaster, AttackReason.Default, skill));

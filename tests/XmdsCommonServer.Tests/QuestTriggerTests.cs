@@ -296,12 +296,16 @@ namespace XmdsCommonServer.Tests
             var monster = (InstanceGuard)scene.AddMonster(x: 14, y: 11);
             monster.CurrentHP = monster.MaxHP * 2 / 5;
             monster.followAndAttack(player, AttackReason.Default);
-            AddEvent(scene, "shape", null, new UnitShapeshiftingAction
+            var shape = AddEvent(scene, "shape", null, new UnitShapeshiftingAction
             {
                 PreAnimationTimeSEC = new RealValue.VALUE { Value = 0.2f },
                 PreAnimationName = "roar",
                 ShapeshiftingTemplateID = 1002,
-            }).TestAndDoAction(new EventArguments { TriggingUnit = monster });
+            });
+            // A unit that is not a guard does not change shape.
+            shape.TestAndDoAction(new EventArguments { TriggingUnit = player });
+            Assert.IsNotType<InstanceUnit.ForceStateActionTime>(player.CurrentState);
+            shape.TestAndDoAction(new EventArguments { TriggingUnit = monster });
 
             int steps = 0;
             while (scene.Zone.getUnit(monster.ID) != null && steps < 5)

@@ -207,6 +207,7 @@ namespace XmdsCommonServer.Tests
             Assert.Null(v.SkillHelper.GetPlayerSkillByIdExt(TestPassiveSkill.ID));
             Assert.True(passive.Disposed);
 
+            Assert.False(v.ChangeSkill(0, 4242, new SkillLevelData { skillType = XmdsSkillType.SN3 }));
             Assert.Same(v.SkillHelper.GetGameSkill(9999903), v.RemoveSkill(9999903));
             Assert.Null(player.getSkillState(9999903));
         }

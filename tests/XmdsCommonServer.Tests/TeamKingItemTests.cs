@@ -327,6 +327,19 @@ namespace XmdsCommonServer.Tests
                 scene.Zone.Update(100);
             }
             Assert.Single(scene.Events.Of<PlayerFocuseTargetEvent>());
+
+            // Against a big monster the mocked player stops within its range of the monster's body.
+            var field = Zone.NewScene();
+            var mocked = Player(field, "q");
+            mocked.PlayerReady();
+            var big = field.AddMonster(x: 30);
+            big.BodyBlockSize = 6;
+            mocked.setMocking(big);
+            for (int i = 0; i < 40; i++)
+            {
+                field.Zone.Update(100);
+            }
+            Assert.InRange(big.X - mocked.X, 5f, 11f);
         }
     }
 }

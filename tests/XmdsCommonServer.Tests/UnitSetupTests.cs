@@ -233,6 +233,13 @@ namespace XmdsCommonServer.Tests
             player.setPos(44, 10);
             scene.Zone.Update(100);
             Assert.IsAssignableFrom<InstancePet.StateFollowMaster>(pet.CurrentState);
+
+            // A temporary pet without a master stands by on its own.
+            var temp = Zone.Templates.getUnit(XmdsConstConfig.DEFAULT_PET_TEMPLATE_ID).Clone();
+            temp.SumType = SummonType.TempPet;
+            var lone = scene.Zone.AddUnit(temp, "lone", 1, 1, 30, 30, 0);
+            scene.Zone.Update(100);
+            Assert.IsType<InstanceUnit.StateIdle>(lone.CurrentState);
         }
 
         [Fact]

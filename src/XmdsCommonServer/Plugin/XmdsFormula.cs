@@ -148,9 +148,7 @@ namespace XmdsCommonServer.Plugin
             XmdsVirtual u = unit.Virtual as XmdsVirtual;
             XmdsVirtual t = target.Virtual as XmdsVirtual;
 
-            // Only the target's virtual is notified, and it is passed as both receiver and
-            // argument.
-            t.OnTriggerStart(trigger, t);
+            u.OnTriggerStart(trigger, t);
         }
 
         public override void OnUnitHandleNetMessage(InstanceUnit unit, ObjectAction action)

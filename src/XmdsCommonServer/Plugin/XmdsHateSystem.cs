@@ -132,11 +132,10 @@ namespace XmdsCommonServer.Plugin
             if (unitList.Count > 1)
             {
                 HateInfo info = unitList[0];
-                XmdsVirtual vir = info.Unit.Virtual as XmdsVirtual;
                 // Taunt takes the smaller of 1.3 times the current top threat and that threat plus
                 // 100 times the taunter's final attack. With 10000 threat and attack 50, the two
                 // values are 13000 and 15000, so 13000 is set.
-                long hateValue = Math.Min((long)(((double)info.HateValue) * 1.3), info.HateValue + vir.MirrorProp.GetFinalAttack(true) * 100);
+                long hateValue = Math.Min((long)(((double)info.HateValue) * 1.3), info.HateValue + attacker.MirrorProp.GetFinalAttack(true) * 100);
                 SetHateInfo(attacker, hateValue);
             }
             else

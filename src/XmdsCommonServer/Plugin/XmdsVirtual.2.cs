@@ -870,9 +870,9 @@ namespace XmdsCommonServer.Plugin
 		//only  update base-hp-flat
 		public void ChangeMaxHP(int addValues)
 		{
-			// Only the server base is changed; MirrorProp is not rebuilt here, so MaxHP is pushed
-			// from the current mirror until the next refresh.
+			// The server base and the mirror both take the change; MirrorProp is not rebuilt here.
 			mProp.ServerData.Prop.BaseMaxHP += addValues;
+			MirrorProp.BaseMaxHP += addValues;
 			mUnit.SetMaxHP(MirrorProp.MaxHP, true);
 		}
 		

@@ -786,8 +786,8 @@ namespace XmdsCommonServer.Plugin
             }
             catch (Exception e)
             {
-                // A failure is only logged. The method still returns true.
                 log.Warn("ChangeSkill catch: " + oldSkillID + ", " + newSkillID + ", " + e);
+                return false;
             }
             return true;
         }

@@ -842,10 +842,10 @@ namespace XmdsCommonServer.Plugin
         {
             if (mDialogWords != null && mDialogWords.Length != 0 && mDialogWordRate > 0)
             {
-                // Next(0, 100) gives 0..99 and the test is <=, so a rate of 100 always fires and a
-                // rate of 1 fires for 0 and 1, which is 2 in 100.
+                // Next(0, 100) gives 0..99 and the test is <, so a rate of 100 always fires and a
+                // rate of 1 fires 1 in 100.
                 int random = mUnit.RandomN.Next(0, 100);
-                if (random <= mDialogWordRate)
+                if (random < mDialogWordRate)
                 {
                     random = mUnit.RandomN.Next(0, mDialogWords.Length);
                     SendBubbleTipsEventB2C(mDialogWords[random]);
@@ -859,7 +859,7 @@ namespace XmdsCommonServer.Plugin
             {
                 // This uses the same roll rule as RandomDialogWords.
                 int random = mUnit.RandomN.Next(0, 100);
-                if (random <= mDeadDialogWordRate)
+                if (random < mDeadDialogWordRate)
                 {
                     random = mUnit.RandomN.Next(0, mDeadDialogWords.Length);
                     SendBubbleTipsEventB2C(mDeadDialogWords[random]);

@@ -205,11 +205,10 @@ namespace XmdsCommonServer.Plugin
             if (summonerUnit != null)
             {
                 XmdsVirtual virtual_player = summonerUnit.Virtual as XmdsVirtual;
-                // includeSelf was checked against the summon itself above; onlyForTeam is not
-                // passed on, so the summoner's check uses its default.
-                return virtual_player.IsMember(target, mode, includeSelf);
+                // includeSelf was checked against the summon itself above; onlyForTeam is passed on.
+                return virtual_player.IsMember(target, mode, includeSelf, onlyForTeam);
             }
-            return base.IsMember(target, mode, includeSelf);
+            return base.IsMember(target, mode, includeSelf, onlyForTeam);
         }
         public override void OnKillUnit(XmdsVirtual dead)
         {

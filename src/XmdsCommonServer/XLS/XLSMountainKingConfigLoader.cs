@@ -18,9 +18,9 @@ namespace XmdsCommonServer.XLS
 
         public XLSMountainKingConfigLoader(String path)
         {
-            // Only the map table is cleared here. mKings is static as well and keeps its IDs
-            // across reloads.
+            // Both static tables are cleared, so a reload keeps no removed kings.
             mMapMountainKing.Clear();
+            mKings.Clear();
             byte[] data = CommonLang.IO.Resource.LoadData(path);
             if (data == null)
             {

@@ -254,7 +254,7 @@ namespace XmdsCommonServer.XLS
             catch (Exception ex)
             {
                 log.Error(string.Concat("GetBossRandomPassiveSkill catch - ", hasList == null ? "null" : "序列：" + hasList.Length, 
-                    ", 技能数：", this.bossComPassiveSkill.Length, ", 随机index: ", index, ", e: ", ex));
+                    ", 技能数：", this.bossComPassiveSkill?.Length, ", 随机index: ", index, ", e: ", ex));
                 skill = null;
             }
 

@@ -142,7 +142,7 @@ namespace XmdsCommonServer.Plugin.CYVATROXmdsModule
                 // the reference attack.
                 if (finalDmg / sourceDmg > GetDamageWarnRate(source) || finalDmg / max_attack > 60)
                 {
-                    log.Warn(flag + ", dmg: " + (int)finalDmg + ", src: " + (int)sourceDmg + ", attackerAtk: " + attacker.MirrorProp.MaxAttack + ", " + attacker.MirrorProp.MaxMonsterAttack + ", atkHP:" + attacker.mUnit.CurrentHP + ", AttackInfo:[" + attacker.mUnit.Info.ID + ", UUID: " + attacker.mUnit.PlayerUUID + "], hitterInfo:[" + hitter.mUnit.Info.ID + ", UUID: " + hitter.mUnit.PlayerUUID + ", " + CommonAI.ZoneServer.CYVATROModule.CYVATROModule.GetAttackSourceDes(source));
+                    log.Warn(flag + ", dmg: " + (int)finalDmg + ", src: " + (int)sourceDmg + ", attackerAtk: " + attacker.MirrorProp.MaxAttack + ", " + attacker.MirrorProp.MaxMonsterAttack + ", atkHP:" + attacker.mUnit.CurrentHP + ", AttackInfo:[" + attacker.mUnit.Info.ID + ", UUID: " + attacker.mUnit.PlayerUUID + "], hitterInfo:[" + hitter?.mUnit.Info.ID + ", UUID: " + hitter?.mUnit.PlayerUUID + ", " + CommonAI.ZoneServer.CYVATROModule.CYVATROModule.GetAttackSourceDes(source));
                     return true;
                 }
             }

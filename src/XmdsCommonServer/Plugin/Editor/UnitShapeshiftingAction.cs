@@ -40,6 +40,10 @@ namespace XmdsCommonServer.Plugin.Editor
         public override void DoAction(EventTriggerAdapter api, EventArguments args)
         {
             InstanceGuard unit = Unit.GetValue(api, args) as InstanceGuard;
+            if (unit == null)
+            {
+                return;
+            }
             // The pre-animation runs for PreAnimationTimeSEC seconds; the swap happens only when
             // this state stops.
             InstanceUnit.ForceStateActionTime state = new InstanceUnit.ForceStateActionTime(unit, PreAnimationTimeSEC.GetValue(api, args), PreAnimationName);

@@ -376,8 +376,7 @@ namespace XmdsCommonServer.Plugin.Scene
                     case CastTarget.Self:
                         return src == target;
                     case CastTarget.EnemyNoSelf:
-                        // EnemyNoSelf also returns true for the caster itself, despite its name.
-                        return src == target || !(src.Virtual as XmdsVirtual).IsAllies(target.Virtual as XmdsVirtual, expectTarget, reason);
+                        return src != target && !(src.Virtual as XmdsVirtual).IsAllies(target.Virtual as XmdsVirtual, expectTarget, reason);
                     default:
                         return false;
 

@@ -193,7 +193,7 @@ namespace XmdsCommonServer.Plugin.Units
                     // combat state and follows. The check against StateFollowMaster avoids
                     // restarting the follow every tick.
                     if (!IsPetCanAttack() 
-                        && Master.CurrentActionStatus == UnitActionStatus.Move
+                        && Master?.CurrentActionStatus == UnitActionStatus.Move
                         && !(CurrentState is StateFollowMaster))
                     {
                         Virtual.SetCombatState(BattleStatus.Idle, 0, "");
@@ -222,7 +222,7 @@ namespace XmdsCommonServer.Plugin.Units
                     break;
                 case XmdsPetFollowMode.DefendEnemy:
                     if (!IsPetCanAttack()
-                    && Master.CurrentActionStatus == UnitActionStatus.Move
+                    && Master?.CurrentActionStatus == UnitActionStatus.Move
                     && !(CurrentState is StateFollowMaster))
                     {
                         Virtual.SetCombatState(BattleStatus.Idle, 0, "");

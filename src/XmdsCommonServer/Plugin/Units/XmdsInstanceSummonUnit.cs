@@ -502,8 +502,10 @@ namespace XmdsCommonServer.Plugin.Units {
 	            // The adjust-range timer reuses the hold time setting; a zero setting means the
 	            // escape roll happens every followed tick.
 	            checkAdjustLaunchSkillTime = new TimeInterval<int>(zone.Templates.CFG.AI_FOLLOW_AND_ATTACK_HOLD_TIME_MS);
-	            // Any skill passed to the constructor is replaced here by a random launchable one.
-	            launchSkill = unit.getRandomLaunchableExpectSkill(expectTarget);
+	            // Without a skill given to the constructor, a random launchable one is taken.
+	            if(launchSkill == null) {
+	                launchSkill = unit.getRandomLaunchableExpectSkill(expectTarget);
+	            }
 	            base.onStart();
 	        }
 	
@@ -693,7 +695,7 @@ namespace XmdsCommonServer.Plugin.Units {
 	            StartMoveHoldTimeMS = zone.Templates.CFG.AI_FOLLOW_AND_ATTACK_HOLD_TIME_MS;
 	            // Min and max checks share this single distance, so the mock holds and moves at
 	            // the same boundary.
-	            max_distance = unit.DefaultSkill.AttackRange - targetUnit.BodyBlockSize;
+	            max_distance = unit.DefaultSkill.AttackRange + targetUnit.BodyBlockSize;
 	        }
 
 	        public InstanceUnit GetTargetUnit() { return targetUnit; }

@@ -216,9 +216,9 @@ namespace XmdsCommonServer.XLS.Data
             int min = mMinList[index];
             int max = mMaxList[index];
 
-            // Random.Next excludes the upper bound. For example, 10,20 yields 10..19, and when min
-            // equals max the result is always min.
-            return mRandom.Next(min, max);
+            // Both bounds are included. For example, 10-20 yields 10..20, and when min equals max
+            // the result is always min.
+            return mRandom.Next(min, max + 1);
         }
     }
     //二维数组使用，传入多等级多段数值

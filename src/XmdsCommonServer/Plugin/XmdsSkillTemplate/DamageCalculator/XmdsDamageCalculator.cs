@@ -155,12 +155,12 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.DamageCalculator
         }
 
         /// <summary>
-        /// Random.Next(range) yields 0..range-1 and the test is &lt;=, so val+1 of range outcomes
-        /// pass; val 0 still passes one roll in range.
+        /// Random.Next(range) yields 0..range-1 and the test is &lt;, so val of range outcomes
+        /// pass; val 0 never passes.
         /// </summary>
         public static bool IsInRandomRange(int val, Random random, int range)
         {
-            var res = random.Next(range) <= val ? true : false;
+            var res = random.Next(range) < val ? true : false;
             return res;
         }
 
