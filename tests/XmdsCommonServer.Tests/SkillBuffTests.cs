@@ -232,6 +232,10 @@ namespace XmdsCommonServer.Tests
             Assert.Equal(5000, v.MirrorProp.MaxHP);
             Assert.Equal(5000, player.MaxHP);
             Assert.Equal(new[] { "timeout" }, ends);
+
+            // A flat max HP change takes effect at once.
+            v.ChangeMaxHP(500);
+            Assert.Equal(5500, player.MaxHP);
         }
 
         [Fact]
