@@ -213,6 +213,19 @@ namespace XmdsCommonServer.Tests
             return player;
         }
 
+        /// <summary>
+        /// Beyond the follow limit the follower is brought to its master; a little away it walks after.
+        /// </summary>
+        private static void AssertFollows(Scene scene, InstanceUnit master, InstanceUnit follower)
+        {
+            master.setPos(40, 10);
+            scene.Zone.Update(100);
+            Assert.Equal((40f, 10f), (follower.X, follower.Y));
+            master.setPos(44, 10);
+            scene.Zone.Update(100);
+            Assert.IsAssignableFrom<InstancePet.StateFollowMaster>(follower.CurrentState);
+        }
+
         [Fact]
         public void PetComesWithItsMasterAndFollows()
         {
@@ -226,13 +239,7 @@ namespace XmdsCommonServer.Tests
             Assert.Equal(player.ID, ((PetVisibleDataB2C)pet.VisibleInfo).BaseInfo.MasterID);
             Assert.Equal(player.PlayerUUID, Scene.V(pet).GetPlayerUUID());
 
-            // Beyond the follow limit the pet is brought to its master; a little away it walks after.
-            player.setPos(40, 10);
-            scene.Zone.Update(100);
-            Assert.Equal((40f, 10f), (pet.X, pet.Y));
-            player.setPos(44, 10);
-            scene.Zone.Update(100);
-            Assert.IsAssignableFrom<InstancePet.StateFollowMaster>(pet.CurrentState);
+            AssertFollows(scene, player, pet);
 
             // A temporary pet without a master stands by on its own.
             var temp = Zone.Templates.getUnit(XmdsConstConfig.DEFAULT_PET_TEMPLATE_ID).Clone();
@@ -286,12 +293,7 @@ namespace XmdsCommonServer.Tests
             Assert.Equal(player.ID, ((SummonUnitVisibleDataB2C)summon.VisibleInfo).MasterObjID);
             Assert.Equal(player.PlayerUUID, Scene.V(summon).GetPlayerUUID());
 
-            player.setPos(40, 10);
-            scene.Zone.Update(100);
-            Assert.Equal((40f, 10f), (summon.X, summon.Y));
-            player.setPos(44, 10);
-            scene.Zone.Update(100);
-            Assert.IsAssignableFrom<InstancePet.StateFollowMaster>(summon.CurrentState);
+            AssertFollows(scene, player, summon);
 
             // The summon leaves when its summoner does.
             player.kill(null, false);
