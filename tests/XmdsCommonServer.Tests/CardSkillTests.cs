@@ -229,13 +229,13 @@ namespace XmdsCommonServer.Tests
             var m = M(player);
 
             // Set on Null gives every type not Set itself weight 0, so only the Set type is drawn.
-            m.ChangeCardWeight(CardType.Null, CardRateChgType.Set, 0, 60000, false, 1);
+            m.ChangeCardWeight(CardType.NONE, CardRateChgType.Set, 0, 60000, false, 1);
             m.ChangeCardWeight(CardType.Card1, CardRateChgType.Set, 100, 60000, false, 1);
             Hit(scene, player, monster);
             Hit(scene, player, monster);
             Assert.Equal(new[] { 1, 0 }, Hand(player));
 
-            m.ChangeCardWeight(CardType.Null, CardRateChgType.Set, 0, 300, false);
+            m.ChangeCardWeight(CardType.NONE, CardRateChgType.Set, 0, 300, false);
             m.ChangeCardWeight(CardType.Card3, CardRateChgType.Set, 100, 300, false);
             Hit(scene, player, monster);
             Thread.Sleep(350);

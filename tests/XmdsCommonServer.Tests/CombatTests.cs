@@ -345,7 +345,7 @@ namespace XmdsCommonServer.Tests
             var skill = Zone.DefaultSkill;
             ((XmdsInstancePlayer)p).PlayerReady();
             ((XmdsInstancePlayer)p2).PlayerReady();
-            Func<InstanceUnit, InstanceUnit, bool> enemy = (a, t) => zone.IsAttackable(a, t, SkillTemplate.CastTarget.Enemy, AttackReason.Default, skill);
+            Func<InstanceUnit, InstanceUnit, bool> enemy = (a, t) => zone.IsAttackable(a, t, SkillTemplate.CastTarget.ENEMY, AttackReason.Default, skill);
             Assert.True(enemy(p, m));
             Assert.False(enemy(m, scene.AddMonster(force: 2)));
             Assert.True(zone.IsAttackable(p, m, SkillTemplate.CastTarget.EnemyNoSelf, AttackReason.Default, skill));
@@ -370,7 +370,7 @@ namespace XmdsCommonServer.Tests
             // A unit without its virtual yet.
             var bare = new XmdsInstanceMonster(zone, Zone.Templates.getUnit(Zone.MonsterID).Clone(), "bare", 2, 10);
             Assert.False(enemy(p, bare));
-            Assert.False(zone.IsAttackable(bare, p, SkillTemplate.CastTarget.Enemy, AttackReason.Default, skill));
+            Assert.False(zone.IsAttackable(bare, p, SkillTemplate.CastTarget.ENEMY, AttackReason.Default, skill));
         }
 
         [Fact]
@@ -389,8 +389,8 @@ namespace XmdsCommonServer.Tests
             var m = scene.AddMonster();
             var p = zone.AllUnits.OfType<XmdsInstancePet>().Single(u => !(u is XmdsInstanceSummonUnit));
             var s = scene.AddSummon(master);
-            Func<InstanceUnit, InstanceUnit, bool> enemy = (a, t) => zone.IsAttackable(a, t, SkillTemplate.CastTarget.Enemy, AttackReason.Default, Zone.DefaultSkill);
-            bool Allies(InstanceUnit a, InstanceUnit t) => Scene.V(a).IsAllies(Scene.V(t), SkillTemplate.CastTarget.Enemy, AttackReason.Default);
+            Func<InstanceUnit, InstanceUnit, bool> enemy = (a, t) => zone.IsAttackable(a, t, SkillTemplate.CastTarget.ENEMY, AttackReason.Default, Zone.DefaultSkill);
+            bool Allies(InstanceUnit a, InstanceUnit t) => Scene.V(a).IsAllies(Scene.V(t), SkillTemplate.CastTarget.ENEMY, AttackReason.Default);
 
             Assert.True(enemy(p, m) && enemy(s, m));
             Assert.False(enemy(p, master) || enemy(s, master) || enemy(m, p));

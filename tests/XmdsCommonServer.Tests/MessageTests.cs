@@ -92,10 +92,10 @@ namespace XmdsCommonServer.Tests
             var v = Scene.V(player);
             Flush(scene);
 
-            v.ReceiveMsgR2B(new PlayerPKModeChangeEventR2B { CurPKMode = PKMode.PKMode_All });
-            Assert.Equal(PKMode.PKMode_All, v.GetCurPKMode());
+            v.ReceiveMsgR2B(new PlayerPKModeChangeEventR2B { CurPKMode = PKMode.All });
+            Assert.Equal(PKMode.All, v.GetCurPKMode());
             var mode = Assert.Single(Flush(scene).OfType<PlayerPKModeChangeEventB2C>());
-            Assert.Equal((PKMode.PKMode_All, player.ID), (mode.CurPKMode, mode.ObjectID));
+            Assert.Equal((PKMode.All, player.ID), (mode.CurPKMode, mode.ObjectID));
 
             v.ReceiveMsgR2B(new PlayerPKLevelChangeEventR2B { CurPKLv = PKLevel.YELLOW });
             Assert.Equal(PKLevel.YELLOW, v.GetCurPKLevel());
@@ -301,9 +301,9 @@ namespace XmdsCommonServer.Tests
             var rebirth = Read<PlayerRebirthEventR2B>(new PlayerRebirthEventR2B(3, new ConsumeItemEventB2R("p", "t", 2, "r")) { ObjectID = 5, HP = 300, MP = -1 });
             Assert.Equal((5u, (byte)3, 300, -1), (rebirth.ObjectID, rebirth.type, rebirth.HP, rebirth.MP));
             Assert.Equal(("p", "t", 2, "r"), (rebirth.Callback.playerId, rebirth.Callback.Type, rebirth.Callback.Qty, rebirth.Callback.Reason));
-            var skills = Read<PlayerSkillChangeEventR2B>(new PlayerSkillChangeEventR2B { OperateID = PlayerSkillChangeEventR2B.SkillOperate.Remove, SkillList = new List<GameSkill> { new GameSkill(6, XmdsSkillType.PassiveSkill, true) { SkillLevel = 2, SkillTimestampMS = 1L << 33, SkillCDDecreasePercent = 3, TalentSkillLevel1 = 4, TalentSkillLevel2 = 5, TalentSkillLevel3 = 6 } } });
+            var skills = Read<PlayerSkillChangeEventR2B>(new PlayerSkillChangeEventR2B { OperateID = PlayerSkillChangeEventR2B.SkillOperate.Remove, SkillList = new List<GameSkill> { new GameSkill(6, XmdsSkillType.Passive, true) { SkillLevel = 2, SkillTimestampMS = 1L << 33, SkillCDDecreasePercent = 3, TalentSkillLevel1 = 4, TalentSkillLevel2 = 5, TalentSkillLevel3 = 6 } } });
             var s = Assert.Single(skills.SkillList);
-            Assert.Equal((PlayerSkillChangeEventR2B.SkillOperate.Remove, 6, 2, XmdsSkillType.PassiveSkill, true, 1L << 33, 3, 4, 5, 6), (skills.OperateID, s.SkillID, s.SkillLevel, s.SkillType, s.AutoLaunch, s.SkillTimestampMS, s.SkillCDDecreasePercent, s.TalentSkillLevel1, s.TalentSkillLevel2, s.TalentSkillLevel3));
+            Assert.Equal((PlayerSkillChangeEventR2B.SkillOperate.Remove, 6, 2, XmdsSkillType.Passive, true, 1L << 33, 3, 4, 5, 6), (skills.OperateID, s.SkillID, s.SkillLevel, s.SkillType, s.AutoLaunch, s.SkillTimestampMS, s.SkillCDDecreasePercent, s.TalentSkillLevel1, s.TalentSkillLevel2, s.TalentSkillLevel3));
             Assert.Equal(64, Read<SyncPlayerInventorySizeEventR2B>(new SyncPlayerInventorySizeEventR2B { Size = 64 }).Size);
         }
     }

@@ -2,17 +2,13 @@ namespace XmdsCommon.Plugin
 {
     /// <summary>
     /// Kind of a skill; the byte value is the SkillType column of SkillData.xlsx (CardSkill rows are 6).
-    /// Spellings that mean the same kind share one value.
     /// </summary>
     public enum XmdsSkillType : byte
     {
         BaseSkill = 1,
-        ActiveBaseSkill = BaseSkill,
         Active = 2,
-        Normal = Active,
         NonAutoActiveSkill = 3,
         Passive = 4,
-        PassiveSkill = Passive,
         Self = 5,
         CARD = 6,
         SN3 = 7,

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using CommonAI;
 using CommonAI.Zone;
 using CommonLang;
 using CommonAI.Zone.Instance;
@@ -139,7 +140,7 @@ namespace XmdsCommonServer.Plugin
                         // takes it as a separate argument to InitSkills.
                         if (mActiveSkillTemplateMap.TryGetValue(gs.SkillID, out st))
                         {
-                            if (gs.SkillType == XmdsSkillType.ActiveBaseSkill)
+                            if (gs.SkillType == XmdsSkillType.BaseSkill)
                             {
                                 mBaseSkill = st;
                             }
@@ -179,7 +180,7 @@ namespace XmdsCommonServer.Plugin
                 }
                 catch (Exception e)
                 {
-                    FormatLog(64u, "单位【{0}】初始化技能错误：{1}", mOwner.mInfo.Name, e.ToString());
+                    FormatLog(CHANNEL_EX.LOG_ERROR, "单位【{0}】初始化技能错误：{1}", mOwner.mInfo.Name, e.ToString());
                 }
             }
 
@@ -258,7 +259,7 @@ namespace XmdsCommonServer.Plugin
                     st = XmdsBattleSkill.GetSkillTemplate(gs.SkillID);
                     if (st == null)
                     {
-                        XmdsVirtual.FormatLog(64u, string.Format("未找到技能模板{0}", gs.SkillID));
+                        XmdsVirtual.FormatLog(CHANNEL_EX.LOG_ERROR, string.Format("未找到技能模板{0}", gs.SkillID));
                     }
                     // If both lookups return null, this throws. The exception is caught and
                     // logged, and null is returned.
@@ -311,7 +312,7 @@ namespace XmdsCommonServer.Plugin
                 }
                 catch (Exception e)
                 {
-                    FormatLog(64u, "单位【{0}】初始化被动技能错误：{1}", mOwner.mInfo.Name, e.ToString());
+                    FormatLog(CHANNEL_EX.LOG_ERROR, "单位【{0}】初始化被动技能错误：{1}", mOwner.mInfo.Name, e.ToString());
                 }
             }
 
@@ -747,7 +748,7 @@ namespace XmdsCommonServer.Plugin
                     gs.TalentSkillLevel2 = gsNew.TalentSkillLevel2;
                     gs.TalentSkillLevel3 = gsNew.TalentSkillLevel3;
                     //刷新技能等级
-                    if (gs.SkillType == XmdsSkillType.PassiveSkill)
+                    if (gs.SkillType == XmdsSkillType.Passive)
                     {
                         if (mPassiveSkills != null)
                         {

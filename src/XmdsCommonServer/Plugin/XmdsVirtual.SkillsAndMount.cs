@@ -402,10 +402,10 @@ namespace XmdsCommonServer.Plugin
                     // v = 500 and MaxHP = 20000, this gives 20000 * 0.05 = 1000 HP. The result is
                     // truncated toward zero.
                     int hp = (int)(MirrorProp.MaxHP * (v / XmdsDamageCalculator.PERER));
-                    AddHP(hp, mUnit, show,DamageSource.DMG_SRC_NONE);
+                    AddHP(hp, mUnit, show,DamageSource.Invalid);
                     break;
                 case PropertyChangeEventR2B.ValueType.Value:
-                    AddHP((int)v, mUnit, show, DamageSource.DMG_SRC_NONE);
+                    AddHP((int)v, mUnit, show, DamageSource.Invalid);
                     break;
             }
             // This always returns true, and an unmatched value type adds nothing.

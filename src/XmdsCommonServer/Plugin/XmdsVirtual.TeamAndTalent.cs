@@ -391,7 +391,7 @@ namespace XmdsCommonServer.Plugin
             info.SkillID = skillID;
             // Skills added this way always start at level 1 as Normal type.
             info.SkillLevel = 1;
-            info.SkillType = XmdsSkillType.Normal;
+            info.SkillType = XmdsSkillType.Active;
             list.Add(info);
             evt.SkillList = list;
             OnPlayerSkillsChanged(evt);

@@ -222,7 +222,7 @@ namespace XmdsCommonServer.Plugin
         mVirtualInventorySize = mProp.ServerData.Prop.CurInventorySize;
 
         //移动速度为0 的时候
-        if (mInfo.UType != UnitInfo.UnitType.UT_Player
+        if (mInfo.UType != UnitInfo.UnitType.TYPE_PLAYER
             && mProp.ServerData.Prop.MoveSpeed == 0)
         {
           mProp.ServerData.Prop.MoveSpeed = mInfo.MoveSpeedSEC;
@@ -761,12 +761,12 @@ namespace XmdsCommonServer.Plugin
       {
         return (PKMode)mProp.ServerData.UnitPKInfo.CurPKMode;
       }
-      return PKMode.PKMode_Peace;
+      return PKMode.None;
     }
 
     public virtual PKLevel GetCurPKLevel()
     {
-      PKLevel pkLv = PKLevel.PKLEVEL_1;
+      PKLevel pkLv = PKLevel.NONE;
       if (mProp != null && mProp.ServerData.UnitPKInfo != null)
       {
         pkLv = (PKLevel)mProp.ServerData.UnitPKInfo.CurPKLevel;
@@ -811,7 +811,7 @@ namespace XmdsCommonServer.Plugin
     {
       // Combat state is set to peace before buffs are cleared, with the reset reason, so listeners
       // can tell a reset from leaving combat normally.
-      SetCombatState(BattleStatus.BattleStatus_PeaceMode, COMBATSTATE_CHANGE_REASON_DORESET, "");
+      SetCombatState(BattleStatus.None, COMBATSTATE_CHANGE_REASON_DORESET, "");
       mUnit.clearBuffs("code");
       mUnit.ClearAllSkillCD();
       TakeOffMount();

@@ -129,11 +129,11 @@ namespace XmdsCommonServer.Plugin
             {
                 if (((XmdsVirtual)target.Unit.Virtual).IsPlayerUnit())
                 {
-                    SetCombatState(BattleStatus.AttkPlayer);
+                    SetCombatState(BattleStatus.PVP);
                 }
                 else
                 {
-                    SetCombatState(BattleStatus.Combat);
+                    SetCombatState(BattleStatus.PVE);
                 }
             }
         }
@@ -142,9 +142,9 @@ namespace XmdsCommonServer.Plugin
         {
             // Monsters never keep the AttkPlayer state; it is folded into Combat, and the PvP
             // trigger id is always dropped.
-            if(value == BattleStatus.AttkPlayer)
+            if(value == BattleStatus.PVP)
             {
-                value = BattleStatus.Combat;
+                value = BattleStatus.PVE;
             }
             base.SetCombatState(value, reason, "");
         }
@@ -153,13 +153,13 @@ namespace XmdsCommonServer.Plugin
         {
             base.OnCombatStateChange(status);
             // 怪物离开战斗时设备回到出生点
-            if (status == BattleStatus.OutOfCombat && !mUnit.Info.GuardRangeLimit.Equals(0f))
+            if (status == BattleStatus.None && !mUnit.Info.GuardRangeLimit.Equals(0f))
             {
                 ((InstanceGuard)mUnit).backToOrgin();
                 CleanDamageInfo();
             }
 
-            if (status != BattleStatus.OutOfCombat)
+            if (status != BattleStatus.None)
             {
                 // Every change into a combat state gets a chance to show a dialog bubble.
                 RandomDialogWords();
@@ -258,13 +258,13 @@ namespace XmdsCommonServer.Plugin
         protected override bool JudgeChangeCombatStateChange(BattleStatus status, byte reason)
         {
             // Leaving combat with reason 0 is refused while any summon is still fighting.
-            if (status == BattleStatus.OutOfCombat && reason == 0)
+            if (status == BattleStatus.None && reason == 0)
             {
                 if (mSummonList != null && mSummonList.Count > 0)
                 {
                     for (int i = 0; i < mSummonList.Count; i++)
                     {
-                        if (mSummonList[i].CombatState != BattleStatus.OutOfCombat)
+                        if (mSummonList[i].CombatState != BattleStatus.None)
                         {
                             return false;
                         }
@@ -550,7 +550,7 @@ namespace XmdsCommonServer.Plugin
                     monsterLv = monsterLv + total;
                 }
             }
-            else if (sceneType == SceneType.Tower)//通天塔副本
+            else if (sceneType == SceneType.TOWER)//通天塔副本
             {
                 // The floor is clamped to 1..80 before the ratio lookup.
                 addPropFloor = scene.Data.MonsterAddPropPercentWithFloor;
@@ -628,7 +628,7 @@ namespace XmdsCommonServer.Plugin
 
             restoreMa2Ret(destProp, md);
 
-            if (sceneType == SceneType.Tower && towerRatio != null)
+            if (sceneType == SceneType.TOWER && towerRatio != null)
             {
                 dynamicCalcBy(destProp, towerRatio.TowMon_Hp_Ratio, towerRatio.TowMon_Atk_Ratio, towerRatio.TowMon_Def_Ratio,
                     towerRatio.TowMon_Crit_Ratio, towerRatio.TowMon_CritDamage_Ratio, towerRatio.TowMon_IgnoreDef_Ratio);

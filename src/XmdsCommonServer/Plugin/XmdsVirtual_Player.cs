@@ -264,7 +264,7 @@ namespace XmdsCommonServer.Plugin
         protected override void OnCombatStateChange(CommonAI.Data.BattleStatus status)
         {
             base.OnCombatStateChange(status);
-            if (status == CommonAI.Data.BattleStatus.OUTOF_COMBAT)
+            if (status == CommonAI.Data.BattleStatus.None)
             {
                 // Leaving combat clears the attack record, so the same target can add the attack
                 // penalty again in a later fight.
@@ -276,19 +276,19 @@ namespace XmdsCommonServer.Plugin
         {
             // Only an ordinary exit from combat (reason zero) is blocked; the player stays in
             // combat while any summon or the pet is still fighting.
-            if (status == CommonAI.Data.BattleStatus.OUTOF_COMBAT && reason == 0)
+            if (status == CommonAI.Data.BattleStatus.None && reason == 0)
             {
                 if (mSummonList != null && mSummonList.Count > 0)
                 {
                     for (int i = 0; i < mSummonList.Count; i++)
                     {
-                        if (mSummonList[i].CombatState != BattleStatus.OUTOF_COMBAT)
+                        if (mSummonList[i].CombatState != BattleStatus.None)
                         {
                             return false;
                         }
                     }
                 }
-                if (mPet != null && mPet.CombatState != BattleStatus.OUTOF_COMBAT)
+                if (mPet != null && mPet.CombatState != BattleStatus.None)
                 {
                     return false;
                 }
@@ -445,7 +445,7 @@ namespace XmdsCommonServer.Plugin
                 // Any error while reading scene info allows auto guard and is logged rather than
                 // thrown.
                 result = true;
-                FormatLog(64, "AllowUseAutoGuard Error:{0}", e.ToString());
+                FormatLog(CHANNEL_EX.LOG_ERROR, "AllowUseAutoGuard Error:{0}", e.ToString());
             }
             return result;
         }
@@ -1035,7 +1035,7 @@ namespace XmdsCommonServer.Plugin
                 // Moving or guarding units are made idle before mounting.
                 if (mUnit.CurrentActionStatus == UnitActionStatus.GUARD_MOVING ||
                     mUnit.CurrentActionStatus == UnitActionStatus.FIGHT_MOVING ||
-                    mUnit.CurrentActionStatus == UnitActionStatus.MOVING
+                    mUnit.CurrentActionStatus == UnitActionStatus.Move
                     || mUnit.CurrentActionStatus == UnitActionStatus.GUARD_USING_SKILL)
                 {
                     mUnit.startIdle();

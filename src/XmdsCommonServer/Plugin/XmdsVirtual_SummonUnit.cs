@@ -43,7 +43,7 @@ namespace XmdsCommonServer.Plugin
                 return;
             }
             XmdsUnitProp prop = mProp.ServerData.Prop;
-            if (data.FateType == UnitFateType.RANDOM_VALUE)
+            if (data.FateType == UnitFateType.Random)
             {
                 // Next() % 5 + 1 gives a fate value from 1 to 5, so the random marker itself is
                 // never stored.

@@ -11,7 +11,6 @@ namespace CommonAI.Data
         Card2 = 2,
         Card3 = 3,
         NONE = 4,
-        Null = NONE,
         Max = NONE,
     }
 }

@@ -4,7 +4,6 @@ namespace CommonAI.Data
     public enum DamageSource
     {
         Invalid = 0,
-        DMG_SRC_NONE = Invalid,
         DS_PhysicalAttack = 1,
     }
 }

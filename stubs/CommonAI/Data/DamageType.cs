@@ -4,11 +4,8 @@ namespace CommonAI.Data
     public enum DamageType
     {
         None = 0,
-        NONE = None,
-        Default = None,
         PHY = 1,
         MAGIC = 2,
-        Magic = MAGIC,
         Cure = 3,
         OTHER = 4,
     }

@@ -4,8 +4,6 @@ namespace CommonAI.Data
     public enum PKLevel
     {
         NONE = 0,
-        PKLEVEL_1 = NONE,
-        PKLevel_White = NONE,
         BLACK_NAME = 1,
         YELLOW = 2,
         RED = 3,

@@ -24,7 +24,6 @@ namespace CommonAI.Data
         GUILD_DUNGEON,
         Dungeon4,
         TOWER,
-        Tower = TOWER,
         Abyss,
         PVE_PET,
         PVE_KINGUAR,

@@ -7,15 +7,12 @@ namespace CommonAI.Data
     public enum UnitFateType
     {
         Null = 0,
-        XMDS_FATE_TYPE_GLOBAL = Null,
         Attack = 1,
         Defence = 2,
         HP = 3,
         Crit = 4,
         Dodge = 5,
         MAX = 6,
-        XMDS_FATE_TYPE_MAX = MAX,
         Random = -1,
-        RANDOM_VALUE = Random,
     }
 }

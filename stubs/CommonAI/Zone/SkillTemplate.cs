@@ -15,9 +15,7 @@ namespace CommonAI.Zone
         {
             None,
             ENEMY,
-            Enemy = ENEMY,
             SELF,
-            Self = SELF,
             EnemyNoSelf,
             Friend,
             MasterOnly,

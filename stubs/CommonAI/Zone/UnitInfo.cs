@@ -16,7 +16,6 @@ namespace CommonAI.Zone
             TYPE_SUMMON,
             TYPE_MONSTER,
             TYPE_PLAYER,
-            UT_Player = TYPE_PLAYER,
             TYPE_Dynamic,
             Guard,
             NPC_Quest,

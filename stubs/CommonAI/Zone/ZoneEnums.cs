@@ -25,8 +25,6 @@ namespace CommonAI.Zone
     {
         Normal,
         Move,
-        US_MOVE = Move,
-        MOVING = Move,
         US_DEAD,
         Follow,
         FollowFind,

@@ -74,7 +74,7 @@ namespace CommonAI.ZoneServer.CYVATROModule
                         // by a Set flag.
                         data.validTimes--;
                     }
-                    if (mCardWeightExt.GetSetFlag(data.cardType) || mCardWeightExt.GetSetFlag(CardType.Null))
+                    if (mCardWeightExt.GetSetFlag(data.cardType) || mCardWeightExt.GetSetFlag(CardType.NONE))
                     {
                         continue;
                     }
@@ -180,7 +180,7 @@ namespace CommonAI.ZoneServer.CYVATROModule
             // index Max.
             for (int i = 0; i < (byte)CardType.Max; i++)
             {
-                if (!weightFlag[i] && weightFlag[(byte)CardType.Null])
+                if (!weightFlag[i] && weightFlag[(byte)CardType.NONE])
                 {
                     cardWeight[i] = cardWeight[(byte)CardType.Max];
                 }
@@ -199,7 +199,7 @@ namespace CommonAI.ZoneServer.CYVATROModule
                 if (nowRate < cardWeight[i])
                 {
                     // The double chance is the type's rate plus the Null rate, out of RATE_BASE.
-                    bool isDouble= GlobalData.gRandom.Next() % GlobalData.RATE_BASE < doubleRate[i] + doubleRate[(byte)CardType.Null];
+                    bool isDouble= GlobalData.gRandom.Next() % GlobalData.RATE_BASE < doubleRate[i] + doubleRate[(byte)CardType.NONE];
                     GenCardData data = new GenCardData((CardType)(byte)i, isDouble ? 2 : 1);
                     return data;
                 }
@@ -233,7 +233,7 @@ namespace CommonAI.ZoneServer.CYVATROModule
                     }
                     nowRate -= cardWeight[i];
                 }
-                return CardType.Null;
+                return CardType.NONE;
             }
             else
             {
@@ -249,7 +249,7 @@ namespace CommonAI.ZoneServer.CYVATROModule
                 }
                 // Without random, the highest weight wins, the earliest type on ties, and Null
                 // when no weight is positive.
-                return (CardType)(byte)(index == -1 ? (byte)CardType.Null : (byte)index);
+                return (CardType)(byte)(index == -1 ? (byte)CardType.NONE : (byte)index);
             }
         }
     }

@@ -46,5 +46,5 @@ public interface IJSCardSkillModule : ICardModule
 	/// needSames 0 and validTimes -1 are defaults; layerRules may be left null.
 	/// </summary>
 	NextCardStrengthenInfo AddNextStrengthInfo(CommonAI.Data.CardType type, CardStrengthenType strenghType,
-		int value1, int value2, int validTime, int validTimes = -1, byte needSames = 0, DamageType dmgType = DamageType.Default, CardLayerRule layerRules = null);
+		int value1, int value2, int validTime, int validTimes = -1, byte needSames = 0, DamageType dmgType = DamageType.None, CardLayerRule layerRules = null);
 }

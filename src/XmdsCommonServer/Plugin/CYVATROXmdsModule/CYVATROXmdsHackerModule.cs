@@ -6,6 +6,7 @@ using CommonLang.Log;
 using System;
 using System.Diagnostics;
 using XmdsCommon.Plugin;
+using static CommonAI.XmdsConstConfig;
 
 namespace XmdsCommonServer.Plugin.CYVATROXmdsModule
 {
@@ -82,8 +83,8 @@ namespace XmdsCommonServer.Plugin.CYVATROXmdsModule
                     // Logs one minus the defence coefficient, the share of damage kept after
                     // defence.
                     float defCoef = (float)(1 - DefCoef);
-                    XmdsVirtual.FormatLog(0x20, "伤害异常 : {0}->{1}, ID：{2}-{3},{4}-{5}，基础攻击:{6}", new object[] { damageBaseValue, damage, attacker.mInfo.ID, attacker.mInfo.Name, hitter.mInfo.ID, hitter.mInfo.Name, final_atk });
-                    XmdsVirtual.FormatLog(0x20, "--伤害信息 : {0}, {1}, {2}, {3}, {4}, {5}, {6}", new object[] { defCoef, allDmgChgFinal, monsterDmgChgFinal, playerDmgChgFinal, artifaceDmgChgFinal, monsterAtkPer, CommonAI.ZoneServer.CYVATROModule.CYVATROModule.GetAttackSourceDes(source) });
+                    XmdsVirtual.FormatLog((uint)ContantLvType.LV_WARN, "伤害异常 : {0}->{1}, ID：{2}-{3},{4}-{5}，基础攻击:{6}", new object[] { damageBaseValue, damage, attacker.mInfo.ID, attacker.mInfo.Name, hitter.mInfo.ID, hitter.mInfo.Name, final_atk });
+                    XmdsVirtual.FormatLog((uint)ContantLvType.LV_WARN, "--伤害信息 : {0}, {1}, {2}, {3}, {4}, {5}, {6}", new object[] { defCoef, allDmgChgFinal, monsterDmgChgFinal, playerDmgChgFinal, artifaceDmgChgFinal, monsterAtkPer, CommonAI.ZoneServer.CYVATROModule.CYVATROModule.GetAttackSourceDes(source) });
                 }
             }
             catch (Exception ex)
@@ -115,12 +116,12 @@ namespace XmdsCommonServer.Plugin.CYVATROXmdsModule
                 {
                     // The stack trace records which caller set the abnormal value.
                     string stackTrace = new StackTrace().ToString();
-                    XmdsVirtual.FormatLog(0x40, "属性异常异常 : UID:{0}, {1}, {2}， {3}, {4}", new object[] { unit.mUnit.PlayerUUID, Type, value1, value2, stackTrace });
+                    XmdsVirtual.FormatLog((uint)ContantLvType.LV_Error, "属性异常异常 : UID:{0}, {1}, {2}， {3}, {4}", new object[] { unit.mUnit.PlayerUUID, Type, value1, value2, stackTrace });
                 }
             }
             catch (Exception ex)
             {
-                XmdsVirtual.FormatLog(0x40, "PrintAttrErrorInfo异常：" + Type + ", " + value1 + ", " + value2 + ", " + ex);
+                XmdsVirtual.FormatLog((uint)ContantLvType.LV_Error, "PrintAttrErrorInfo异常：" + Type + ", " + value1 + ", " + value2 + ", " + ex);
             }
         }
         

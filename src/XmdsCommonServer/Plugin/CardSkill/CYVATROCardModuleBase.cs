@@ -45,7 +45,7 @@ namespace XmdsCommonServer.Plugin.CardSkill
 
         public virtual NextCardStrengthenInfo AddNextStrengthInfo(CardType type, CardStrengthenType strenghType,
             int value1, int value2, int validTime, int validTimes = -1, byte needSames = 0,
-            DamageType dmgType = DamageType.NONE, CardLayerRule layerRules = null)
+            DamageType dmgType = DamageType.None, CardLayerRule layerRules = null)
         {
             return null;
         }

@@ -188,7 +188,7 @@ namespace XmdsCommonServer.Plugin.Scene
                 return false;
             }
             // 不可攻击形况
-            if (expectTarget == CastTarget.Enemy && target.IsPlayerUnit && src.IsPlayerUnit && ( target.Virtual.IsInSafeArea() || src.Virtual.IsInSafeArea()))
+            if (expectTarget == CastTarget.ENEMY && target.IsPlayerUnit && src.IsPlayerUnit && ( target.Virtual.IsInSafeArea() || src.Virtual.IsInSafeArea()))
             {
                 return false;
             }
@@ -197,7 +197,7 @@ namespace XmdsCommonServer.Plugin.Scene
             {
                 return false;
             }
-            if (target.IsInvincible && expectTarget == CastTarget.Enemy)
+            if (target.IsInvincible && expectTarget == CastTarget.ENEMY)
             {
                 return false;
             }
@@ -327,7 +327,7 @@ namespace XmdsCommonServer.Plugin.Scene
             {
                 switch (expectTarget)
                 {
-                    case CastTarget.Enemy:
+                    case CastTarget.ENEMY:
                         return !(src.Virtual as XmdsVirtual).IsAllies(target.Virtual as XmdsVirtual, expectTarget, reason);
 
                     case CastTarget.MasterOnly:
@@ -373,7 +373,7 @@ namespace XmdsCommonServer.Plugin.Scene
                         return JudgeEveryOneAttackable(src,target,expectTarget);
 
 
-                    case CastTarget.Self:
+                    case CastTarget.SELF:
                         return src == target;
                     case CastTarget.EnemyNoSelf:
                         return src != target && !(src.Virtual as XmdsVirtual).IsAllies(target.Virtual as XmdsVirtual, expectTarget, reason);
@@ -396,7 +396,7 @@ namespace XmdsCommonServer.Plugin.Scene
             }
             switch (src.Virtual.GetCurPKMode())
             {
-                case PKMode.PKMode_Peace:
+                case PKMode.None:
                     // In peace mode, a unit from the same force counts only if allied; a unit from
                     // another force always counts.
                     if (src.Virtual.GetForceID() == target.Virtual.GetForceID())
@@ -404,7 +404,7 @@ namespace XmdsCommonServer.Plugin.Scene
                         return src.Virtual.IsAllies(target.Virtual, true, true);
                     } return true;
 
-                case PKMode.PKMode_Force:
+                case PKMode.Camp:
                     if (src.Virtual.GetForceID() == target.Virtual.GetForceID())
                     {
                         return false;
@@ -414,7 +414,7 @@ namespace XmdsCommonServer.Plugin.Scene
                         return !src.Virtual.IsAllies(target.Virtual, true, true);
                     }
 
-                case PKMode.PKMode_Guild:
+                case PKMode.Guild:
                     if (src.Virtual.IsGuildMember(target.Virtual.GetGuildID()))
                     {
                         return false;
@@ -424,15 +424,15 @@ namespace XmdsCommonServer.Plugin.Scene
                         return !src.Virtual.IsAllies(target.Virtual, true, true);
                     }
 
-                case PKMode.PKMode_All:
+                case PKMode.All:
                     return !(src.Virtual.IsAllies(target.Virtual, true, true));
 
                 case PKMode.PKMode_Self:
                     return src != target;
 
-                case PKMode.PKMode_Good:
+                case PKMode.Debuff:
                     // Good mode never counts targets whose PK level is white.
-                    if ( target.Virtual.GetCurPKLevel() == PKLevel.PKLevel_White)
+                    if ( target.Virtual.GetCurPKLevel() == PKLevel.NONE)
                     {
                         return false;
                     }
@@ -441,7 +441,7 @@ namespace XmdsCommonServer.Plugin.Scene
                         return !src.Virtual.IsAllies(target.Virtual, true, true);
                     }
 
-                case PKMode.PKMode_Group:
+                case PKMode.Server:
                     if (src.Virtual.IsServerMember(target.Virtual.GetServerID()))
                     {
                         return false;

@@ -206,7 +206,7 @@ namespace XmdsCommonServer.Plugin.Units
             // Wanders only when standing normally, able to move, out of combat and with a wander
             // timer set; the timer advances by one update interval per frame.
             if (this.CurrentActionStatus == UnitActionStatus.Normal && Moveable &&
-                (Virtual as XmdsVirtual).CombatState == BattleStatus.BattleNone &&
+                (Virtual as XmdsVirtual).CombatState == BattleStatus.None &&
                     mIdleMoveHoldTime != null && mIdleMoveHoldTime.Update(Parent.UpdateIntervalMS))
             {
                 // Each time the timer fires, it is rearmed with a new random wait and a random

@@ -116,7 +116,7 @@ namespace XmdsCommonServer.Plugin.Units
                 if (checkOutOffBattle())
                 {
                     mCurAtkUnit = null;
-                    if (CheckFollowMaster() && Virtual.GetBattleStatus() <= BattleStatus.War)//out of battle
+                    if (CheckFollowMaster() && Virtual.GetBattleStatus() <= BattleStatus.COMBAT)//out of battle
                     {
                         float idleFollowMaxDistance = 0f;
                         // The follow radius is never smaller than the two bodies together, so the
@@ -196,7 +196,7 @@ namespace XmdsCommonServer.Plugin.Units
                         && Master?.CurrentActionStatus == UnitActionStatus.Move
                         && !(CurrentState is StateFollowMaster))
                     {
-                        Virtual.SetCombatState(BattleStatus.Idle, 0, "");
+                        Virtual.SetCombatState(BattleStatus.None, 0, "");
                         followMaster();
                         break;
                     }
@@ -225,7 +225,7 @@ namespace XmdsCommonServer.Plugin.Units
                     && Master?.CurrentActionStatus == UnitActionStatus.Move
                     && !(CurrentState is StateFollowMaster))
                     {
-                        Virtual.SetCombatState(BattleStatus.Idle, 0, "");
+                        Virtual.SetCombatState(BattleStatus.None, 0, "");
                         followMaster();
                         break;
                     }
@@ -247,7 +247,7 @@ namespace XmdsCommonServer.Plugin.Units
                     }
                     // In DefendEnemy mode the pet's own enemies are only considered when its own
                     // battle status is above War.
-                    if (Virtual.GetBattleStatus() > BattleStatus.War)
+                    if (Virtual.GetBattleStatus() > BattleStatus.COMBAT)
                     {
                         if (TryAtkSelfEnemy())
                         {
@@ -363,7 +363,7 @@ namespace XmdsCommonServer.Plugin.Units
 
                     // Skills that target Self are aimed at the master. They are launched only if
                     // the master is within the skill's range.
-                    if (st.Data.ExpectTarget == SkillTemplate.CastTarget.Self)
+                    if (st.Data.ExpectTarget == SkillTemplate.CastTarget.SELF)
                     {
                         if (CheckInAtkRange(Master, st.Data.AttackRange))
                         {

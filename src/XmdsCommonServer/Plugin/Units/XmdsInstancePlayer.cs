@@ -383,7 +383,7 @@ namespace XmdsCommonServer.Plugin.Units
                 {
                     // The cross-server request is only sent outside battle. The reserved scene id
                     // -999 with target position 0,0 asks the relay to pick the destination.
-                    if ((Virtual as XmdsVirtual).CombatState != BattleStatus.BS_in_battle)
+                    if ((Virtual as XmdsVirtual).CombatState != BattleStatus.PVE)
                     {
                         TransUnitEventB2R req1 = new TransUnitEventB2R();
                         req1.SceneID = DEFAULT_CROSS_SERVER_ID;
@@ -729,7 +729,7 @@ namespace XmdsCommonServer.Plugin.Units
                     if (CurrentState is StateFollowLeader)
                     {
                         StateFollowLeader stateFollowLeader = CurrentState as StateFollowLeader;
-                        if (stateFollowLeader != null && stateFollowLeader.FollowState == StateFollow.MoveState.MTS_WALK) //正在走的话，跳过本次
+                        if (stateFollowLeader != null && stateFollowLeader.FollowState == StateFollow.MoveState.Move) //正在走的话，跳过本次
                         {
                             return false;
                         }
@@ -777,7 +777,7 @@ namespace XmdsCommonServer.Plugin.Units
         /// </summary>
         private bool IsBattleCanPick()
         {
-            if (this.Virtual.GetBattleStatus() != BattleStatus.BS_free_fight)
+            if (this.Virtual.GetBattleStatus() != BattleStatus.None)
             {
                 if (mXmdsFocusTarget != null && mXmdsFocusTarget.TargetUnit.IsActive && !mXmdsFocusTarget.TargetUnit.IsFullHP())//攻击的目标是活动状态
                 {
@@ -1124,7 +1124,7 @@ namespace XmdsCommonServer.Plugin.Units
                             // in stealth.
                             switch (u.Virtual.GetBattleStatus())
                             {
-                                case BattleStatus.BS_free_fight:
+                                case BattleStatus.None:
                                     if (u.IsHasSubState(UnitActionSubStatus.ASS_STEAL) && !isMeSteah)
                                         return;
                                     break;
@@ -1590,7 +1590,7 @@ namespace XmdsCommonServer.Plugin.Units
                             return;
                         }
 
-                        if (leadingMan.Virtual.GetBattleStatus() == BattleStatus.BS_free_fight)
+                        if (leadingMan.Virtual.GetBattleStatus() == BattleStatus.None)
                         {//队长非战斗, 切换成非战斗模式
                             UnitGuardAction guard = new UnitGuardAction();
                             guard.guard = false;
@@ -1865,7 +1865,7 @@ namespace XmdsCommonServer.Plugin.Units
                                     doGuard(action);
                                 }
                             }
-                            else if (lmVirtual.CombatState == BattleStatus.BS_in_battle)
+                            else if (lmVirtual.CombatState == BattleStatus.PVE)
                             {
                                 //战斗中
                                 if (!IsGuard)
@@ -1897,7 +1897,7 @@ namespace XmdsCommonServer.Plugin.Units
         private void UpdateAndModifyErrorData()
         {
             //队员定位不一致修正
-            if (CurrentActionStatus == UnitActionStatus.US_MOVE)
+            if (CurrentActionStatus == UnitActionStatus.Move)
             {
                 if (mNotMoveTimes == 0)
                 {

@@ -68,7 +68,7 @@ namespace XmdsCommonSkill.Plugin.CardSkill
                 log.Error("CYVATROMonsterCardModule找不到怪物卡牌技能数据：" + this.mOwner.mUnit.Info.ID.ToString());
                 return false;
             }
-            mTriggerSkill = new CardSkillData(XmdsComSrvData.BOSS_CARD_SKILLID, CardType.Null);
+            mTriggerSkill = new CardSkillData(XmdsComSrvData.BOSS_CARD_SKILLID, CardType.NONE);
             // Skill type is filled in per trigger from the drawn card's result.
             mTriggerSkill.skilLv = 0;
             mTriggerSkill.skill = cardSkill;
@@ -129,7 +129,7 @@ namespace XmdsCommonSkill.Plugin.CardSkill
                 }
                 else
                 {
-                    msg.cardData[i] = (byte)CardType.Null;
+                    msg.cardData[i] = (byte)CardType.NONE;
                 }
             }
             unit.mUnit.queueEvent(msg);
@@ -171,7 +171,7 @@ namespace XmdsCommonSkill.Plugin.CardSkill
 
         public void ReSet()
         {
-            cardType = CardType.Null;
+            cardType = CardType.NONE;
             time = 0;
         }
     }
@@ -221,7 +221,7 @@ namespace XmdsCommonSkill.Plugin.CardSkill
     {
         public CommonAI.Data.CardType pointCard;
         public byte needSames;
-        public DamageType needDmgType = DamageType.Magic;
+        public DamageType needDmgType = DamageType.MAGIC;
         public CardStrengthenType type;
         public int value1;
         public int value2;

@@ -255,7 +255,6 @@ namespace CommonAI.Zone.Instance
             {
                 Hold,
                 Move,
-                MTS_WALK = Move,
             }
 
             protected InstanceZoneObject target;

@@ -67,7 +67,7 @@ namespace XmdsCommonServer.Plugin.CardSkill.PlayerCardSkill
         }
 
         public NextCardStrengthenInfo AddStrength(CardType type, CardStrengthenType strenghType,
-            int value1, int value2, int validTime, int validTimes = -1, byte needSames = 0, DamageType dmgType = DamageType.NONE,
+            int value1, int value2, int validTime, int validTimes = -1, byte needSames = 0, DamageType dmgType = DamageType.None,
             CardLayerRule layerRules = null)
         {
             // validTime is relative to the local clock: 5000 at clock 100000 expires at 105000.
@@ -174,7 +174,7 @@ namespace XmdsCommonServer.Plugin.CardSkill.PlayerCardSkill
                 {
                     continue;
                 }
-                if (info.needDmgType != DamageType.NONE && info.needDmgType != dmgType)
+                if (info.needDmgType != DamageType.None && info.needDmgType != dmgType)
                 {
                     continue;
                 }

@@ -290,9 +290,9 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.DamageCalculator
                 {
                     unitDamageAdd += attacker.MirrorProp.monsterDamageAdd;
                     UnitFateType Fate = hitter.GetUnitFateType();
-                    if (Fate != UnitFateType.XMDS_FATE_TYPE_GLOBAL)
+                    if (Fate != UnitFateType.Null)
                     {
-                        if ((int)Fate > (int)UnitFateType.XMDS_FATE_TYPE_MAX - 1  || (int)Fate < (int) UnitFateType.XMDS_FATE_TYPE_GLOBAL)
+                        if ((int)Fate > (int)UnitFateType.MAX - 1  || (int)Fate < (int) UnitFateType.Null)
                         {
                             XmdsVirtual.FormatLog(CHANNEL_EX.LOG_ERROR, "单位天赋错误：" + hitter.mInfo.ID + ", 天命值：" + Fate);
                             return 0;
@@ -301,12 +301,12 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.DamageCalculator
                         // Maps each fate to the one before it in the cycle; the first non-global
                         // fate wraps to the last one. MonsterRestraint is indexed from fate 1,
                         // hence the -1.
-                        UnitFateType TeamFateType = (UnitFateType)(Fate == UnitFateType.XMDS_FATE_TYPE_GLOBAL + 1 ? ((int)UnitFateType.XMDS_FATE_TYPE_MAX - 1) : (int)(Fate - 1));
+                        UnitFateType TeamFateType = (UnitFateType)(Fate == UnitFateType.Null + 1 ? ((int)UnitFateType.MAX - 1) : (int)(Fate - 1));
 
                         unitDamageAdd += attacker.mUnit.GetTeamFateValue(TeamFateType);
                         unitDamageAdd += attacker.MirrorProp.MonsterRestraint[(int)TeamFateType - 1];
                     }
-                    if (attacker.IsHasArtifact() && (Fate == UnitFateType.XMDS_FATE_TYPE_GLOBAL || attacker.IsArtifactRestrain(Fate)))
+                    if (attacker.IsHasArtifact() && (Fate == UnitFateType.Null || attacker.IsArtifactRestrain(Fate)))
                     {
                         unitDamageAdd += attacker.MirrorProp.ArtifactRestraint[attacker.GetArtifactIndex()];
                     }
