@@ -347,9 +347,9 @@ namespace XmdsCommonServer.Plugin.Units
                             Info.GuardRange,
                             delegate (InstanceUnit u, ref bool cancel)
                             {
-                                var len = CommonLang.Vector.MathVector.getDistanceSquare(u.X, u.Y, X, Y);
+                                var len = MathVector.getDistanceSquare(u.X, u.Y, X, Y);
                                 if (len > guardRangSqua) return;
-                                if (!Parent.IsAttackable(this, u, CommonAI.Zone.SkillTemplate.CastTarget.ENEMY, AttackReason.Normal, Info))
+                                if (!Parent.IsAttackable(this, u, SkillTemplate.CastTarget.ENEMY, AttackReason.Normal, Info))
                                 {
                                     return;
                                 }
@@ -383,7 +383,7 @@ namespace XmdsCommonServer.Plugin.Units
                             });
                         if (min != null)
                         {
-                            changeState(new StateFollowAndAttack(this, min, CommonAI.Zone.SkillTemplate.CastTarget.ENEMY), false);
+                            changeState(new StateFollowAndAttack(this, min, SkillTemplate.CastTarget.ENEMY), false);
                             return;
                         }
                     }
@@ -418,8 +418,8 @@ namespace XmdsCommonServer.Plugin.Units
             // lighter than the default weight and only when the source's OutClientState is 1.
             if (IsDead() && source.OutClientState == 1 && Weight < XmdsConstConfig.DEFAULT_WEIGHT && source.Attack.killHitMove != null  && source.Attack.killHitMove.enable)
             {
-                CommonAI.Zone.AttackProp.HitMoveType mtype = source.Attack.killHitMove.moveType;
-                changeState(new StateDeadFuckFuck(this, source, attacker, mtype), true);
+                AttackProp.HitMoveType moveType = source.Attack.killHitMove.moveType;
+                changeState(new StateDeadFuckFuck(this, source, attacker, moveType), true);
             }
         }
         protected override void onBack2PositionStart()

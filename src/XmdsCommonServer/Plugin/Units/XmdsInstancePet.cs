@@ -118,10 +118,9 @@ namespace XmdsCommonServer.Plugin.Units
                     mCurAtkUnit = null;
                     if (CheckFollowMaster() && Virtual.GetBattleStatus() <= BattleStatus.COMBAT)//out of battle
                     {
-                        float idleFollowMaxDistance = 0f;
                         // The follow radius is never smaller than the two bodies together, so the
                         // pet does not keep trying to walk into its master.
-                        idleFollowMaxDistance = Math.Max(XmdsConfig.Instance.PET_IDLE_FOLLOW_MAX_DISTANCE, Master.BodyBlockSize + this.BodyBlockSize);
+                        float idleFollowMaxDistance = Math.Max(XmdsConfig.Instance.PET_IDLE_FOLLOW_MAX_DISTANCE, Master.BodyBlockSize + this.BodyBlockSize);
                         if (!CMath.includeRoundPoint(X, Y,
                             idleFollowMaxDistance, mMaster.X, mMaster.Y))
                         {
@@ -270,8 +269,8 @@ namespace XmdsCommonServer.Plugin.Units
             {
                 if (CurrentState is InstanceUnit.StateSkill)
                 {
-                    var st = CurrentState as InstanceUnit.StateSkill;
-                    st.block();
+                    var skillState = CurrentState as InstanceUnit.StateSkill;
+                    skillState.block();
                 }
                 DoSomethingByMode();
             }   
@@ -307,11 +306,11 @@ namespace XmdsCommonServer.Plugin.Units
             }
             HateSystem hateSystem = virt.GetHateSystem();
 
-            List<HateSystem.HateInfo> list = new List<HateSystem.HateInfo>();
-            hateSystem.GetHateList(list);
-            if (list != null && list.Count > 0)
+            List<HateSystem.HateInfo> hateList = new List<HateSystem.HateInfo>();
+            hateSystem.GetHateList(hateList);
+            if (hateList != null && hateList.Count > 0)
             {
-                list.Sort((a, b) =>
+                hateList.Sort((a, b) =>
                 {
                     // Both distances are squared, so the sort needs no square root. The comparer
                     // truncates the difference to int, so two targets whose squared distances
@@ -323,7 +322,7 @@ namespace XmdsCommonServer.Plugin.Units
                 // The list comes back nearest first, so TryAtkMasterEnemy picks the closest target
                 // that passes its checks. Null means there is no master, no XmdsVirtual, or an
                 // empty hate list.
-                return list;
+                return hateList;
             }
             return null;
         }
@@ -347,10 +346,9 @@ namespace XmdsCommonServer.Plugin.Units
 
         bool TryAtkMasterEnemy(List<HateSystem.HateInfo> list)
         {
-            bool flag = false;
             if(list == null || list.Count == 0)
             {
-                return flag;
+                return false;
             }
 
             // Only auto-launch skills that can launch now are tried, in the order of SkillStatus.
@@ -397,7 +395,7 @@ namespace XmdsCommonServer.Plugin.Units
 
                 }
             }
-            return flag;
+            return false;
         }
 
         protected virtual bool IsCanAttack(InstanceUnit unit)
@@ -424,8 +422,7 @@ namespace XmdsCommonServer.Plugin.Units
 
         protected virtual bool TryAtkSelfEnemy()
         {
-            bool flag = false;
-            return flag;
+            return false;
         }
 
         public override void InitSkills(LaunchSkill baseSkill, LaunchSkill[] skills)
@@ -446,7 +443,7 @@ namespace XmdsCommonServer.Plugin.Units
          */ 
         protected bool CheckInAtkRange(InstanceUnit target, float skillrange)
         {
-            bool flag = false;
+            bool inRange = false;
             float range = GetSkillAttackRange(skillrange);
             // Hitting the body of the target within the range wins at once, before the summoner
             // test.
@@ -459,11 +456,11 @@ namespace XmdsCommonServer.Plugin.Units
                 // A target counts as in range either when it touches the pet's skill circle or
                 // when it lies within the squared follow distance of the summoner. So the pet may
                 // take on targets it cannot yet reach.
-                flag = CMath.getDistanceSquare(target.X, target.Y
+                inRange = CMath.getDistanceSquare(target.X, target.Y
                    , SummonerUnit.X, SummonerUnit.Y)
                    < mMaxFollowDistance;
             }
-            return flag;
+            return inRange;
         }
 
         public override bool tryLaunchRandomSkillAndCancelCurrentSkill(InstanceUnit target, bool autoFocusNearTarget = false)

@@ -31,7 +31,7 @@ namespace XmdsCommonServer.Plugin.Units
         private XmdsInstanceUnitStateMachine.XmdsStateFollowAndAttack mXmdsFocusTarget;
         private int zoneID;
         private int mNotMoveTimes;
-        private System.Action readyAction;
+        private Action readyAction;
 
         public enum GuardMode
         {
@@ -385,12 +385,12 @@ namespace XmdsCommonServer.Plugin.Units
                     // -999 with target position 0,0 asks the relay to pick the destination.
                     if ((Virtual as XmdsVirtual).CombatState != BattleStatus.PVE)
                     {
-                        TransUnitEventB2R req1 = new TransUnitEventB2R();
-                        req1.SceneID = DEFAULT_CROSS_SERVER_ID;
-                        req1.playerId = PlayerUUID;
-                        req1.TargetX = 0;
-                        req1.TargetY = 0;
-                        queueEvent(req1, false);
+                        TransUnitEventB2R transRequest = new TransUnitEventB2R();
+                        transRequest.SceneID = DEFAULT_CROSS_SERVER_ID;
+                        transRequest.playerId = PlayerUUID;
+                        transRequest.TargetX = 0;
+                        transRequest.TargetY = 0;
+                        queueEvent(transRequest, false);
                     }
                     else
                     {
@@ -424,8 +424,8 @@ namespace XmdsCommonServer.Plugin.Units
             }
 
             // 不允许释放已经删除的技能
-            InstanceUnit.SkillState sState = getSkillState(sk.SkillID);
-            if (sState == null)
+            InstanceUnit.SkillState skillState = getSkillState(sk.SkillID);
+            if (skillState == null)
             {
                 return false;
             }
@@ -468,28 +468,28 @@ namespace XmdsCommonServer.Plugin.Units
         {
             if (CanPickDropableItem)
             {
-                InstanceItem min = null;
+                InstanceItem found = null;
                 Parent.ForEachNearObjects<InstanceItem>(X, Y, mAutoPickRange, delegate (InstanceItem u, ref bool cancel)
                 {
                     if (!u.Info.Pickable && u.IsPickable(this)) //符合条件的非掉落物
                     {
-                        min = u;
+                        found = u;
                         cancel = true;
                     }
                 });
 
-                return min;
+                return found;
             }
 
             return null;
         }
         protected override void doPickObject(UnitPickObjectAction pick)
         {
-            InstanceZoneObject obj = Parent.getObject<InstanceZoneObject>(pick.PickableObjectID);
+            InstanceZoneObject pickTarget = Parent.getObject<InstanceZoneObject>(pick.PickableObjectID);
 
-            if (obj is InstanceItem)
+            if (pickTarget is InstanceItem)
             {
-                InstanceItem item = obj as InstanceItem;
+                InstanceItem item = pickTarget as InstanceItem;
 
                 XmdsItemProperties prop = item.Info.Properties as XmdsItemProperties;
                 // Pet items are picked directly, and the client is told to remove the drop from
@@ -516,9 +516,9 @@ namespace XmdsCommonServer.Plugin.Units
                 }
 
             }
-            if (obj is InstanceUnit)
+            if (pickTarget is InstanceUnit)
             {
-                InstanceUnit unit = obj as InstanceUnit;
+                InstanceUnit unit = pickTarget as InstanceUnit;
                 PickUnit(unit);
             }
         }
@@ -531,13 +531,13 @@ namespace XmdsCommonServer.Plugin.Units
         protected void TryDirectPickNearItems()
         {
             // 检查包裹是否已满
-            int size = VirtualPlayer.VirtualInventorySize;
-            if (size == 0)
+            int freeSlots = VirtualPlayer.VirtualInventorySize;
+            if (freeSlots == 0)
                 return;
 
             Parent.ForEachNearObjects<InstanceItem>(X, Y, mAutoPickRange, delegate (InstanceItem u, ref bool cancel)
             {
-                if (size > 0)
+                if (freeSlots > 0)
                 {
                     XmdsItemProperties prop = u.Info.Properties as XmdsItemProperties;
 
@@ -549,7 +549,7 @@ namespace XmdsCommonServer.Plugin.Units
                             queueEvent(reply);
                         }))
                         {
-                            --size;
+                            --freeSlots;
                         }
                     }
                 }
@@ -679,16 +679,16 @@ namespace XmdsCommonServer.Plugin.Units
                     // FirstTimeEnable, so the very first update searches at once.
                     if (mCheckGuard.Update(Parent.UpdateIntervalMS))
                     {
-                        InstanceUnit ret = findGuardTarget();
-                        if (ret != null)
+                        InstanceUnit guardTarget = findGuardTarget();
+                        if (guardTarget != null)
                         {
-                            doXmdsFocusAttack(ret);
+                            doXmdsFocusAttack(guardTarget);
                             return;
                         }
-                        ret = findGuardTarget(SkillTemplate.CastTarget.SELF);
-                        if (ret != null)
+                        guardTarget = findGuardTarget(SkillTemplate.CastTarget.SELF);
+                        if (guardTarget != null)
                         {
-                            doXmdsFocusAttack(ret, SkillTemplate.CastTarget.SELF, true, null);
+                            doXmdsFocusAttack(guardTarget, SkillTemplate.CastTarget.SELF, true, null);
                         }
                     }
                 }
@@ -813,8 +813,8 @@ namespace XmdsCommonServer.Plugin.Units
             XmdsBuffProperties prop = buff.Properties as XmdsBuffProperties;
             if (prop.BuffAbilityList != null)
             {
-                int i = 0, c = prop.BuffAbilityList.Count;
-                while (i < c)
+                int i = 0, count = prop.BuffAbilityList.Count;
+                while (i < count)
                 {
                     if (XmdsInstanceUtils.IsDebuff(prop.BuffAbilityList[i].ability))
                     {
@@ -918,7 +918,7 @@ namespace XmdsCommonServer.Plugin.Units
                 try
                 {
                     ParseGuardActionReason(act.reason);
-                } catch(System.Exception e)
+                } catch(Exception e)
                 {
                     XmdsVirtual.FormatLog(LogLevel.ERROR, "ParseGuardActionReason Error : " + act.reason + " error : " + e.ToString());
                 }
@@ -960,14 +960,14 @@ namespace XmdsCommonServer.Plugin.Units
 
             //point:1234:11:12:13:14:15:16
 
-            string[] vs = reason.Split(SPLIT);
+            string[] fields = reason.Split(SPLIT);
 
-            if (vs == null || vs.Length == 0)
+            if (fields == null || fields.Length == 0)
             {
                 return;
             }
 
-            string strMode = vs[0];
+            string strMode = fields[0];
             if (strMode == "map")
             {
                 mCurGuardMode = GuardMode.Mode_Map;
@@ -979,7 +979,7 @@ namespace XmdsCommonServer.Plugin.Units
                 mGuardPos.SetY(Y);
             }
 
-            if (vs.Length < 3)
+            if (fields.Length < 3)
             {
                 return;
             }
@@ -988,18 +988,18 @@ namespace XmdsCommonServer.Plugin.Units
             // so a bare "map" or "point" keeps any targets set earlier.
             clearAutoGuardTargetList();
 
-            if (string.IsNullOrEmpty(vs[1]))
+            if (string.IsNullOrEmpty(fields[1]))
             {
                 return;
             }
-            int guardId = int.Parse(vs[1]);
-            for (int i = 2; i < vs.Length; i++)
+            int guardId = int.Parse(fields[1]);
+            for (int i = 2; i < fields.Length; i++)
             {
-                if (string.IsNullOrEmpty(vs[i]))
+                if (string.IsNullOrEmpty(fields[i]))
                 {
                     continue;
                 }
-                int targetTempId = int.Parse(vs[i]);
+                int targetTempId = int.Parse(fields[i]);
                 if (targetTempId > 0)
                 {
                     mAutoGuardTargetList.Add(targetTempId);
@@ -1033,10 +1033,8 @@ namespace XmdsCommonServer.Plugin.Units
 
         public override InstanceUnit findGuardTarget(SkillTemplate.CastTarget expect = SkillTemplate.CastTarget.ENEMY, AttackReason reason = AttackReason.UAR_AUTOATTACK)
         {
-            SkillTemplate.CastTarget expect_target = expect;
-            AttackReason reason_ = reason;
             InstanceUnit min = null;
-            if (getAvailableAutoLaunchSkill(expect_target) != null)
+            if (getAvailableAutoLaunchSkill(expect) != null)
             {
                 // The target list comes from the guard reason string and is worked through in
                 // order. While it is non-empty, only units whose template ID is in it may be
@@ -1058,7 +1056,7 @@ namespace XmdsCommonServer.Plugin.Units
                                 return;
                             }
                         }
-                        if (Parent.IsAttackable(this, u, expect_target, reason_, Info))
+                        if (Parent.IsAttackable(this, u, expect, reason, Info))
                         {
                             XmdsVirtual v = u.Virtual as XmdsVirtual;
                             if (v != null) //防止挖的坑-会提示的代码
@@ -1113,7 +1111,7 @@ namespace XmdsCommonServer.Plugin.Units
 
                 if (min == null)
                 {
-                    if (this.getAvailableSkill(expect_target) != null)
+                    if (this.getAvailableSkill(expect) != null)
                     {
                         bool isMeSteah = IsHasSubState(UnitActionSubStatus.ASS_STEAL);
                         float min_len = float.MaxValue;
@@ -1143,7 +1141,7 @@ namespace XmdsCommonServer.Plugin.Units
                                 }
                             }
 
-                            if (Parent.IsAttackable(this, u, expect_target, reason_, Info) && isTargetAttackable2(this, u,
+                            if (Parent.IsAttackable(this, u, expect, reason, Info) && isTargetAttackable2(this, u,
                                 u.Info.UnitPos, lastAttackUnit,mCurGuardMode == GuardMode.Mode_Map))
                             {
                                 // Robots take any valid target 15% of the time instead of the
@@ -1328,13 +1326,13 @@ namespace XmdsCommonServer.Plugin.Units
 
         public override InstanceUnit.SkillState getRandomLaunchableExpectSkill(InstanceUnit target, SkillTemplate.CastTarget expectTarget, AttackReason reason = AttackReason.UAR_QUEST, bool checkRange = false)
         {
-            InstanceUnit t = target;
-            InstanceUnit.SkillState s = GetAvailableAutoLaunchSkill(ref t);
-            if(mXmdsFocusTarget != null && t != null && s != null)
+            InstanceUnit enemy = target;
+            InstanceUnit.SkillState skill = GetAvailableAutoLaunchSkill(ref enemy);
+            if(mXmdsFocusTarget != null && enemy != null && skill != null)
             {
-                mXmdsFocusTarget.ChangeAttackTarget(s, t);
+                mXmdsFocusTarget.ChangeAttackTarget(skill, enemy);
             }
-            return s;
+            return skill;
         }
 
         /// <summary>
@@ -1344,17 +1342,17 @@ namespace XmdsCommonServer.Plugin.Units
         /// </summary>
         public override InstanceUnit.SkillState getRandomLaunchableExpectSkill(SkillTemplate.CastTarget expectTarget)
         {
-            InstanceUnit t = null;
+            InstanceUnit enemy = null;
             if (mXmdsFocusTarget != null)
             {
-                t = mXmdsFocusTarget.TargetUnit;
+                enemy = mXmdsFocusTarget.TargetUnit;
             }
 
-            InstanceUnit.SkillState s = GetAvailableAutoLaunchSkill(ref t);
+            InstanceUnit.SkillState skill = GetAvailableAutoLaunchSkill(ref enemy);
 
-            if (mXmdsFocusTarget != null && t != null && s != null)
+            if (mXmdsFocusTarget != null && enemy != null && skill != null)
             {
-                if (s.Data.ExpectTarget != mXmdsFocusTarget.ExpectTarget)
+                if (skill.Data.ExpectTarget != mXmdsFocusTarget.ExpectTarget)
                 {
                     if (mXmdsFocusTarget.ExpectTarget == SkillTemplate.CastTarget.ENEMY)
                     {
@@ -1362,10 +1360,10 @@ namespace XmdsCommonServer.Plugin.Units
                     }
                 }
                 
-                mXmdsFocusTarget.ChangeAttackTarget(s, t);
+                mXmdsFocusTarget.ChangeAttackTarget(skill, enemy);
             }
 
-            return s;
+            return skill;
         }
 
         /// <summary>
@@ -1375,18 +1373,17 @@ namespace XmdsCommonServer.Plugin.Units
         /// </summary>
         public void OnReceiveGetMonsterSufferDamageInfoC2B(GetMonsterSufferDamageInfoC2B evt)
         {
-            GetMonsterSufferDamageInfoC2B req = evt as GetMonsterSufferDamageInfoC2B;
-            InstanceUnit mst = Parent.getUnit(req.MonsterID);
+            InstanceUnit monster = Parent.getUnit(evt.MonsterID);
             {
-                if (mst != null && mst is XmdsInstanceMonster)
+                if (monster != null && monster is XmdsInstanceMonster)
                 {
-                    XmdsVirtual_Monster vm = (mst as XmdsInstanceMonster).Virtual as XmdsVirtual_Monster;
+                    XmdsVirtual_Monster vm = (monster as XmdsInstanceMonster).Virtual as XmdsVirtual_Monster;
                     if (vm != null)
                     {
                         HashMap<string, PlayerDamageInfo> map = vm.GetSufferDamage();
                         if (map != null)
                         {
-                            MonsterSufferDamageInfoB2C ret = new MonsterSufferDamageInfoB2C();
+                            MonsterSufferDamageInfoB2C reply = new MonsterSufferDamageInfoB2C();
                             List<PlayerDamageInfo> list = new List<PlayerDamageInfo>();
                             int playerRank = 0;
                             int playerDamage = 0;
@@ -1403,11 +1400,11 @@ namespace XmdsCommonServer.Plugin.Units
                             );
                             for (int i = 0; i < list.Count; ++i)
                             {
-                                PlayerDamageInfo x = list[i];
-                                if (PlayerUUID == x.PlayerUUID)
+                                PlayerDamageInfo damageInfo = list[i];
+                                if (PlayerUUID == damageInfo.PlayerUUID)
                                 {
                                     playerRank = i + 1;
-                                    playerDamage = x.Damage;
+                                    playerDamage = damageInfo.Damage;
                                     break;
                                 }
                             }
@@ -1415,10 +1412,10 @@ namespace XmdsCommonServer.Plugin.Units
                             {
                                 list.RemoveRange(10, list.Count - 10);
                             }
-                            ret.PlayerDamage = playerDamage;
-                            ret.PlayerRank = playerRank;
-                            ret.InfoList = list;
-                            queueEvent(ret);
+                            reply.PlayerDamage = playerDamage;
+                            reply.PlayerRank = playerRank;
+                            reply.InfoList = list;
+                            queueEvent(reply);
                         }
                     }
                 }
@@ -1839,10 +1836,10 @@ namespace XmdsCommonServer.Plugin.Units
                         }
                         if (CMath.includeRoundPoint(X, Y, GetFollowDistance(true), leadingMan.X, leadingMan.Y))
                         {
-                            XmdsInstancePlayer lm = leadingMan;
+                            XmdsInstancePlayer leader = leadingMan;
                             //跟着领队走的时候,看到领队进入剧情
                             //战斗中的另外处理  此处也处理 不在距离之内
-                            if (lm.AoiStatus != null)
+                            if (leader.AoiStatus != null)
                             {
                                 UnitGuardAction action = new UnitGuardAction();
                                 action.guard = false;
@@ -1853,8 +1850,8 @@ namespace XmdsCommonServer.Plugin.Units
                                 return;
                             }
 
-                            XmdsVirtual lmVirtual = lm.Virtual as XmdsVirtual;
-                            if (lmVirtual.CombatState == BattleStatus.BS_enter_battle)
+                            XmdsVirtual leaderVirtual = leader.Virtual as XmdsVirtual;
+                            if (leaderVirtual.CombatState == BattleStatus.BS_enter_battle)
                             {
                                 //进入战斗
                                 if (!IsGuard)
@@ -1865,7 +1862,7 @@ namespace XmdsCommonServer.Plugin.Units
                                     doGuard(action);
                                 }
                             }
-                            else if (lmVirtual.CombatState == BattleStatus.PVE)
+                            else if (leaderVirtual.CombatState == BattleStatus.PVE)
                             {
                                 //战斗中
                                 if (!IsGuard)

@@ -8,7 +8,7 @@ using CommonLang.Vector;
 using XmdsCommon.Plugin;
 
 namespace XmdsCommonServer.Plugin.Units {
-	public class StateFollowLeader : CommonAI.Zone.Instance.InstanceUnit.VStateFollowLeader
+	public class StateFollowLeader : InstanceUnit.VStateFollowLeader
     {
 		private InstanceZoneObject follower;
 		public InstanceZoneObject Follower {
@@ -179,13 +179,13 @@ namespace XmdsCommonServer.Plugin.Units {
 		}
 		
 		protected override bool TryAtkSelfEnemy() {
-			using (var l = ListObjectPool<InstanceUnit>.AllocAutoRelease()) {
-				Parent.getObjectsRoundRange<InstanceUnit>(Collider.Object_BlockBody_TouchRound, X, Y, Info.GuardRange, l, AoiStatus);
+			using (var nearUnits = ListObjectPool<InstanceUnit>.AllocAutoRelease()) {
+				Parent.getObjectsRoundRange<InstanceUnit>(Collider.Object_BlockBody_TouchRound, X, Y, Info.GuardRange, nearUnits, AoiStatus);
 				// Inactive units are dropped before sorting so dead or removed units never become
 				// candidates.
-				DoAndRemoveCollection.UpdateAndRemove(l, u => !u.IsActive);
-				if(l != null && l.Count > 0) {
-					l.Sort((a, b) => {
+				DoAndRemoveCollection.UpdateAndRemove(nearUnits, u => !u.IsActive);
+				if(nearUnits != null && nearUnits.Count > 0) {
+					nearUnits.Sort((a, b) => {
 								var da = CMath.getDistanceSquare(a.X, a.Y, X, Y);
 								var db = CMath.getDistanceSquare(b.X, b.Y, X, Y);
 								// The comparer truncates the squared-distance difference to int,
@@ -200,7 +200,7 @@ namespace XmdsCommonServer.Plugin.Units {
 						if(!skill.LaunchSkill.AutoLaunch || !skill.TryLaunch())
 							continue ;
 						
-						foreach(var u in l) {
+						foreach(var u in nearUnits) {
 							if(!IsCanAttack(u))
 								continue ;
 							
@@ -525,7 +525,7 @@ namespace XmdsCommonServer.Plugin.Units {
 			                   checkAdjustLaunchSkillTime.Update(zone.UpdateIntervalMS)) {
 			                	// 尝试进入躲避状态
 				                if(CUtils.RandomPercent(zone.RandomN, zone.Templates.CFG.AI_FOLLOW_AND_ATTACK_ADJUST_ESCAPE_PCT)) {
-				                	((InstanceUnit)unit).startAdjustLaunchSkill(skill, targetUnit, OnEndAdjustKeepRange);
+				                	unit.startAdjustLaunchSkill(skill, targetUnit, OnEndAdjustKeepRange);
 				                }
 			                }
 		                }
@@ -554,11 +554,11 @@ namespace XmdsCommonServer.Plugin.Units {
 	            max_distance = min_distance;
 	            bool check = true;
 	            if(skill == null) {
-	                var s = ((InstanceUnit)unit).getRandomLaunchableExpectSkill(targetUnit, expectTarget, AttackReason.Pursuit, true);
-	                if(s != null)
+	                var pickedSkill = unit.getRandomLaunchableExpectSkill(targetUnit, expectTarget, AttackReason.Pursuit, true);
+	                if(pickedSkill != null)
 	                {
-	                	ExpectSkillState = s;
-	                	skill = s;
+	                	ExpectSkillState = pickedSkill;
+	                	skill = pickedSkill;
 	                	// A freshly chosen skill was already picked with range in mind, so the
 	                	// range recheck is skipped.
 	                	check = false;
@@ -571,16 +571,16 @@ namespace XmdsCommonServer.Plugin.Units {
 					{
 						// 检查距离是否ok，如果不ok再次随机技能
 						if(check && !skill.checkTargetRange(targetUnit)) {
-		                    var s = ((InstanceUnit)unit).getRandomLaunchableExpectSkill(targetUnit, expectTarget, AttackReason.Pursuit, true);
-		                    if(s != null) {
-		                    	ExpectSkillState = s;
-		                    	skill = s;
+		                    var pickedSkill = unit.getRandomLaunchableExpectSkill(targetUnit, expectTarget, AttackReason.Pursuit, true);
+		                    if(pickedSkill != null) {
+		                    	ExpectSkillState = pickedSkill;
+		                    	skill = pickedSkill;
 		                    }
 		                }
 					}
 					
   	                // 限制单位尽量贴近
-  	                var  atkRange = ((InstanceUnit)unit).GetSkillAttackRange(skill.Data);
+  	                var  atkRange = unit.GetSkillAttackRange(skill.Data);
 	                // Half the gap between attack range and contact distance; e.g. range 10 with
 	                // contact 2 gives 4, so min becomes 6, placing the unit midway inside its
 	                // reach.
@@ -590,7 +590,7 @@ namespace XmdsCommonServer.Plugin.Units {
 	                if(skill.Data.AttackKeepRange > 0 && skill.Data.AttackRange > skill.Data.AttackKeepRange) {
 	                	// 补位时保持在最近攻击距离
 	                	min_distance = Math.Max(min_distance,
-	                	                        ((InstanceUnit)unit).GetSkillAttackRange(skill.Data.AttackKeepRange)
+	                	                        unit.GetSkillAttackRange(skill.Data.AttackKeepRange)
 	                	                        + targetUnit.BodyBlockSize);
 	                	max_distance = Math.Max(max_distance, min_distance);
 	                } else if(half > 0) {
@@ -627,38 +627,38 @@ namespace XmdsCommonServer.Plugin.Units {
 	        protected virtual SkillTemplate TryLaunchSkill() {
 	            // 使用指定技能
 	            if(launchSkill == null) {
-	                launchSkill = ((InstanceUnit)unit).getRandomLaunchableExpectSkill(expectTarget);
+	                launchSkill = unit.getRandomLaunchableExpectSkill(expectTarget);
 	            }
 	            
 	
-	            InstanceUnit.StateSkill ss = null;
+	            InstanceUnit.StateSkill skillState = null;
 	            // atkTarget is null when there is no target unit, but the launch calls below still
 	            // read targetUnit.ID.
 	            var atkTarget = targetUnit == null ? null : new Vector2(targetUnit.X, targetUnit.Y);
 	
 	            if (launchSkill != null) {
-	                ss = ((InstanceUnit)unit).launchSkill(launchSkill.ID,
+	                skillState = unit.launchSkill(launchSkill.ID,
 	                                                      new InstanceUnit.LaunchSkillParam(targetUnit.ID,
 	                                                                                        atkTarget,
 	                                                                                        can_auto_focus_near_target,
 	                                                                                        false, 0, true, true));
-	                if (ss != null) {
+	                if (skillState != null) {
 	                    // OK
-	                    return ss.SkillData;
+	                    return skillState.SkillData;
 	                }
 	            }
 	
 	            // If the chosen skill failed to launch, a random skill of the expected kind is
 	            // tried as a fallback.
 	            if (can_random_skill) {
-	                ss = ((InstanceUnit)unit).launchRandomSkill(expectTarget, 
+	                skillState = unit.launchRandomSkill(expectTarget, 
 	                                                            new InstanceUnit.LaunchSkillParam(targetUnit.ID,
 	                                                                                              atkTarget,
 	                                                                                              can_auto_focus_near_target,
 	                                                                                              false, 0, true, true));
-	                if (ss != null) {
+	                if (skillState != null) {
 	                    // OK
-	                    return ss.SkillData;
+	                    return skillState.SkillData;
 	                }
 	            }
 	
@@ -718,8 +718,8 @@ namespace XmdsCommonServer.Plugin.Units {
 				} else if(new_state is XmdsInstanceUnitStateMock) {
 					return true;
 				} else if(new_state is InstanceUnit.StateSkill) {
-					var s = new_state as InstanceUnit.StateSkill;
-					if(s.Skill.GetSkillType() == XmdsSkillType.ContractSpellProgress) {
+					var skillState = new_state as InstanceUnit.StateSkill;
+					if(skillState.Skill.GetSkillType() == XmdsSkillType.ContractSpellProgress) {
 						return true;
 					}
 				}

@@ -49,10 +49,10 @@ namespace XmdsCommonServer.Plugin.Units
             if (properties == null || properties.BuffAbilityList == null)
                 return false;
 
-            List<XmdsBuffAbilityNode> templist = properties.BuffAbilityList;
-            for (int i = 0; i < templist.Count; ++i)
+            List<XmdsBuffAbilityNode> abilityList = properties.BuffAbilityList;
+            for (int i = 0; i < abilityList.Count; ++i)
             {
-                if (IsControlAbilityBuff(templist[i].ability))
+                if (IsControlAbilityBuff(abilityList[i].ability))
                     return true;
             }
             return false;
@@ -86,10 +86,10 @@ namespace XmdsCommonServer.Plugin.Units
             if (properties == null || properties.BuffAbilityList == null)
                 return false;
 
-            List<XmdsBuffAbilityNode> templist = properties.BuffAbilityList;
-            for (int i = 0; i < templist.Count; ++i)
+            List<XmdsBuffAbilityNode> abilityList = properties.BuffAbilityList;
+            for (int i = 0; i < abilityList.Count; ++i)
             {
-                if (IsControlAbilityBuff_Monster(templist[i].ability))
+                if (IsControlAbilityBuff_Monster(abilityList[i].ability))
                     return true;
             }
             return false;
