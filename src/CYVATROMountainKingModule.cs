@@ -20,19 +20,19 @@ public class CYVATROMountainKingModule {
 	/// are not picked up without a restart.
 	/// </summary>
 	public static void Init(string gameSrvId) {
-        HashMap<int, MountainKingData> mk = mMountainKings.Get(gameSrvId);
-		if (mk != null) {
+        HashMap<int, MountainKingData> kings = mMountainKings.Get(gameSrvId);
+		if (kings != null) {
             log.Warn("多次初始化山大王数据，跳过：" + gameSrvId);
 			return;
 		}
-        mk = new HashMap<int, MountainKingData>();
-        mMountainKings.Put(gameSrvId, mk);
+        kings = new HashMap<int, MountainKingData>();
+        mMountainKings.Put(gameSrvId, kings);
 
         var monsters = XmdsDataMgr.GetInstance().GetMountainKings();
 		foreach (int id in monsters) {
 			// Every entry starts with nextRefreshTime 0, so all bosses count as alive until a
 			// refresh notice arrives.
-			mk.Put(id, new MountainKingData());
+			kings.Put(id, new MountainKingData());
 		}
         log.Warn("初始化山大王信息：" + gameSrvId + ", " + monsters.Count);
 	}
@@ -54,23 +54,23 @@ public class CYVATROMountainKingModule {
 		if (refreshList.Count <= 0) {
 			return;
 		}
-		HashMap<int, MountainKingData> mk = mMountainKings.Get(gameSrvId);
-		if (mk == null) {
-			string str = "";
+		HashMap<int, MountainKingData> kings = mMountainKings.Get(gameSrvId);
+		if (kings == null) {
+			string refreshText = "";
 			foreach (KingRefreshData data in refreshList) {
-				str += data.monsterId.ToString() + ", " + data.nextRefreshTime.ToString() + "; ";
+				refreshText += data.monsterId.ToString() + ", " + data.nextRefreshTime.ToString() + "; ";
 			}
-			log.Warn("IsKingAlive没有找到服务器数据：" + gameSrvId + ", " + str);
+			log.Warn("IsKingAlive没有找到服务器数据：" + gameSrvId + ", " + refreshText);
 			return;
 		}
 		// An unknown monster id is skipped; entries after it in the same list are still applied.
 		foreach (KingRefreshData data in refreshList) {
-			MountainKingData mm = data == null ? null : mk.Get(data.monsterId);
-			if (data == null || mm == null) {
+			MountainKingData king = data == null ? null : kings.Get(data.monsterId);
+			if (data == null || king == null) {
 				log.Warn("OnMonsterRefreshNotify找不到对应山大王：" + gameSrvId + ", " + data?.monsterId.ToString() + ", " + data?.nextRefreshTime.ToString());
 				continue;
 			}
-			mm.nextRefreshTime = data.nextRefreshTime;
+			king.nextRefreshTime = data.nextRefreshTime;
 		}
 
 	}
@@ -83,17 +83,17 @@ public class CYVATROMountainKingModule {
 		if (zone == null || monsterId <= 0) return false;
 
 		string gameSrvId = zone.GetBindGameSrvID();
-		HashMap<int, MountainKingData> mk = mMountainKings.Get(gameSrvId);
-		if (mk == null) {
+		HashMap<int, MountainKingData> kings = mMountainKings.Get(gameSrvId);
+		if (kings == null) {
 			log.Warn("IsKingAlive没有找到服务器数据：" + gameSrvId + ", " + zone.GetSceneID().ToString() + ", " +  monsterId.ToString());
 			return false;
 		}
-		MountainKingData mm = mk.Get(monsterId);
-		if (mm == null) {
+		MountainKingData king = kings.Get(monsterId);
+		if (king == null) {
 			log.Warn("IsKingAlive找不到对应山大王：" + gameSrvId + ", " + zone.GetSceneID().ToString() + ", " + monsterId.ToString());
 			return false;
 		}
-		if (mm.nextRefreshTime != 0) {
+		if (king.nextRefreshTime != 0) {
 			return false;
 		}
 		return true;

@@ -163,8 +163,8 @@ public class XmdsTeamVirtual
             for (int i = 0; i < teamMembers.Count; i++) {
                 XmdsInstancePlayer member = teamMembers[i];
                 if (member != TeamLeader && member.canFollowTeam) {
-                    XmdsVirtual memberV = member.Virtual as XmdsVirtual;
-                    if (!memberV.IsMounted && !memberV.IsInDebuffStatus()) {
+                    XmdsVirtual memberVirtual = member.Virtual as XmdsVirtual;
+                    if (!memberVirtual.IsMounted && !memberVirtual.IsInDebuffStatus()) {
                         PlayerSummonMountEventR2B msgInfo = new PlayerSummonMountEventR2B();
                         msgInfo.TimeMS = 0;
                         msgInfo.IsSummonMount = true;
@@ -214,16 +214,16 @@ public class XmdsTeamVirtual
         }
         public void addFollowMember(XmdsInstancePlayer player)
         {
-            bool isDouble = false;
+            bool alreadyFollowing = false;
             for (int i = 0; i < followMembers.Count; i++)
             {
                 if (followMembers[i].PlayerUUID == player.PlayerUUID)
                 {
-                    isDouble = true;break;
+                    alreadyFollowing = true;break;
                 }
 
             }
-            if (!isDouble)
+            if (!alreadyFollowing)
             {
                 followMembers.Add(player);
             }

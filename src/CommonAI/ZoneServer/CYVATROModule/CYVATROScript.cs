@@ -45,10 +45,10 @@ namespace CommonAI.ZoneServer.CYVATROModule
             {
                 for (int i = 0; i < mCardRateChgLists.Count; i++)
                 {
-                    CardRateChgData temp = mCardRateChgLists[i];
-                    if (temp.uniqueID == data.uniqueID)
+                    CardRateChgData existing = mCardRateChgLists[i];
+                    if (existing.uniqueID == data.uniqueID)
                     {
-                        temp.copy(data);
+                        existing.copy(data);
                         return;
                     }
                 }
@@ -100,11 +100,11 @@ namespace CommonAI.ZoneServer.CYVATROModule
                     }
                 }
 
-                GenCardData ret = mCardWeightExt.GetWeightIndex();
-                if (ret == null) {
+                GenCardData cardData = mCardWeightExt.GetWeightIndex();
+                if (cardData == null) {
                     log.Error("CYVATROCardRateModule GetRandomCardType异常：" + mCardWeightExt.ToString() + ", " + (mUniqueInfo == null ? "null" : mUniqueInfo));
                 }
-                return ret;
+                return cardData;
         }
 
         public CardType GetCardByWeight(CardSkillData[] playerCardSkill, bool random)
@@ -190,7 +190,7 @@ namespace CommonAI.ZoneServer.CYVATROModule
             // card.
             if (rateCount <= 0) {
                 log.Warn("概率出问题了!");
-                return new GenCardData((CardType)(byte)(GlobalData.gRandom.Next() % 4), 1);
+                return new GenCardData((CardType)(byte)(GlobalData.gRandom.Next() % (byte)CardType.Max), 1);
             }
               
             int nowRate = GlobalData.gRandom.Next() % rateCount;
@@ -200,8 +200,7 @@ namespace CommonAI.ZoneServer.CYVATROModule
                 {
                     // The double chance is the type's rate plus the Null rate, out of RATE_BASE.
                     bool isDouble= GlobalData.gRandom.Next() % GlobalData.RATE_BASE < doubleRate[i] + doubleRate[(byte)CardType.NONE];
-                    GenCardData data = new GenCardData((CardType)(byte)i, isDouble ? 2 : 1);
-                    return data;
+                    return new GenCardData((CardType)(byte)i, isDouble ? 2 : 1);
                 }
                 nowRate -= cardWeight[i];
             }
@@ -221,7 +220,7 @@ namespace CommonAI.ZoneServer.CYVATROModule
                 }
                 if (rateCount <= 0) {
                     log.Error("卡牌总权重为0 ： " + rateCount);
-                    return (CardType)(byte)(GlobalData.gRandom.Next() % 4);
+                    return (CardType)(byte)(GlobalData.gRandom.Next() % (byte)CardType.Max);
                 }
 
                 int nowRate = GlobalData.gRandom.Next() % rateCount;
@@ -249,7 +248,7 @@ namespace CommonAI.ZoneServer.CYVATROModule
                 }
                 // Without random, the highest weight wins, the earliest type on ties, and Null
                 // when no weight is positive.
-                return (CardType)(byte)(index == -1 ? (byte)CardType.NONE : (byte)index);
+                return (CardType)(index == -1 ? (byte)CardType.NONE : (byte)index);
             }
         }
     }

@@ -31,9 +31,9 @@ public interface IJSCardSkillModule : ICardModule
 	void OnSkillDataChange(GameSkill info);
 	void OnInitOver(GameSkill gs, IJSGCardSkill cardSkill);
 	//权重修改
-	void ChangeCardWeight(CommonAI.Data.CardType type, CardRateChgType chgType, int value, int validTime, bool isPrecent = true, int validTimes = -1, int uniqueID = 0);
+	void ChangeCardWeight(CardType type, CardRateChgType chgType, int value, int validTime, bool isPrecent = true, int validTimes = -1, int uniqueID = 0);
 	//添加卡片
-	void AddCard(CommonAI.Data.CardType type, int nums);
+	void AddCard(CardType type, int nums);
 	/// <summary>
 	/// Adds nums cards without a fixed type; random picks how types are chosen.
 	/// </summary>
@@ -45,6 +45,6 @@ public interface IJSCardSkillModule : ICardModule
 	/// <summary>
 	/// needSames 0 and validTimes -1 are defaults; layerRules may be left null.
 	/// </summary>
-	NextCardStrengthenInfo AddNextStrengthInfo(CommonAI.Data.CardType type, CardStrengthenType strenghType,
+	NextCardStrengthenInfo AddNextStrengthInfo(CardType type, CardStrengthenType strenghType,
 		int value1, int value2, int validTime, int validTimes = -1, byte needSames = 0, DamageType dmgType = DamageType.None, CardLayerRule layerRules = null);
 }

@@ -30,24 +30,24 @@ namespace XmdsCommonServer.Plugin.CYVATROXmdsModule
             UnitBuffStatus[] buffs = attacker.GetCurrentBuffStatus();
             if (buffs != null)
             {
-                foreach (UnitBuffStatus s in buffs)
+                foreach (UnitBuffStatus buff in buffs)
                 {
-                    log.Info("玩家buff:" + s.ToString());
+                    log.Info("玩家buff:" + buff.ToString());
                 }
             }
             // Ratio of current to base stat, 1 when the base is zero; e.g. attack 1500 over base
             // 1000 gives 1.5, above the 1.2 limit.
-            float xm = origin.MaxAttack == 0 ? 1 : (float)mirror.MaxAttack / (float)origin.MaxAttack;
-            float xf = origin.Defence == 0 ? 1 : (float)mirror.Defence / (float)origin.Defence;
-            float xh = origin.MaxHP == 0 ? 1 : (float)mirror.MaxHP / (float)origin.MaxHP;
+            float attackRatio = origin.MaxAttack == 0 ? 1 : (float)mirror.MaxAttack / (float)origin.MaxAttack;
+            float defenceRatio = origin.Defence == 0 ? 1 : (float)mirror.Defence / (float)origin.Defence;
+            float hpRatio = origin.MaxHP == 0 ? 1 : (float)mirror.MaxHP / (float)origin.MaxHP;
             // The property change list is dumped only when a stat exceeds its base by more than
             // 20%.
-            if (xm > 1.2f || xf > 1.2f || xh > 1.2f)
+            if (attackRatio > 1.2f || defenceRatio > 1.2f || hpRatio > 1.2f)
             {
                 HashMap<int, XmdsVirtual.PropChangeOperation> changeMap = virtualUnit.GetChangePropMap();
-                foreach (var point in changeMap.Values)
+                foreach (var change in changeMap.Values)
                 {
-                    log.Info("玩家变更属性:" + point.ToString());
+                    log.Info("玩家变更属性:" + change.ToString());
                 }
             }
             else
@@ -56,7 +56,7 @@ namespace XmdsCommonServer.Plugin.CYVATROXmdsModule
             }
         }
 
-        public static void CheckAndPrintDamageLog(int damageBaseValue, XmdsVirtual attacker, XmdsVirtual hitter, AttackSource source, int damage, double DefCoef, float allDmgChgFinal, float monsterDmgChgFinal, float playerDmgChgFinal, float artifaceDmgChgFinal, float monsterAtkPer)
+        public static void CheckAndPrintDamageLog(int damageBaseValue, XmdsVirtual attacker, XmdsVirtual hitter, AttackSource source, int damage, double defCoef, float allDmgChgFinal, float monsterDmgChgFinal, float playerDmgChgFinal, float artifaceDmgChgFinal, float monsterAtkPer)
         {
             try
             {
@@ -64,27 +64,27 @@ namespace XmdsCommonServer.Plugin.CYVATROXmdsModule
                 // examined.
                 if (damageBaseValue > 50 && (damage <= 1 || damage > 20000))
                 {
-                    XmdsUnitProp attribute2 = attacker.GetOriginProp();
+                    XmdsUnitProp attackerOrigin = attacker.GetOriginProp();
                     // Integer division: an attacker base defence over ten times the target's
                     // defence is treated as an explained gap and not logged.
-                    if (hitter.MirrorProp.Defence > 0 && attribute2.Defence / hitter.MirrorProp.Defence > 10)
+                    if (hitter.MirrorProp.Defence > 0 && attackerOrigin.Defence / hitter.MirrorProp.Defence > 10)
                     {
                         return;
                     }
-                    int final_atk = attacker.MirrorProp.GetFinalAttack(hitter.mUnit.IsMonster);
-                    if (final_atk <= 0)
+                    int finalAtk = attacker.MirrorProp.GetFinalAttack(hitter.mUnit.IsMonster);
+                    if (finalAtk <= 0)
                     {
-                        log.Warn("攻击者最大攻击属性异常：" + attacker.mUnit.Parent.GetSceneID() + ", " + final_atk);
+                        log.Warn("攻击者最大攻击属性异常：" + attacker.mUnit.Parent.GetSceneID() + ", " + finalAtk);
                     }
-                    else if (damage * 1.0f / final_atk < GetDamageWarnRate(source))
+                    else if (damage * 1.0f / finalAtk < GetDamageWarnRate(source))
                     {
                         return;
                     }
                     // Logs one minus the defence coefficient, the share of damage kept after
                     // defence.
-                    float defCoef = (float)(1 - DefCoef);
-                    XmdsVirtual.FormatLog((uint)ContantLvType.LV_WARN, "伤害异常 : {0}->{1}, ID：{2}-{3},{4}-{5}，基础攻击:{6}", new object[] { damageBaseValue, damage, attacker.mInfo.ID, attacker.mInfo.Name, hitter.mInfo.ID, hitter.mInfo.Name, final_atk });
-                    XmdsVirtual.FormatLog((uint)ContantLvType.LV_WARN, "--伤害信息 : {0}, {1}, {2}, {3}, {4}, {5}, {6}", new object[] { defCoef, allDmgChgFinal, monsterDmgChgFinal, playerDmgChgFinal, artifaceDmgChgFinal, monsterAtkPer, CommonAI.ZoneServer.CYVATROModule.CYVATROModule.GetAttackSourceDes(source) });
+                    float keptShare = (float)(1 - defCoef);
+                    XmdsVirtual.FormatLog((uint)ContantLvType.LV_WARN, "伤害异常 : {0}->{1}, ID：{2}-{3},{4}-{5}，基础攻击:{6}", new object[] { damageBaseValue, damage, attacker.mInfo.ID, attacker.mInfo.Name, hitter.mInfo.ID, hitter.mInfo.Name, finalAtk });
+                    XmdsVirtual.FormatLog((uint)ContantLvType.LV_WARN, "--伤害信息 : {0}, {1}, {2}, {3}, {4}, {5}, {6}", new object[] { keptShare, allDmgChgFinal, monsterDmgChgFinal, playerDmgChgFinal, artifaceDmgChgFinal, monsterAtkPer, CommonAI.ZoneServer.CYVATROModule.CYVATROModule.GetAttackSourceDes(source) });
                 }
             }
             catch (Exception ex)
@@ -128,7 +128,7 @@ namespace XmdsCommonServer.Plugin.CYVATROXmdsModule
         /// <summary>
         /// Returns true when a warning was logged; default-skill and sourceless attacks never warn.
         /// </summary>
-        public static bool CheckAndPrintDmgWarn(string flag, XmdsVirtual attacker, XmdsVirtual hitter, float sourceDmg, float finalDmg, AttackSource source)
+        public static bool CheckAndPrintDmgWarn(string tag, XmdsVirtual attacker, XmdsVirtual hitter, float sourceDmg, float finalDmg, AttackSource source)
         {
             try
             {
@@ -138,12 +138,12 @@ namespace XmdsCommonServer.Plugin.CYVATROXmdsModule
                 }
                 // Attack ids in the 1104xx range compare against current HP instead of final
                 // attack.
-                int max_attack = (source != null && source.Attack != null && source.Attack.Properties.GetAttackID() / 100 == 1104) ? attacker.mUnit.CurrentHP : attacker.MirrorProp.GetFinalAttack(hitter != null && hitter.mUnit.IsMonster);
+                int refValue = (source != null && source.Attack != null && source.Attack.Properties.GetAttackID() / 100 == 1104) ? attacker.mUnit.CurrentHP : attacker.MirrorProp.GetFinalAttack(hitter != null && hitter.mUnit.IsMonster);
                 // Warns when damage grows beyond the warn rate over its source or exceeds 60 times
                 // the reference attack.
-                if (finalDmg / sourceDmg > GetDamageWarnRate(source) || finalDmg / max_attack > 60)
+                if (finalDmg / sourceDmg > GetDamageWarnRate(source) || finalDmg / refValue > 60)
                 {
-                    log.Warn(flag + ", dmg: " + (int)finalDmg + ", src: " + (int)sourceDmg + ", attackerAtk: " + attacker.MirrorProp.MaxAttack + ", " + attacker.MirrorProp.MaxMonsterAttack + ", atkHP:" + attacker.mUnit.CurrentHP + ", AttackInfo:[" + attacker.mUnit.Info.ID + ", UUID: " + attacker.mUnit.PlayerUUID + "], hitterInfo:[" + hitter?.mUnit.Info.ID + ", UUID: " + hitter?.mUnit.PlayerUUID + ", " + CommonAI.ZoneServer.CYVATROModule.CYVATROModule.GetAttackSourceDes(source));
+                    log.Warn(tag + ", dmg: " + (int)finalDmg + ", src: " + (int)sourceDmg + ", attackerAtk: " + attacker.MirrorProp.MaxAttack + ", " + attacker.MirrorProp.MaxMonsterAttack + ", atkHP:" + attacker.mUnit.CurrentHP + ", AttackInfo:[" + attacker.mUnit.Info.ID + ", UUID: " + attacker.mUnit.PlayerUUID + "], hitterInfo:[" + hitter?.mUnit.Info.ID + ", UUID: " + hitter?.mUnit.PlayerUUID + ", " + CommonAI.ZoneServer.CYVATROModule.CYVATROModule.GetAttackSourceDes(source));
                     return true;
                 }
             }

@@ -219,7 +219,7 @@ namespace XmdsCommonSkill.Plugin.CardSkill
     //卡牌强化数据
     public class NextCardStrengthenInfo
     {
-        public CommonAI.Data.CardType pointCard;
+        public CardType pointCard;
         public byte needSames;
         public DamageType needDmgType = DamageType.MAGIC;
         public CardStrengthenType type;

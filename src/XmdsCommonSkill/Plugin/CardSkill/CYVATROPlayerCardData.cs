@@ -19,39 +19,39 @@ namespace XmdsCommonSkill.Plugin.CardSkill
     {
         public override void RefreshCardInfo(XmdsVirtual player)
         {
-            RefreshCardInfo data = new RefreshCardInfo();
+            RefreshCardInfo msg = new RefreshCardInfo();
             // Always sends four slots; positions at or beyond mCards are padded with NONE so stale
             // cards are not shown.
             for (int i = 0; i < 4; i++)
             {
                 if(i < mCards)
-                    data.cardData[i] = (byte)mCardData[i];
+                    msg.cardData[i] = (byte)mCardData[i];
                 else
-                    data.cardData[i] = (byte)CardType.NONE;
+                    msg.cardData[i] = (byte)CardType.NONE;
             }
-            player.SendMsgToPlayer(data, false);
+            player.SendMsgToPlayer(msg, false);
         }
 
         public override void RefreshCardInfo(XmdsVirtual player, byte[] cardData)
         {
-            RefreshCardInfo data = new RefreshCardInfo();
+            RefreshCardInfo msg = new RefreshCardInfo();
             // Expects cardData to hold at least four entries, otherwise this throws
             // IndexOutOfRangeException.
             for (int i = 0; i < 4; i++)
             {
-                data.cardData[i] = cardData[i];
+                msg.cardData[i] = cardData[i];
             }
-            player.SendMsgToPlayer(data, false);
+            player.SendMsgToPlayer(msg, false);
         }
 
         public override void SendTriggerInfo(XmdsVirtual player, CardTriggerResult result, int skillId, byte[] cardData)
         {
-            PlayerLaunchCardSkill data = new PlayerLaunchCardSkill();
-            data.cardSkill = skillId;
-            data.type = result.type;
-            data.layer = result.sameNums;
-            data.cardData = cardData;
-            player.SendMsgToPlayer(data, false);
+            PlayerLaunchCardSkill msg = new PlayerLaunchCardSkill();
+            msg.cardSkill = skillId;
+            msg.type = result.type;
+            msg.layer = result.sameNums;
+            msg.cardData = cardData;
+            player.SendMsgToPlayer(msg, false);
         }
     }
 }

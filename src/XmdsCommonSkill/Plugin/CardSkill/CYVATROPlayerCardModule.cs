@@ -228,7 +228,7 @@ namespace XmdsCommonSkill.Plugin.CardSkill
         public override void ReloadCardSkillWeight()
         {
             int allWeight = 0;
-            string str = "";
+            string weightList = "";
             // Only the four card types add to the weight; the fifth skill never does.
             for (int i = 0; i < 4; i++)
             {
@@ -237,12 +237,12 @@ namespace XmdsCommonSkill.Plugin.CardSkill
                 {
                     allWeight += mOwner.MirrorProp.cardWeight[i];
                     sdata.setWeight(mOwner);
-                    str = str + ", " + mOwner.MirrorProp.cardWeight[i].ToString();
+                    weightList = weightList + ", " + mOwner.MirrorProp.cardWeight[i].ToString();
                 }
             }
 
             string uuid = mOwner.mUnit.IsPlayer ? mOwner.mUnit.PlayerUUID : mOwner.mUnit.Parent.GetSceneID().ToString() + "_" + mOwner.mInfo.ID.ToString();
-            CYVATROCardModuleBase.log.Info("卡牌权重信息：" + uuid + ", 总权重：" + allWeight.ToString() + ", " + str);
+            CYVATROCardModuleBase.log.Info("卡牌权重信息：" + uuid + ", 总权重：" + allWeight.ToString() + ", " + weightList);
             // The feature is open only while at least one card type has a positive weight.
             mIsFuncOpen = allWeight > 0;
         }
@@ -282,19 +282,19 @@ namespace XmdsCommonSkill.Plugin.CardSkill
                 }
             }
 
-            CardTriggerResult data = mCardData.AddCard(mOwner, cardData);
+            CardTriggerResult result = mCardData.AddCard(mOwner, cardData);
             // Null means the new card did not trigger a skill.
-            if (data == null)
+            if (result == null)
             {
                 return;
             }
-            CardSkillData sdata = mPlayerCardSkill[(byte)data.type];
-            mCardData.SendTriggerInfo(mOwner, data, sdata.skillId, data.cardData);
+            CardSkillData sdata = mPlayerCardSkill[(byte)result.type];
+            mCardData.SendTriggerInfo(mOwner, result, sdata.skillId, result.cardData);
             // Only one delay slot exists, so a new trigger replaces any skill still waiting to
             // fire.
-            mTriggerSkillDelay.init(sdata.skill, mOwner, hitter, source, sdata, data.sameNums);
+            mTriggerSkillDelay.init(sdata.skill, mOwner, hitter, source, sdata, result.sameNums);
 
-            mLastCardInfo.cardType = data.type;
+            mLastCardInfo.cardType = result.type;
             mLastCardInfo.time = CUtils.localTimeMS;
         }
 

@@ -48,7 +48,7 @@ namespace XmdsCommonServer.Plugin.CardSkill.PlayerCardSkill
 
         public void Init()
         {
-            for (byte i = 0; i <= 5; i++)
+            for (byte i = 0; i <= (byte)CardStrengthenType.Max; i++)
             {
                 if (mCardStrengthInfo[i] == null)
                 {
@@ -59,7 +59,7 @@ namespace XmdsCommonServer.Plugin.CardSkill.PlayerCardSkill
         }
         public void ReSet()
         {
-            for (byte i = 0; i <= 5; i++)
+            for (byte i = 0; i <= (byte)CardStrengthenType.Max; i++)
             {
                 mCardStrengthInfo[i].type = CardStrengthenType.None;
             }
@@ -92,20 +92,20 @@ namespace XmdsCommonServer.Plugin.CardSkill.PlayerCardSkill
                     sLog.Error("AddStrength异常：" + type + ", " + strenghType + ", " + info);
                     return null;
                 }
-                NextCardStrengthenInfo conflict = GetStrengthInfoByUniqueID(info.layerRules.uniqueID);
-                if (conflict != null)
+                NextCardStrengthenInfo existing = GetStrengthInfoByUniqueID(info.layerRules.uniqueID);
+                if (existing != null)
                 {
                     // With a matching uniqueID, REPLACE and ADD merge into the existing entry and
                     // return it. Any other layer type appends a second entry with the same ID.
                     if (info.layerRules.layerType == CardLayerType.REPLACE)
                     {
-                        conflict.Replace(info);
-                        return conflict;
+                        existing.Replace(info);
+                        return existing;
                     }
                     else if (info.layerRules.layerType == CardLayerType.ADD)
                     {
-                        conflict.AddLayers(info);
-                        return conflict;
+                        existing.AddLayers(info);
+                        return existing;
                     }
                 }
             }
@@ -117,11 +117,11 @@ namespace XmdsCommonServer.Plugin.CardSkill.PlayerCardSkill
         private NextCardStrengthenInfo GetStrengthInfoByUniqueID(int uniqueID)
         {
             // Returns the first match only.
-            foreach(var info1 in mStrengthenList)
+            foreach(var info in mStrengthenList)
             {
-                if(info1.layerRules != null && info1.layerRules.uniqueID == uniqueID)
+                if(info.layerRules != null && info.layerRules.uniqueID == uniqueID)
                 {
-                    return info1;
+                    return info;
                 }
             }
             return null;
@@ -129,7 +129,7 @@ namespace XmdsCommonServer.Plugin.CardSkill.PlayerCardSkill
         public void TriggerSkillLoadStrength(CardSkillData skillData, int sameNums)
         {
             // Only strengthen types 1 to 4 are recomputed. Slots 0 and 5 are left as they are.
-            for (byte i = 1; i < 5; i++)
+            for (byte i = 1; i < (byte)CardStrengthenType.Max; i++)
             {
                 // The slot is cleared first, so bonuses summed for an earlier skill do not carry
                 // over.
