@@ -34,19 +34,19 @@ namespace XmdsCommonServer.Plugin
 		{
 			try
 			{
-				XmdsInstancePlayer p = mUnit as XmdsInstancePlayer;
+				XmdsInstancePlayer player = mUnit as XmdsInstancePlayer;
 				
 		       
-		        List<XmdsInstancePlayer> members = p.TeamVirtual == null ? null : p.TeamVirtual.GetTeamMembers();
+		        List<XmdsInstancePlayer> members = player.TeamVirtual == null ? null : player.TeamVirtual.GetTeamMembers();
 		        log.Info("--------OnPlayerKillMonster print start:"+mUnit.PlayerUUID+", 场景ID"+ mUnit.Parent.GetSceneID().ToString()+ ", 怪ID:"+monster.Info.ID.ToString() + ", 队伍人数："+ (members == null ? -1 : members.Count));
 		    	
 				if(members == null)
 				{
-					XmdsCommonServer.Plugin.CYVATROXmdsModule.CYVATROXmdsHackerModule.OnPlayerKillMonster(p,monster);
+					XmdsCommonServer.Plugin.CYVATROXmdsModule.CYVATROXmdsHackerModule.OnPlayerKillMonster(player,monster);
 				}
 				else
 				{
-					XmdsCommonServer.Plugin.CYVATROXmdsModule.CYVATROXmdsHackerModule.OnPlayerKillMonster(p,monster);
+					XmdsCommonServer.Plugin.CYVATROXmdsModule.CYVATROXmdsHackerModule.OnPlayerKillMonster(player,monster);
 				}
 			}
 			catch(Exception e)
@@ -325,8 +325,7 @@ namespace XmdsCommonServer.Plugin
 						{
 							// In combat, regeneration is MaxHPReborn scaled by the combat
 							// coefficient, e.g. 200 * 0.5 gives 100 per tick.
-							var final = CUtils.CastInt(MirrorProp.MaxHPReborn*Coefficient_CombatHPReborn);
-							mUnit.AddHP(final, null,true);
+							mUnit.AddHP(CUtils.CastInt(MirrorProp.MaxHPReborn*Coefficient_CombatHPReborn), null,true);
 						}
 						else
 						{
@@ -384,7 +383,7 @@ namespace XmdsCommonServer.Plugin
 			}
 			else
 			{
-				mRecoverMPLeftTimes = CommonAI.Data.GlobalData.SHIELD_RECOVER_TIME;
+				mRecoverMPLeftTimes = GlobalData.SHIELD_RECOVER_TIME;
 			}
 		}
 		
@@ -395,17 +394,17 @@ namespace XmdsCommonServer.Plugin
 		
 		public virtual int OnHit(XmdsVirtual attacker, AttackSource source)
 		{
-			XmdsVirtual.AtkResult final = new XmdsVirtual.AtkResult();
+			AtkResult atkResult = new AtkResult();
 			// An invincible target still sets up hatred and combat for the attacker but takes
 			// nothing; this path applies only to hits without an expected cast target.
-			if (IsInvincible && source.FromExpectTarget == CommonAI.Zone.SkillTemplate.CastTarget.None)
+			if (IsInvincible && source.FromExpectTarget == SkillTemplate.CastTarget.None)
 			{
 				attacker.OnHitOthter(this);
 				attacker.mHateSystem.SetHateInfo(mUnit.ID,1);
 				attacker.ChangeCombatStateFromAtk(this);
-				mHateSystem.OnHitted(attacker, this, 0, ref final);
+				mHateSystem.OnHitted(attacker, this, 0, ref atkResult);
 				source.OutIsDamage = false;
-				source.OutClientState = 5;
+				source.OutClientState = (int)UnitHitEventState.Immunity;
 				return 0;
 			}
 			// These Nothingness flags return before any combat or hatred updates, so a filtered
@@ -429,11 +428,11 @@ namespace XmdsCommonServer.Plugin
 				return 0;
 			}
 			
-			int damage = On_hit_unit_vs_unit(attacker, this, source, ref final);
+			int damage = On_hit_unit_vs_unit(attacker, this, source, ref atkResult);
 			// negative is Heal
 			if (damage < 0)
 			{
-				OnHeal(attacker, -damage, ref final);
+				OnHeal(attacker, -damage, ref atkResult);
 				if(attacker.CombatState != BattleStatus.None)
 				{//攻击者刚进入战斗状态
 					SetCombatState(attacker.CombatState);
@@ -444,15 +443,15 @@ namespace XmdsCommonServer.Plugin
 			{
 				// A zero result that is not client state 2 takes the no-damage path; everything
 				// else, including any positive damage, takes the full damage path.
-				if(damage == 0 && source.OutClientState != 2)
+				if(damage == 0 && source.OutClientState != (int)UnitHitEventState.Dodge)
 				{
 				//正常伤害流程
-					if (source.FromExpectTarget == CommonAI.Zone.SkillTemplate.CastTarget.None)
+					if (source.FromExpectTarget == SkillTemplate.CastTarget.None)
 					{
 						attacker.OnHitOthter(this);
 						{
 							attacker.ChangeCombatStateFromAtk(this);
-							mHateSystem.OnHitted(attacker, this, damage, ref final);
+							mHateSystem.OnHitted(attacker, this, damage, ref atkResult);
 							// calculate battle state
 							BattleStatus status = IsPlayerUnit() && attacker.IsPlayerUnit() ? BattleStatus.PVP : BattleStatus.PVE;
 							// UnderAttackCheck runs before SetCombatState, while the state still
@@ -491,15 +490,15 @@ namespace XmdsCommonServer.Plugin
 					}
 					SetCombatState(status, 0, attacker.mUnit.PlayerUUID);
 					attacker.ChangeCombatStateFromAtk(this);
-					attacker.DispatchCalThreatValueEvent(this,source,ref final);
-					mHateSystem.OnHitted(attacker, this, damage, ref final);
+					attacker.DispatchCalThreatValueEvent(this,source,ref atkResult);
+					mHateSystem.OnHitted(attacker, this, damage, ref atkResult);
 					MountOnHitCheck(attacker);
 					MountOnHit(source);
 					// Shield loss is taken only when the unit has a shield and the hit reports a
 					// break value.
-					if (mUnit.MaxMP > 0 && final.breakShieldValue > 0)
+					if (mUnit.MaxMP > 0 && atkResult.breakShieldValue > 0)
 					{
-						AddMP(-final.breakShieldValue, attacker.mUnit, source);
+						AddMP(-atkResult.breakShieldValue, attacker.mUnit, source);
 					}					
 					attacker.mCardModule.OnHitOther(this, source, damage, DamageType.None);
 					mCardModule.OnHitDamage(attacker, source, damage, DamageType.None);
@@ -832,34 +831,34 @@ namespace XmdsCommonServer.Plugin
 			}
 		}
 		
-		private int GetOpValue(float UnitProp, float changeValue, PropChangeOperation.OperateType type)
+		private int GetOpValue(float baseValue, float changeValue, PropChangeOperation.OperateType type)
 		{
-			float valuePer = 0;
+			float change = 0;
 			if (type == PropChangeOperation.OperateType.Percent)
 			{
 				// Percent values are given in units of PERER; for example with PERER 10000, a
 				// change of 500 on a base of 100 adds 5.
-				valuePer = UnitProp * (changeValue/ XmdsSkillTemplate.DamageCalculator.XmdsDamageCalculator.PERER);
+				change = baseValue * (changeValue/ XmdsDamageCalculator.PERER);
 			}
 			else
 			{
-				valuePer = changeValue;
+				change = changeValue;
 			}
-			return CUtils.CastInt(valuePer);
+			return CUtils.CastInt(change);
 		}
 		
-		private float GetOpValueFloat(float UnitProp, float changeValue, PropChangeOperation.OperateType type)
+		private float GetOpValueFloat(float baseValue, float changeValue, PropChangeOperation.OperateType type)
 		{
-			float valuePer = 0;
+			float change = 0;
 			if (type == PropChangeOperation.OperateType.Percent)
 			{
-				valuePer = UnitProp * (changeValue/ XmdsSkillTemplate.DamageCalculator.XmdsDamageCalculator.PERER);
+				change = baseValue * (changeValue/ XmdsDamageCalculator.PERER);
 			}
 			else
 			{
-				valuePer = changeValue;
+				change = changeValue;
 			}
-			return valuePer;
+			return change;
 		}
 	
 		public PropChangeOperation CreatePropChangeOpertation(XmdsSkillTemplate.Skills.UnitBuff buff = null)

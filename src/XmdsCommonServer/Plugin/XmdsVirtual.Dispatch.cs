@@ -10,7 +10,7 @@ using XmdsCommon.Plugin;
 
 namespace XmdsCommonServer.Plugin
 {
-    public partial class XmdsVirtual : VirtualUnitBase, CommonAI.Zone.Formula.IVirtualUnit
+    public partial class XmdsVirtual : VirtualUnitBase, IVirtualUnit
     {
 
         /// <summary>
@@ -20,17 +20,17 @@ namespace XmdsCommonServer.Plugin
         /// </summary>
         public bool UnRegistTryLaunchSkillEvent(int handleUUID)
         {
-            bool t = false;
+            bool removed = false;
             IHandle hand = null;
             if (this.mHandleMap.TryGetValue(handleUUID, out hand))
             {
                 if (hand != null && hand is OnTryLaucnSkill)
                 {
-                    t = this.mOnTryLaunchSkillLt.Remove(hand as OnTryLaucnSkill);
+                    removed = this.mOnTryLaunchSkillLt.Remove(hand as OnTryLaucnSkill);
                     this.mHandleMap.Remove(handleUUID);
                 }
             }
-            return t;
+            return removed;
         }
 
         /// <summary>
@@ -48,17 +48,17 @@ namespace XmdsCommonServer.Plugin
         }
         public bool UnRegistTriggerPetSkillEvent(int handleUUID)
         {
-            bool t = false;
+            bool removed = false;
             IHandle hand = null;
             if (this.mHandleMap.TryGetValue(handleUUID, out hand))
             {
                 if (hand != null && hand is OnTriggerPetSkill)
                 {
-                    t = this.mOnTriggerPetSkillLt.Remove(hand as OnTriggerPetSkill);
+                    removed = this.mOnTriggerPetSkillLt.Remove(hand as OnTriggerPetSkill);
                     this.mHandleMap.Remove(handleUUID);
                 }
             }
-            return t;
+            return removed;
         }
 
         public int RegistLaunchSkillOver(XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills.ILaunchSkillOver call, GameSkill sk, bool listenAllSkill = false)
@@ -73,17 +73,17 @@ namespace XmdsCommonServer.Plugin
         }
         public bool UnRegistLaunchSkillOver(int handleUUID)
         {
-            bool t = false;
+            bool removed = false;
             IHandle hand = null;
             if (this.mHandleMap.TryGetValue(handleUUID, out hand))
             {
                 if (hand != null && hand is OnLaunchSkillOverHandler)
                 {
-                    t = this.mOnLaunchSkillOverLt.Remove(hand as OnLaunchSkillOverHandler);
+                    removed = this.mOnLaunchSkillOverLt.Remove(hand as OnLaunchSkillOverHandler);
                     this.mHandleMap.Remove(handleUUID);
                 }
             }
-            return t;
+            return removed;
         }
 
         public int RegistGetAtkTarget(XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills.IGetAtkTarget call, GameSkill sk, bool listenAll)
@@ -98,17 +98,17 @@ namespace XmdsCommonServer.Plugin
         }
         public bool UnRegistGetAtkTarget(int handleUUID)
         {
-            bool t = false;
+            bool removed = false;
             IHandle hand = null;
             if (this.mHandleMap.TryGetValue(handleUUID, out hand))
             {
                 if (hand != null && hand is OnGetAtkTargetHandler)
                 {
-                    t = this.mOnGetAtkTargetLt.Remove(hand as OnGetAtkTargetHandler);
+                    removed = this.mOnGetAtkTargetLt.Remove(hand as OnGetAtkTargetHandler);
                     this.mHandleMap.Remove(handleUUID);
                 }
             }
-            return t;
+            return removed;
         } 
         
         public int RegistGetSkillDamageInfo(XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills.IGetSkillDamageInfo call, GameSkill sk, bool listenAll)
@@ -123,17 +123,17 @@ namespace XmdsCommonServer.Plugin
         }
         public bool UnRegistGetSkillDamageInfo(int handleUUID)
         {
-            bool t = false;
+            bool removed = false;
             IHandle hand = null;
             if (this.mHandleMap.TryGetValue(handleUUID, out hand))
             {
                 if (hand != null && hand is OnGetSkillDamageInfo)
                 {
-                    t = this.mOnGetSkillDamageInfoLt.Remove(hand as OnGetSkillDamageInfo);
+                    removed = this.mOnGetSkillDamageInfoLt.Remove(hand as OnGetSkillDamageInfo);
                     this.mHandleMap.Remove(handleUUID);
                 }
             }
-            return t;
+            return removed;
         }
 
         public int RegistStateSkillEndEvent(XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills.IStateSkillEnd call, GameSkill sk, bool listenAllSkill)
@@ -148,17 +148,17 @@ namespace XmdsCommonServer.Plugin
         }
         public bool UnRegistStateSkillEndEvent(int handleUUID)
         {
-            bool t = false;
+            bool removed = false;
             IHandle hand = null;
             if (this.mHandleMap.TryGetValue(handleUUID, out hand))
             {
                 if (hand != null && hand is OnStateSkillEnd)
                 {
-                    t = this.mOnStateSkillEndLt.Remove(hand as OnStateSkillEnd);
+                    removed = this.mOnStateSkillEndLt.Remove(hand as OnStateSkillEnd);
                     this.mHandleMap.Remove(handleUUID);
                 }
             }
-            return t;
+            return removed;
         }
 
         public int RegistCalThreatValue(XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills.ICalThreadValue call, GameSkill gs, bool listenAllSkill)
@@ -173,17 +173,17 @@ namespace XmdsCommonServer.Plugin
         }
         public bool UnRegistCalThreatValue(int handleUUID)
         {
-            bool t = false;
+            bool removed = false;
             IHandle hand = null;
             if (this.mHandleMap.TryGetValue(handleUUID, out hand))
             {
                 if (hand != null && hand is OnCalThreatValue)
                 {
-                    t = this.mOnCalThreatValueLt.Remove(hand as OnCalThreatValue);
+                    removed = this.mOnCalThreatValueLt.Remove(hand as OnCalThreatValue);
                     this.mHandleMap.Remove(handleUUID);
                 }
             }
-            return t;
+            return removed;
         }
 
         public int RegistSkillBlockEvent(XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills.ISkillBlockEvent call, GameSkill gs)
@@ -200,17 +200,17 @@ namespace XmdsCommonServer.Plugin
         }
         public bool UnRegistSkillBlockEvent(int handleUUID)
         {
-            bool t = false;
+            bool removed = false;
             IHandle hand = null;
             if (this.mHandleMap.TryGetValue(handleUUID, out hand))
             {
                 if (hand != null && hand is OnSkillBlockEvnet)
                 {
-                    t = this.mOnSkillBlockList.Remove(hand as OnSkillBlockEvnet);
+                    removed = this.mOnSkillBlockList.Remove(hand as OnSkillBlockEvnet);
                     this.mHandleMap.Remove(handleUUID);
                 }
             }
-            return t;
+            return removed;
         }
 
         public int RegistAddOtherHPEvent(XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills.IAddOtherHPEvent call, GameSkill gs)
@@ -225,17 +225,17 @@ namespace XmdsCommonServer.Plugin
         }
         public bool UnRegistAddOtherHPEvent(int handleUUID)
         {
-            bool t = false;
+            bool removed = false;
             IHandle hand = null;
             if (this.mHandleMap.TryGetValue(handleUUID, out hand))
             {
                 if (hand != null && hand is OnAddOtherHPEvnet)
                 {
-                    t = this.mAddOtherHPList.Remove(hand as OnAddOtherHPEvnet);
+                    removed = this.mAddOtherHPList.Remove(hand as OnAddOtherHPEvnet);
                     this.mHandleMap.Remove(handleUUID);
                 }
             }
-            return t;
+            return removed;
         }
 
         public int RegistShareMasterDmgEvent(XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills.IShareMasterDmgEvent call, GameSkill gs)
@@ -250,17 +250,17 @@ namespace XmdsCommonServer.Plugin
         }
         public bool UnRegistShareMasterDmgEvent(int handleUUID)
         {
-            bool t = false;
+            bool removed = false;
             IHandle hand = null;
             if (this.mHandleMap.TryGetValue(handleUUID, out hand))
             {
                 if (hand != null && hand is OnShareMasterDmgEvent)
                 {
-                    t = this.mShareMasterDmgList.Remove(hand as OnShareMasterDmgEvent);
+                    removed = this.mShareMasterDmgList.Remove(hand as OnShareMasterDmgEvent);
                     this.mHandleMap.Remove(handleUUID);
                 }
             }
-            return t;
+            return removed;
         }
 
         public int RegistReduceMPEvent(XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills.IReduceOtherMpEvent call, GameSkill gs)
@@ -274,17 +274,17 @@ namespace XmdsCommonServer.Plugin
         }
         public bool UnRegistReduceOtherMpEvent(int handleUUID)
         {
-            bool t = false;
+            bool removed = false;
             IHandle hand = null;
             if (this.mHandleMap.TryGetValue(handleUUID, out hand))
             {
                 if (hand != null && hand is OnReduceOtherMpEvnet)
                 {
-                    t = this.mReduceMPList.Remove(hand as OnReduceOtherMpEvnet);
+                    removed = this.mReduceMPList.Remove(hand as OnReduceOtherMpEvnet);
                     this.mHandleMap.Remove(handleUUID);
                 }
             }
-            return t;
+            return removed;
         }
 
         public int RegistTryAddCardBallEvent(XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills.ITryAddCardBallEvent call, XmdsCommonSkill.Plugin.CardSkill.CreateCardBallSource type, bool listenAll = false)
@@ -300,17 +300,17 @@ namespace XmdsCommonServer.Plugin
 
         public bool UnRegistTryAddCardBallEvent(int handleUUID)
         {
-            bool t = false;
+            bool removed = false;
             IHandle hand = null;
             if (this.mHandleMap.TryGetValue(handleUUID, out hand))
             {
                 if (hand != null && hand is OnTryAddCardBallEvent)
                 {
-                    t = this.mTryAddCardBallList.Remove(hand as OnTryAddCardBallEvent);
+                    removed = this.mTryAddCardBallList.Remove(hand as OnTryAddCardBallEvent);
                     this.mHandleMap.Remove(handleUUID);
                 }
             }
-            return t;
+            return removed;
         }
 
         public int RegistTriggerCardSkillEvent(XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills.ITriggerCardSkillEvent call, GameSkill info, CommonAI.Data.CardType cardType, bool listenAll = false)
@@ -326,17 +326,17 @@ namespace XmdsCommonServer.Plugin
 
         public bool UnRegistTriggerCardSkillEvent(int handleUUID)
         {
-            bool t = false;
+            bool removed = false;
             IHandle hand = null;
             if (this.mHandleMap.TryGetValue(handleUUID, out hand))
             {
                 if (hand != null && hand is OnTriggerCardSkillEvent)
                 {
-                    t = this.mTriggerCardSkillList.Remove(hand as OnTriggerCardSkillEvent);
+                    removed = this.mTriggerCardSkillList.Remove(hand as OnTriggerCardSkillEvent);
                     this.mHandleMap.Remove(handleUUID);
                 }
             }
-            return t;
+            return removed;
         }
 
         public int RegistKillOtherEvent(XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills.IOnKillOtherUnitEvent call, GameSkill info, int monsterType)
@@ -352,17 +352,17 @@ namespace XmdsCommonServer.Plugin
 
         public bool UnRegistKillOtherEvent(int handleUUID)
         {
-            bool t = false;
+            bool removed = false;
             IHandle hand = null;
             if (this.mHandleMap.TryGetValue(handleUUID, out hand))
             {
                 if (hand != null && hand is OnKillOtherUnitEvent)
                 {
-                    t = this.mKillOtherList.Remove(hand as OnKillOtherUnitEvent);
+                    removed = this.mKillOtherList.Remove(hand as OnKillOtherUnitEvent);
                     this.mHandleMap.Remove(handleUUID);
                 }
             }
-            return t;
+            return removed;
         }
 
         private int HandleUUIDCreate()
@@ -444,8 +444,8 @@ namespace XmdsCommonServer.Plugin
                     if(i < 0 || i >= this.mOnHitDamageLt.Count)
                     {
                         int buffID = source.FromBuff == null ? 0 : source.FromBuff.ID;
-                        int skillID = source.FromSpell == null ? 0 : source.FromSpell.ID;
-                        log.Warn("DispatchHitDamageEvent监听改变: " + i + ", " + this.mOnHitDamageLt.Count + ", BuffID: " + buffID + ", spellID: " + skillID + ", " + this.mUnit.PlayerUUID);
+                        int spellID = source.FromSpell == null ? 0 : source.FromSpell.ID;
+                        log.Warn("DispatchHitDamageEvent监听改变: " + i + ", " + this.mOnHitDamageLt.Count + ", BuffID: " + buffID + ", spellID: " + spellID + ", " + this.mUnit.PlayerUUID);
                         break;
                     }
                     OnHitHandler hand = this.mOnHitDamageLt[i];
@@ -473,7 +473,7 @@ namespace XmdsCommonServer.Plugin
             return CUtils.CastInt(damage);
         }
 
-        private int DispatchLaunchsSkillOverEvent(XmdsVirtual launcher, CommonAI.Zone.Instance.InstanceUnit.SkillState state)
+        private int DispatchLaunchsSkillOverEvent(XmdsVirtual launcher, InstanceUnit.SkillState state)
         {
             if (launcher.mUnit.IsActive)
             {
@@ -566,7 +566,7 @@ namespace XmdsCommonServer.Plugin
             return des;
         }
 
-        private bool DispatchBuffEvent(CommonAI.Zone.Instance.InstanceUnit.BuffState buff, BuffEventType type, string result)
+        private bool DispatchBuffEvent(InstanceUnit.BuffState buff, BuffEventType type, string result)
         {
             // All handlers of the matching event type run, newest first; the return value is
             // always true.
@@ -584,7 +584,7 @@ namespace XmdsCommonServer.Plugin
 
         private XmdsVirtual DispatchGetAtkUnitEvent(XmdsVirtual unit)
         {
-            XmdsVirtual tUnit = unit;
+            XmdsVirtual target = unit;
             if (this.mUnit.IsActive)
             {
                 for (int i = this.mOnGetAtkTargetLt.Count - 1; i >= 0; --i)
@@ -593,10 +593,10 @@ namespace XmdsCommonServer.Plugin
                     // Every handler receives the original unit, not the previous result, so the
                     // last handler called, the oldest registered, decides the target. With no
                     // handlers, or when this unit is inactive, the input unit is returned.
-                    tUnit = hand.m_hand(unit, hand.m_skill);
+                    target = hand.m_hand(unit, hand.m_skill);
                 }
             }
-            return tUnit;
+            return target;
         }
 
         /// <summary>
@@ -617,7 +617,7 @@ namespace XmdsCommonServer.Plugin
             }
         }
 
-        private void DispatchStateSkillEndEvent(XmdsVirtual owner, CommonAI.Zone.Instance.InstanceUnit.StateSkill state)
+        private void DispatchStateSkillEndEvent(XmdsVirtual owner, InstanceUnit.StateSkill state)
         {
             // End handlers run in registration order and none can stop the rest.
             for (int i = 0; i < this.mOnStateSkillEndLt.Count; ++i)
@@ -639,9 +639,9 @@ namespace XmdsCommonServer.Plugin
             }
         }
 
-        private void DispatchTryLaunchSkillEvent(ref CommonAI.Zone.Instance.InstanceUnit.SkillState skill, ref bool result, ref CommonAI.Zone.Instance.InstanceUnit.LaunchSkillParam param)
+        private void DispatchTryLaunchSkillEvent(ref InstanceUnit.SkillState skill, ref bool result, ref InstanceUnit.LaunchSkillParam param)
         {
-            bool r = true;
+            bool allowed = true;
             for (int i = 0; i < this.mOnTryLaunchSkillLt.Count; ++i)
             {
                 OnTryLaucnSkill lk = this.mOnTryLaunchSkillLt[i];
@@ -651,8 +651,8 @@ namespace XmdsCommonServer.Plugin
                 // matching handler the launch is allowed.
                 if (lk.mListenAll || lk.m_skill == null || lk.m_skill.SkillID == skill.ID)
                 {
-                    r = lk.m_hand(lk.m_skill, ref skill, this, ref param);
-                    if (r == false)
+                    allowed = lk.m_hand(lk.m_skill, ref skill, this, ref param);
+                    if (allowed == false)
                     {
                         break;
                     }
@@ -660,10 +660,10 @@ namespace XmdsCommonServer.Plugin
 
             }
 
-            result = r;
+            result = allowed;
         }
 
-        public bool DispatchTriggerPetSkillEvent(ref CommonAI.Zone.Instance.InstanceUnit.SkillState skill, ref CommonAI.Zone.Instance.InstanceUnit.LaunchSkillParam param)
+        public bool DispatchTriggerPetSkillEvent(ref InstanceUnit.SkillState skill, ref InstanceUnit.LaunchSkillParam param)
         {
             for (int i = 0; i < this.mOnTriggerPetSkillLt.Count; ++i)
             {
@@ -682,25 +682,25 @@ namespace XmdsCommonServer.Plugin
             return false;
         }
 
-        private void DispatchTryAddBuffEvent(ref CommonAI.Zone.BuffTemplate template, XmdsVirtual hitter, ref bool result)
+        private void DispatchTryAddBuffEvent(ref BuffTemplate template, XmdsVirtual hitter, ref bool result)
         {
-            bool r = true;
+            bool allowed = true;
             for (int i = this.mOnTryAddBuffLt.Count - 1; i >= 0; --i)
             {
                 OnTryAddBuff ha = this.mOnTryAddBuffLt[i];
                 // Every try-add handler is called, whatever the buff template, and each may
                 // replace the template by ref; the first refusal blocks the buff. An empty list
                 // allows it.
-                r = ha.m_hand(ref template, this, hitter, ha.m_skill);
-                if (r == false)
+                allowed = ha.m_hand(ref template, this, hitter, ha.m_skill);
+                if (allowed == false)
                 {
                     break;
                 }
             }
-            result = r;
+            result = allowed;
         }
 
-        private void DispatchRemoveBuffEvent(CommonAI.Zone.BuffTemplate template, XmdsVirtual player, BuffRemoveType type)
+        private void DispatchRemoveBuffEvent(BuffTemplate template, XmdsVirtual player, BuffRemoveType type)
         {
             for (int i = this.mOnRemoveBuffLt.Count - 1; i >= 0; --i)
             {
@@ -718,7 +718,7 @@ namespace XmdsCommonServer.Plugin
             }
         }
 
-        public void DispatchSkillBlockEvent(CommonAI.Zone.Instance.InstanceUnit.StateSkill skill, CommonAI.Zone.Instance.InstanceUnit.State newState)
+        public void DispatchSkillBlockEvent(InstanceUnit.StateSkill skill, InstanceUnit.State newState)
         {
             for (int i = this.mOnSkillBlockList.Count - 1; i >= 0; --i)
             {
@@ -735,7 +735,7 @@ namespace XmdsCommonServer.Plugin
             }
         }
 
-        public int DispatchAddOtherHPEvent(int hp, CommonAI.Zone.Instance.InstanceUnit hitter, CommonAI.Zone.Formula.AttackSource source)
+        public int DispatchAddOtherHPEvent(int hp, InstanceUnit hitter, AttackSource source)
         {
             int result = hp;
             for (int i = this.mAddOtherHPList.Count - 1; i >= 0; --i)
@@ -764,7 +764,7 @@ namespace XmdsCommonServer.Plugin
             return result;
         }
 
-        public int DispatchShareMasterDmgEvent(int shareDmg, CommonAI.Zone.Instance.InstanceUnit sender)
+        public int DispatchShareMasterDmgEvent(int shareDmg, InstanceUnit sender)
         {
             bool isOver = false;
             for (int i = this.mShareMasterDmgList.Count - 1; i >= 0; --i)
@@ -781,7 +781,7 @@ namespace XmdsCommonServer.Plugin
             return shareDmg;
         }
 
-        public void DispatchAddMPEvent(int mp, CommonAI.Zone.Instance.InstanceUnit hitter, out int finalMP, CommonAI.Zone.Formula.AttackSource source)
+        public void DispatchAddMPEvent(int mp, InstanceUnit hitter, out int finalMP, AttackSource source)
         {
             finalMP = mp;
             for (int i = this.mReduceMPList.Count - 1; i >= 0; --i)

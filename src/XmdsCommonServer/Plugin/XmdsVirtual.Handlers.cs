@@ -67,18 +67,18 @@ namespace XmdsCommonServer.Plugin
 
         public bool UnRegistCalDamage(int handleUUID)
         {
-            bool flag = false;
+            bool removed = false;
             IHandle handle = null;
             // Removal only happens when the handle was stored with the matching handler type. A
             // UUID of another kind is left in the map and false is returned. The same rule holds
             // for every UnRegist method below.
             if ((this.mHandleMap.TryGetValue(handleUUID, out handle) && (handle != null)) && (handle is OnCalDmageHandler))
             {
-                flag = this.mOnCalDamageLt.Remove(handle as OnCalDmageHandler);
+                removed = this.mOnCalDamageLt.Remove(handle as OnCalDmageHandler);
                 // The UUID entry is removed even when the list no longer held the handler.
                 this.mHandleMap.Remove(handleUUID);
             }
-            return flag;
+            return removed;
         }
 
         public int RegistOnHitOther(IOnHit hit, GameSkill sk, bool listenAll = false)
@@ -92,14 +92,14 @@ namespace XmdsCommonServer.Plugin
 
         public bool UnRegistOnHitOther(int handleUUID)
         {
-            bool flag = false;
+            bool removed = false;
             IHandle handle = null;
             if ((this.mHandleMap.TryGetValue(handleUUID, out handle) && (handle != null)) && (handle is OnHitHandler))
             {
-                flag = this.mOnHitOtherLt.Remove(handle as OnHitHandler);
+                removed = this.mOnHitOtherLt.Remove(handle as OnHitHandler);
                 this.mHandleMap.Remove(handleUUID);
             }
-            return flag;
+            return removed;
         }
 
         public int RegistOnHitDamage(IOnHit hit, GameSkill sk, bool listenAll = false)
@@ -113,14 +113,14 @@ namespace XmdsCommonServer.Plugin
 
         public bool UnRegistOnHitDamage(int handleUUID)
         {
-            bool flag = false;
+            bool removed = false;
             IHandle handle = null;
             if ((this.mHandleMap.TryGetValue(handleUUID, out handle) && (handle != null)) && (handle is OnHitHandler))
             {
-                flag = this.mOnHitDamageLt.Remove(handle as OnHitHandler);
+                removed = this.mOnHitDamageLt.Remove(handle as OnHitHandler);
                 this.mHandleMap.Remove(handleUUID);
             }
-            return flag;
+            return removed;
         }
 
         public int RegistBuffEvent(IOnBuffEvent tg, BuffEventType type, GameSkill sk)
@@ -134,14 +134,14 @@ namespace XmdsCommonServer.Plugin
 
         public bool UnRegistBuffEvent(int handleUUID)
         {
-            bool flag = false;
+            bool removed = false;
             IHandle handle = null;
             if ((this.mHandleMap.TryGetValue(handleUUID, out handle) && (handle != null)) && (handle is OnBuffEventHandler))
             {
-                flag = this.mOnBuffEventLt.Remove(handle as OnBuffEventHandler);
+                removed = this.mOnBuffEventLt.Remove(handle as OnBuffEventHandler);
                 this.mHandleMap.Remove(handleUUID);
             }
-            return flag;
+            return removed;
         }
 
         /// <summary>
@@ -170,26 +170,26 @@ namespace XmdsCommonServer.Plugin
 
         public bool UnRegistTryAddBuffEvent(int handleUUID)
         {
-            bool flag = false;
+            bool removed = false;
             IHandle handle = null;
             if ((this.mHandleMap.TryGetValue(handleUUID, out handle) && (handle != null)) && (handle is OnTryAddBuff))
             {
-                flag = this.mOnTryAddBuffLt.Remove(handle as OnTryAddBuff);
+                removed = this.mOnTryAddBuffLt.Remove(handle as OnTryAddBuff);
                 this.mHandleMap.Remove(handleUUID);
             }
-            return flag;
+            return removed;
         }
 
         public bool UnRegistRemoveBuffEvent(int handleUUID)
         {
-            bool flag = false;
+            bool removed = false;
             IHandle handle = null;
             if ((this.mHandleMap.TryGetValue(handleUUID, out handle) && (handle != null)) && (handle is OnRemoveBuff))
             {
-                flag = this.mOnRemoveBuffLt.Remove(handle as OnRemoveBuff);
+                removed = this.mOnRemoveBuffLt.Remove(handle as OnRemoveBuff);
                 this.mHandleMap.Remove(handleUUID);
             }
-            return flag;
+            return removed;
         }
 
         public int RegistTrySendSpellEvent(ITrySendSpellEvent tg, GameSkill sk, int listenSpellId = 0, bool listenAll = false)
@@ -203,14 +203,14 @@ namespace XmdsCommonServer.Plugin
 
         public bool UnRegistTrySendSpellEvent(int handleUUID)
         {
-            bool flag = false;
+            bool removed = false;
             IHandle handle = null;
             if ((this.mHandleMap.TryGetValue(handleUUID, out handle) && (handle != null)) && (handle is OnTrySendSpell))
             {
-                flag = this.mOnTrySendSpellLt.Remove(handle as OnTrySendSpell);
+                removed = this.mOnTrySendSpellLt.Remove(handle as OnTrySendSpell);
                 this.mHandleMap.Remove(handleUUID);
             }
-            return flag;
+            return removed;
         }
 
         public event OnHealEvent OnHealEventHandle;
@@ -226,14 +226,14 @@ namespace XmdsCommonServer.Plugin
 
         public bool UnRegistSendSpellOverEvent(int handleUUID)
         {
-            bool flag = false;
+            bool removed = false;
             IHandle handle = null;
             if ((this.mHandleMap.TryGetValue(handleUUID, out handle) && (handle != null)) && (handle is OnSendSpellOverEvent))
             {
-                flag = this.mSendSpellOverLt.Remove(handle as OnSendSpellOverEvent);
+                removed = this.mSendSpellOverLt.Remove(handle as OnSendSpellOverEvent);
                 this.mHandleMap.Remove(handleUUID);
             }
-            return flag;
+            return removed;
         }
 
         /// <summary>
@@ -250,17 +250,17 @@ namespace XmdsCommonServer.Plugin
 
         public int AddPropChangeOperation(PropChangeOperation opt)
         {
-            int num = 0;
+            int opID = 0;
             // IDs come from a counter that only ever grows, so a removed ID is never reused and a
             // stale ID cannot touch a newer operation.
             this.mPropChangeOperationCount += 1;
-            num = this.mPropChangeOperationCount;
-            this.mPropChangeMap.Add(num, opt);
+            opID = this.mPropChangeOperationCount;
+            this.mPropChangeMap.Add(opID, opt);
             // Stats are recomputed before the changed field is synced, so the sync reads the new
             // values.
             this.UnitPropRefresh(null);
             this.SyncBattlePropsFields(opt.Type);
-            return num;
+            return opID;
         }
 
         public bool UpdatePropChangeOperation(int OpID, PropChangeOperation opt)
@@ -317,7 +317,7 @@ namespace XmdsCommonServer.Plugin
         /// </summary>
         private ulong GetBattlePropFieldsMask(UnitAttributeType type)
         {
-            ulong num = 0UL;
+            ulong mask = 0UL;
             switch (type)
             {
                 case UnitAttributeType.MaxHP:
@@ -425,7 +425,7 @@ namespace XmdsCommonServer.Plugin
                 case UnitAttributeType.EDefence_Soil:
                     return 0x80000000L;
             }
-            return num;
+            return mask;
         }
 
         private void SyncBattlePropsFields(UnitAttributeType type)
@@ -544,10 +544,10 @@ namespace XmdsCommonServer.Plugin
 
         public bool IsAllies(IVirtualUnit target, bool includeSelf = true, bool onlyForTeam = false)
         {
-            XmdsVirtual virtual2 = target as XmdsVirtual;
+            XmdsVirtual targetVirtual = target as XmdsVirtual;
             // A target that is not an XmdsVirtual is never an ally. Membership follows this unit's
             // current PK mode.
-            return ((virtual2 != null) && IsMember(virtual2, this.GetCurPKMode(), includeSelf, onlyForTeam));
+            return ((targetVirtual != null) && IsMember(targetVirtual, this.GetCurPKMode(), includeSelf, onlyForTeam));
         }
 
         public virtual int GetMaType() => 
@@ -604,77 +604,77 @@ namespace XmdsCommonServer.Plugin
         private int On_hit_unit_vs_unit(XmdsVirtual attacker, XmdsVirtual hitter, AttackSource source, ref AtkResult result)
         {
             source.OutClientState = 0;
-            bool flag = source.FromBuffState == null;
-            int num = 0;
-            if (!flag)
+            bool isDirectAttack = source.FromBuffState == null;
+            int damage = 0;
+            if (!isDirectAttack)
             {
-                BuffTemplate data = source.FromBuffState.Data;
-                List<XmdsBuffVirtual> tag = source.FromBuffState.Tag as List<XmdsBuffVirtual>;
-                if (tag != null)
+                BuffTemplate buffTemplate = source.FromBuffState.Data;
+                List<XmdsBuffVirtual> buffList = source.FromBuffState.Tag as List<XmdsBuffVirtual>;
+                if (buffList != null)
                 {
-                    for (int i = 0; i < tag.Count; i++)
+                    for (int i = 0; i < buffList.Count; i++)
                     {
                         // Every entry in the buff's tag list is used as a UnitBuff. Each one adds
                         // its BuffHit result into the running total.
-                        XmdsSkillTemplate.Skills.UnitBuff buff = tag[i] as XmdsSkillTemplate.Skills.UnitBuff;
-                        num += buff.BuffHit(hitter, attacker, source, ref result);
+                        UnitBuff buff = buffList[i] as UnitBuff;
+                        damage += buff.BuffHit(hitter, attacker, source, ref result);
                     }
                 }
                 // Buff-sourced hits only go through the hitter's hit-damage handlers, not the
                 // attacker's calc-damage chain. A harmless buff is dispatched as Cure, so handlers
                 // can tell healing from harm.
-                num = (int) hitter.DispatchHitDamageEvent(num, attacker, source, ref result, data.IsHarmful ? DamageType.None : DamageType.Cure);
+                damage = (int) hitter.DispatchHitDamageEvent(damage, attacker, source, ref result, buffTemplate.IsHarmful ? DamageType.None : DamageType.Cure);
             }
             else
             {
                 // Direct attacks take the full skill-damage and calc-damage path of the attacker.
-                num = this.CalDamage(attacker, hitter, source, ref result);
+                damage = this.CalDamage(attacker, hitter, source, ref result);
             }
             // The flat attack value of the source is added after either path. It is therefore
             // never scaled by handlers, and it is also added to evaded hits before they are zeroed
             // below.
-            num += source.Attack.Attack;
+            damage += source.Attack.Attack;
             // OutClientState is cleared at the start of this method, so any value here was set
             // during the damage calculation for this hit only.
-            ulong outClientState = (ulong) source.OutClientState;
-            if (outClientState != 0L)
+            int outClientState = source.OutClientState;
+            if (outClientState != (int)UnitHitEventState.Normal)
             {
-                if (outClientState == 1L)
+                if (outClientState == (int)UnitHitEventState.Crit)
                 {
-                    FormatLog("【{0}】攻击【{1}】结果 =【{2}】，伤害 =【{3}】", new object[] { attacker.mInfo.Name, hitter.mInfo.Name, "暴击", num });
+                    FormatLog("【{0}】攻击【{1}】结果 =【{2}】，伤害 =【{3}】", new object[] { attacker.mInfo.Name, hitter.mInfo.Name, "暴击", damage });
                 }
-                else if (outClientState == 2L)
+                else if (outClientState == (int)UnitHitEventState.Dodge)
                 {
                     XmdsAttackProperties properties = source.Attack.Properties as XmdsAttackProperties;
                     FormatLog("{0}对目标{1}使用技能【{2}】被目标【闪避】", new object[] { attacker.mInfo.Name, hitter.mInfo.Name, properties.SkillTemplateID });
                     // An evade always deals zero, whatever the handlers or the flat attack added.
-                    num = 0;
+                    damage = 0;
                 }
-                else if (outClientState == 4L)
+                else if (outClientState == (int)UnitHitEventState.Absorb)
                 {
-                    FormatLog("【{0}】攻击【{1}】结果 =【{2}】，伤害 =【{3}】", new object[] { attacker.mInfo.Name, hitter.mInfo.Name, "吸收", num });
+                    FormatLog("【{0}】攻击【{1}】结果 =【{2}】，伤害 =【{3}】", new object[] { attacker.mInfo.Name, hitter.mInfo.Name, "吸收", damage });
                 }
-                else if (outClientState == 5L)
+                else if (outClientState == (int)UnitHitEventState.Immunity)
                 {
-                    FormatLog("【{0}】攻击【{1}】结果 =【{2}】，伤害 =【{3}】", new object[] { attacker.mInfo.Name, hitter.mInfo.Name, "免疫", num });
+                    FormatLog("【{0}】攻击【{1}】结果 =【{2}】，伤害 =【{3}】", new object[] { attacker.mInfo.Name, hitter.mInfo.Name, "免疫", damage });
                 }
-                else if (outClientState == 6L)
+                else if (outClientState == (int)UnitHitEventState.IronMaiden)
                 {
-                    FormatLog("【{0}】攻击【{1}】结果 =【{2}】，伤害 =【{3}】", new object[] { attacker.mInfo.Name, hitter.mInfo.Name, "反伤", num });
+                    FormatLog("【{0}】攻击【{1}】结果 =【{2}】，伤害 =【{3}】", new object[] { attacker.mInfo.Name, hitter.mInfo.Name, "反伤", damage });
                 }
             }
             else
             {
-                FormatLog("【{0}】攻击【{1}】结果 =【{2}】，伤害 =【{3}】", new object[] { attacker.mInfo.Name, hitter.mInfo.Name, "普攻", num });
+                FormatLog("【{0}】攻击【{1}】结果 =【{2}】，伤害 =【{3}】", new object[] { attacker.mInfo.Name, hitter.mInfo.Name, "普攻", damage });
             }
             // The damage and hit timestamps are only stamped for non-zero results. Evades and
             // fully zeroed hits do not refresh them.
-            if (num != 0)
+            if (damage != 0)
             {
                 hitter.mUnit.mLastDamageTime = CUtils.localTimeMS;
                 attacker.mUnit.mLastHitOtherTime = CUtils.localTimeMS;
             }
-            return num;
+            return damage;
         }
 
         public void DispatchHitEvents(ref int damage, XmdsVirtual attacker, XmdsVirtual hitter, AttackSource source, ref AtkResult result, DamageType damageType)
@@ -693,7 +693,7 @@ namespace XmdsCommonServer.Plugin
             return attacker.DispatchCalDamageEvent(hitter, source, ref result);
         }
 
-        protected void dynamicCalcBy(XmdsUnitProp ret, float hp, float atk, float def, float crit, float CritDamage, float ignoreDef)
+        protected void dynamicCalcBy(XmdsUnitProp ret, float hp, float atk, float def, float crit, float critDamage, float ignoreDef)
         {
             // Multiplies each base stat by its factor and truncates to int. A factor of 1 leaves
             // it unchanged, and 0 zeroes it.
@@ -701,7 +701,7 @@ namespace XmdsCommonServer.Plugin
             ret.BaseAttack = (int) (ret.BaseAttack * atk);
             ret.BaseDefence = (int) (ret.BaseDefence * def);
             ret.CritRate = (int) (ret.CritRate * crit);
-            ret.CritDamage = (int) (ret.CritDamage * CritDamage);
+            ret.CritDamage = (int) (ret.CritDamage * critDamage);
             ret.IgnoreDefensePer = (int) (ret.IgnoreDefensePer * ignoreDef);
         }
 
@@ -754,36 +754,36 @@ namespace XmdsCommonServer.Plugin
             // The ratios come from the dynamic loader's config for this monster type. Every ratio
             // multiplies the matching OrigData value before any derived stat is computed.
             UserDefineConfig userDefineConfig = XmdsDataMgr.GetInstance().mMonsterDynamicLoader.GetUserDefineConfig(ma.Type);
-            float num = oData.Atk * userDefineConfig.Atk_Ratio;
-            float num2 = oData.Def * userDefineConfig.Def_Ratio;
-            float num3 = oData.Hp * userDefineConfig.HP_Ratio;
-            float num4 = oData.CritRate * userDefineConfig.Crit_Ratio;
-            float num5 = oData.CritDamage * userDefineConfig.CritDamage_Ratio;
-            float num6 = oData.IgnoreDefensePer * userDefineConfig.IgnoreDef_Ratio;
+            float atk = oData.Atk * userDefineConfig.Atk_Ratio;
+            float def = oData.Def * userDefineConfig.Def_Ratio;
+            float hp = oData.Hp * userDefineConfig.HP_Ratio;
+            float critRate = oData.CritRate * userDefineConfig.Crit_Ratio;
+            float critDamage = oData.CritDamage * userDefineConfig.CritDamage_Ratio;
+            float ignoreDef = oData.IgnoreDefensePer * userDefineConfig.IgnoreDef_Ratio;
             // Defence that remains after ignore-defence is removed. An ignore value equal to PERER
             // leaves zero, and one above PERER makes the result negative.
-            float num7 = num2 * (1f - (num6 / XmdsDamageCalculator.PERER));
+            float effectiveDef = def * (1f - (ignoreDef / XmdsDamageCalculator.PERER));
             // Expected crit multiplier: crit chance times crit damage, plus the non-crit chance
             // times 1. For example, a chance of 0.2 with a damage ratio of 1.5 gives 0.2 * 1.5 +
             // 0.8 = 1.1. With no crit chance the factor is exactly 1.
-            float num8 = ((num4 / XmdsDamageCalculator.PERER) * (num5 / XmdsDamageCalculator.PERER)) + (1f - (num4 / XmdsDamageCalculator.PERER));
+            float critFactor = ((critRate / XmdsDamageCalculator.PERER) * (critDamage / XmdsDamageCalculator.PERER)) + (1f - (critRate / XmdsDamageCalculator.PERER));
             // Share of damage that gets through: 1 - def / (def + level defence). For example, 500
             // / (500 + 1500) = 0.25 is absorbed, which leaves 0.75.
-            float num9 = 1f - (num7 / (num7 + XmdsDamageCalculator.GetDefByLevel(ma.Level)));
+            float defenceFactor = 1f - (effectiveDef / (effectiveDef + XmdsDamageCalculator.GetDefByLevel(ma.Level)));
             // Max HP is sized so the monster lasts roughly Fight_Count * AliveTime at the expected
-            // player damage. That damage is scaled attack (num) times the defence factor (num9)
-            // times the crit factor (num8). For example, 2 * 10 * 1000 * 0.75 * 1.1 gives a base
+            // player damage. That damage is scaled attack (atk) times the defence factor (defenceFactor)
+            // times the crit factor (critFactor). For example, 2 * 10 * 1000 * 0.75 * 1.1 gives a base
             // HP of 16500. The int cast truncates.
-            ret.BaseMaxHP = (int) ((((ma.Fight_Count * ma.AliveTime) * num) * num9) * num8);
+            ret.BaseMaxHP = (int) ((((ma.Fight_Count * ma.AliveTime) * atk) * defenceFactor) * critFactor);
             float killPlayerTime = ma.KillPlayerTime;
             // Attack is scaled HP spread over the time meant to kill a player. The zero check
             // keeps a KillPlayerTime of 0 from dividing by zero; in that case the full scaled HP
             // value is used as attack.
-            ret.BaseAttack = (int) ((killPlayerTime == 0f) ? num3 : (num3 / killPlayerTime));
-            ret.BaseDefence = (int) num2;
-            ret.CritRate = (int) num4;
-            ret.CritDamage = (int) num5;
-            ret.IgnoreDefensePer = (int) num6;
+            ret.BaseAttack = (int) ((killPlayerTime == 0f) ? hp : (hp / killPlayerTime));
+            ret.BaseDefence = (int) def;
+            ret.CritRate = (int) critRate;
+            ret.CritDamage = (int) critDamage;
+            ret.IgnoreDefensePer = (int) ignoreDef;
         }
     }
 }

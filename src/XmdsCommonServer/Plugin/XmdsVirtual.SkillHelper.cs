@@ -105,11 +105,11 @@ namespace XmdsCommonServer.Plugin
                     SkillTemplate st = null;
 
                     //初始化技能表
-                    int Count = gameSkills.Count;
+                    int count = gameSkills.Count;
                     // Pass one registers the scripts. Duplicate IDs, including ones already added
                     // as passives, are skipped. A skill is listed as active only when both its
                     // script and its template were found.
-                    for (int i = 0; i < Count; i++)
+                    for (int i = 0; i < count; i++)
                     {
                         gs = gameSkills[i];
                         if (mSkillMap.ContainsKey(gameSkills[i].SkillID) == true)
@@ -290,7 +290,7 @@ namespace XmdsCommonServer.Plugin
                     // The passive list is replaced, not extended, so this is meant for first
                     // initialisation only.
                     mPassiveSkills = new List<UnitPassiveSkill>();
-                    UnitPassiveSkill gd = null;
+                    UnitPassiveSkill passive = null;
                     for (int i = 0; i < skills.Count; i++)
                     {
                         // An ID already in mSkillMap is skipped, so the first occurrence in the
@@ -302,12 +302,12 @@ namespace XmdsCommonServer.Plugin
 
                         // This throws when no passive script is found. The catch below then
                         // abandons the remaining passives in this list.
-                        gd = InitXmdsPassiveSkillScript(skills[i]);
+                        passive = InitXmdsPassiveSkillScript(skills[i]);
 
                         mSkillMap.Add(skills[i].SkillID, skills[i]);
-                        mPassiveSkills.Add(gd);
-                        SetPassiveSkillCD(gd, skills[i].SkillTimestampMS);
-                        SetPassiveSkillCDDecrease(gd, skills[i].SkillCDDecreasePercent);
+                        mPassiveSkills.Add(passive);
+                        SetPassiveSkillCD(passive, skills[i].SkillTimestampMS);
+                        SetPassiveSkillCDDecrease(passive, skills[i].SkillCDDecreasePercent);
                     }
                 }
                 catch (Exception e)
@@ -323,35 +323,35 @@ namespace XmdsCommonServer.Plugin
             /// <param name="timestamp">技能时间戳。</param>
             private void SetPassiveSkillCD(UnitPassiveSkill sk, long timestamp)
             {
-                int ct = mOwner.CalSkillCDTime(timestamp);
+                int remainMS = mOwner.CalSkillCDTime(timestamp);
 
                 // A timestamp already in the past gives no remaining time, and the skill stays
                 // ready. A remaining time longer than the full cooldown is also ignored.
-                if (ct <= 0)
+                if (remainMS <= 0)
                 {
                     return;
                 }
 
-                if (ct > sk.GetCDTotalTime())
+                if (remainMS > sk.GetCDTotalTime())
                 {
                     return;
                 }
 
-                // ct is the remaining cooldown, so the elapsed part is total minus remaining. For
+                // remainMS is the remaining cooldown, so the elapsed part is total minus remaining. For
                 // example, a total of 10000 ms with 3000 ms left sets the pass time to 7000.
-                sk.SetCDPassTime(sk.GetCDTotalTime() - ct);
+                sk.SetCDPassTime(sk.GetCDTotalTime() - remainMS);
             }
 
-            private void SetPassiveSkillCDDecrease(UnitPassiveSkill sk, int timeMS)
+            private void SetPassiveSkillCDDecrease(UnitPassiveSkill sk, int percent)
             {
                 if (sk != null)
                 {
                     // The incoming value is a percent of XmdsDamageCalculator.PERER of the skill's
                     // total cooldown. Because it is added to the current total, a negative argument
                     // removes a reduction that was applied earlier. ReplaceSkill relies on this.
-                    int timePer = (int)(sk.GetCDTotalTime() * (timeMS * 1.0f / XmdsDamageCalculator.PERER));
+                    int decreaseMS = (int)(sk.GetCDTotalTime() * (percent * 1.0f / XmdsDamageCalculator.PERER));
                     int oldTotal = sk.GetDecreaseTotalTimeMS();
-                    int newTotal = oldTotal + timePer;
+                    int newTotal = oldTotal + decreaseMS;
                     sk.SetDecreaseTotalTimeMS(newTotal);
                 }
 
@@ -381,11 +381,11 @@ namespace XmdsCommonServer.Plugin
                 return us;
             }
 
-            private void ThrowXmdsException(int skill, int unit, string error)
+            private void ThrowXmdsException(int skillID, int unitID, string error)
             {
-                string eStr = string.Format("XmdsSkill Init Error id : SkillID = {0} UnitID = {1},Error = {2}", skill, unit, error);
-                log.Error(eStr);
-                throw new Exception(eStr);
+                string message = string.Format("XmdsSkill Init Error id : SkillID = {0} UnitID = {1},Error = {2}", skillID, unitID, error);
+                log.Error(message);
+                throw new Exception(message);
             }
 
             private void UpdatePassiveSkills(int intervalMS, bool slowRefresh)
@@ -595,18 +595,18 @@ namespace XmdsCommonServer.Plugin
             {
                 // This can throw when the passive script is missing. In that case nothing has been
                 // stored yet.
-                UnitPassiveSkill gd = InitXmdsPassiveSkillScript(gs);
+                UnitPassiveSkill passive = InitXmdsPassiveSkillScript(gs);
                 mSkillMap.Put(gs.SkillID, gs);
-                SetPassiveSkillCD(gd, gs.SkillTimestampMS);
-                SetPassiveSkillCDDecrease(gd, gs.SkillCDDecreasePercent);
+                SetPassiveSkillCD(passive, gs.SkillTimestampMS);
+                SetPassiveSkillCDDecrease(passive, gs.SkillCDDecreasePercent);
                 if (mPassiveSkills == null)
                 {
                     mPassiveSkills = new List<UnitPassiveSkill>();
                 }
-                mPassiveSkills.Add(gd);
-                gd.InitOver(mOwner, gs);
+                mPassiveSkills.Add(passive);
+                passive.InitOver(mOwner, gs);
 
-                return gd;
+                return passive;
             }
 
             public void RemoveSkill(List<GameSkill> list)
@@ -742,7 +742,7 @@ namespace XmdsCommonServer.Plugin
 
                     // Only the existing entry in mSkillMap is updated in place, so the script
                     // objects holding gs see the new levels. Skill IDs not already known are
-                    // ignored at line 682.
+                    // ignored.
                     gs.SkillLevel = gsNew.SkillLevel;
                     gs.TalentSkillLevel1 = gsNew.TalentSkillLevel1;
                     gs.TalentSkillLevel2 = gsNew.TalentSkillLevel2;

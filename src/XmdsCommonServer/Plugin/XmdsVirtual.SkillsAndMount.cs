@@ -430,20 +430,20 @@ namespace XmdsCommonServer.Plugin
                 FormatLog("OnPlayerPropertiesChanged Error :OnPlayerPropertiesChanged.Props is null");
             }
         }
-        protected void mUnit_OnPickUnit(InstanceUnit obj, InstanceUnit pickable, int time)
+        protected void mUnit_OnPickUnit(InstanceUnit picker, InstanceUnit pickable, int time)
         {
             // Only a dead player of the same force can be picked up for revival.
             if (pickable is InstancePlayer && pickable.Force == mUnit.Force && pickable.IsDead())
             {
                 XmdsUnitProperties prop = (XmdsUnitProperties)pickable.Info.Properties;
-                XmdsVirtual virt = (XmdsVirtual)obj.Virtual;
+                XmdsVirtual virt = (XmdsVirtual)picker.Virtual;
                 InstanceUnit.StatePickObject pick = mUnit.startPickProgressObject(pickable, time, (s, p) =>
                 {
                     // The target is checked again when the progress completes, because it may have
                     // been revived by other means during the channel.
                     if (pickable.IsDead())
                     {
-                        SendSaveMessage(obj, pickable);
+                        SendSaveMessage(picker, pickable);
                     }
                 });
                 if (pick != null)
@@ -467,13 +467,13 @@ namespace XmdsCommonServer.Plugin
             }
             return res;
         }
-        private void SendSaveMessage(InstanceUnit obj, InstanceUnit pickable)
+        private void SendSaveMessage(InstanceUnit saver, InstanceUnit pickable)
         {
             ShowRebirthDialogueB2R evt = new ShowRebirthDialogueB2R();
             evt.playerId = (pickable as InstancePlayer).PlayerUUID;
             evt.DeadUnitUUID = evt.playerId;
-            evt.SaverName = obj.Name;
-            evt.SaverUUID = (obj.Virtual as XmdsVirtual).GetPlayerUUID();
+            evt.SaverName = saver.Name;
+            evt.SaverUUID = (saver.Virtual as XmdsVirtual).GetPlayerUUID();
             SendSaveMessage(evt);
         }
         public void SendSaveMessage(ShowRebirthDialogueB2R evt)
@@ -518,7 +518,7 @@ namespace XmdsCommonServer.Plugin
                 mUnit.queueEvent(evt, false);
                 // This is a direct cast to XmdsInstancePlayer, so any InstancePlayer that is not
                 // one throws here.
-                XmdsTeamVirtual team = (mUnit as Units.XmdsInstancePlayer).TeamVirtual;
+                XmdsTeamVirtual team = (mUnit as XmdsInstancePlayer).TeamVirtual;
                 // Only the team leader, and only when mounting, tells the teammates to ride.
                 if (team != null && isSummonMount && team.TeamLeader == mUnit)
                 {
@@ -549,7 +549,7 @@ namespace XmdsCommonServer.Plugin
         private void MountOnBuffBegin(BuffTemplate buff)
         {
             if(!IsMounted) return;
-            if (Units.XmdsInstanceUtils.IsControlBuff(buff))
+            if (XmdsInstanceUtils.IsControlBuff(buff))
             {
                 TakeOffMount();
             }
@@ -581,19 +581,19 @@ namespace XmdsCommonServer.Plugin
         }
         private void ReGetUnitSkills(List<GameSkill> ls, List<GameSkill> retList)
         {
-            GameSkill inf = null;
+            GameSkill skill = null;
             // The list is walked in reverse because entries with SkillID 0 are removed from the
             // source list in place.
             for (int i = ls.Count - 1; i >= 0; i--)
             {
-                inf = ls[i];
-                if (inf.SkillID == 0)
+                skill = ls[i];
+                if (skill.SkillID == 0)
                 {
                     ls.RemoveAt(i);
                 }
-                else if (IsPlayerUnit() || getSkillType(ref inf))
+                else if (IsPlayerUnit() || getSkillType(ref skill))
                 {
-                    retList.Add(inf);
+                    retList.Add(skill);
                 }
             }
         }
@@ -775,11 +775,11 @@ namespace XmdsCommonServer.Plugin
                         };
                         if (newSkill.SkillType == XmdsSkillType.SN3 || newSkill.SkillType == XmdsSkillType.SN4)
                         {
-                            var skill = mSkillHelper.AddPassiveSkill(newSkill);
+                            mSkillHelper.AddPassiveSkill(newSkill);
                         }
                         else
                         {
-                            var skill = mSkillHelper.AddActiveSkill(newSkill, newSkill.SkillType == XmdsSkillType.BaseSkill);
+                            mSkillHelper.AddActiveSkill(newSkill, newSkill.SkillType == XmdsSkillType.BaseSkill);
                         }
                     }
                 }
@@ -838,7 +838,7 @@ namespace XmdsCommonServer.Plugin
             // the target.
             if (target.IsInvincible && buff.IsHarmful)
             {
-                target.SendBattleHintNumberB2C(0, XmdsVirtual.UnitHitEventState.Immunity, (uint)0);
+                target.SendBattleHintNumberB2C(0, XmdsVirtual.UnitHitEventState.Immunity, 0);
                 tag = null;
                 return false;
             }

@@ -39,9 +39,9 @@ namespace XmdsCommonServer.Plugin
         /// <summary>
         /// LaunchSkill事件
         /// </summary>
-        /// <param name="obj"></param>
+        /// <param name="unit"></param>
         /// <param name="skill"></param>
-        private void OnLaunchSkillHandler(InstanceUnit obj, InstanceUnit.SkillState skill)
+        private void OnLaunchSkillHandler(InstanceUnit unit, InstanceUnit.SkillState skill)
         {
             XmdsSkillProperties props = skill.Data.Properties as XmdsSkillProperties;
 
@@ -97,10 +97,10 @@ namespace XmdsCommonServer.Plugin
         /// <summary>
         /// 状态变更
         /// </summary>
-        /// <param name="obj"></param>
+        /// <param name="unit"></param>
         /// <param name="old_state"></param>
         /// <param name="new_state"></param>
-        private void OnStateChangedHandler(InstanceUnit obj, InstanceUnit.State old_state, InstanceUnit.State new_state)
+        private void OnStateChangedHandler(InstanceUnit unit, InstanceUnit.State old_state, InstanceUnit.State new_state)
         {
             // Only the end of a skill state raises the state-skill-end event. Moving from any
             // other state does nothing here.
@@ -128,9 +128,9 @@ namespace XmdsCommonServer.Plugin
 
         private bool CanAddBuff(ref BuffTemplate buff, XmdsVirtual target)
         {
-            bool flag = false;
-            XmdsBuffProperties mProps = buff.Properties as XmdsBuffProperties;
-            return flag;
+            bool canAdd = false;
+            XmdsBuffProperties props = buff.Properties as XmdsBuffProperties;
+            return canAdd;
         }
         #endregion //XmdsSkillHelper
 
@@ -182,8 +182,7 @@ namespace XmdsCommonServer.Plugin
             {
                 // This uses the same formula as GetSkillStatusData. The result is an absolute
                 // millisecond timestamp, not a duration.
-                long timestampMS = TimeUtil.GetTimestampMS() + skillState.TotalCDTime - skillState.PassTime;
-                return timestampMS;
+                return TimeUtil.GetTimestampMS() + skillState.TotalCDTime - skillState.PassTime;
             }
             // An unknown skill ID gives 0, not a timestamp.
             return 0;
@@ -270,9 +269,9 @@ namespace XmdsCommonServer.Plugin
             foreach (BuffTemplate buff in mTrySendBuff.Values)
             {
                 var buffVirtuals = (buff.Properties as XmdsBuffProperties).GetBuffVirtualList();
-                foreach (var i in buffVirtuals)
+                foreach (var buffVirtual in buffVirtuals)
                 {
-                    i.Dispose();
+                    buffVirtual.Dispose();
                 }
                 buffVirtuals.Clear();
             }
@@ -389,7 +388,7 @@ namespace XmdsCommonServer.Plugin
             List<GameSkill> list = new List<GameSkill>();
             GameSkill info = new GameSkill();
             info.SkillID = skillID;
-            // Skills added this way always start at level 1 as Normal type.
+            // Skills added this way always start at level 1 as Active type.
             info.SkillLevel = 1;
             info.SkillType = XmdsSkillType.Active;
             list.Add(info);
@@ -456,9 +455,9 @@ namespace XmdsCommonServer.Plugin
             // The list from the event is stored as is and also forwarded to the client, so both
             // hold the same member list.
             mTeamList = evt.UUIDList;
-            PlayerTeamIntoEventB2C tmp = new PlayerTeamIntoEventB2C();
-            tmp.Members = mTeamList;
-            mUnit.queueEvent(tmp);
+            PlayerTeamIntoEventB2C teamEvt = new PlayerTeamIntoEventB2C();
+            teamEvt.Members = mTeamList;
+            mUnit.queueEvent(teamEvt);
         }
 
         protected void OnReceiveTeamDataEventR2B(TeamDataEventR2B evt)
@@ -484,9 +483,9 @@ namespace XmdsCommonServer.Plugin
                     p.TeamVirtual = null;
                 }
                 //取消跟随
-                SetAutoFollowB2C evt1 = new SetAutoFollowB2C();
-                evt1.stateFollow = 0;
-                p.queueEvent(evt1);
+                SetAutoFollowB2C followEvt = new SetAutoFollowB2C();
+                followEvt.stateFollow = 0;
+                p.queueEvent(followEvt);
                 return;
             }
 
@@ -684,12 +683,10 @@ namespace XmdsCommonServer.Plugin
         /// <returns></returns>
         public virtual bool IsAllies(XmdsVirtual target, SkillTemplate.CastTarget expectTarget, AttackReason reason)
         {
-            bool result = false;
             bool includeSelf = true;
             // Alliance is decided only by force, with self included. The expected target and the
             // attack reason do not change the result.
-            result = IsMember(target, GetCurPKMode(), includeSelf);
-            return result;
+            return IsMember(target, GetCurPKMode(), includeSelf);
         }
         
         /// <summary>
@@ -1089,8 +1086,8 @@ namespace XmdsCommonServer.Plugin
 
         public partial class XmdsSkillHelper
         {
-            internal List<XmdsSkillTemplate.Skills.UnitPassiveSkill> mPassiveSkills = null;
-            internal List<XmdsSkillTemplate.Skills.UnitSkill> mActiveSkills = null;
+            internal List<UnitPassiveSkill> mPassiveSkills = null;
+            internal List<UnitSkill> mActiveSkills = null;
             SkillTemplate mBaseSkill = null;
             HashMap<int, GameSkill> mSkillMap = null;
             HashMap<int, SkillTemplate> mActiveSkillTemplateMap = null;
@@ -1106,7 +1103,7 @@ namespace XmdsCommonServer.Plugin
                 }
                 if (mActiveSkills == null)
                 {
-                    mActiveSkills = new List<XmdsSkillTemplate.Skills.UnitSkill>();
+                    mActiveSkills = new List<UnitSkill>();
                 }
             }
         }

@@ -43,7 +43,7 @@ namespace XmdsCommonServer.Plugin
     public const byte COMBATSTATE_CHANGE_REASON_DORESET = 1;
     public const int INIT_SWITCH_LV = 70;
 
-    protected XmdsVirtual.OnCombatStateChangeEvent event_OnCombatStateChangeHandle;
+    protected OnCombatStateChangeEvent event_OnCombatStateChangeHandle;
     protected bool mTeamMemberVisible = true;
 
     private IJSCardSkillModule mCardModule; // 卡牌模块
@@ -275,7 +275,7 @@ namespace XmdsCommonServer.Plugin
       }
     }
 
-    private void MUnit_OnUseItem(InstanceUnit obj, ItemTemplate item, InstanceUnit item_creater)
+    private void MUnit_OnUseItem(InstanceUnit unit, ItemTemplate item, InstanceUnit item_creater)
     {
       BattleFunction manager = BattleFunction.GetInstance();
       if (item != null && manager != null)
@@ -390,8 +390,8 @@ namespace XmdsCommonServer.Plugin
 
     public virtual InstanceUnit GetAtkTarget(InstanceUnit target)
     {
-      XmdsVirtual xv = target.Virtual as XmdsVirtual;
-      return DispatchGetAtkUnitEvent(xv).mUnit;
+      XmdsVirtual targetVirtual = target.Virtual as XmdsVirtual;
+      return DispatchGetAtkUnitEvent(targetVirtual).mUnit;
     }
 
 
@@ -399,12 +399,11 @@ namespace XmdsCommonServer.Plugin
 
     public int AddHPByItem(int hp)
     {
-      int HPChange = hp;
       // Healing goes through ReduceHP with a negated amount, so one path applies HP limits and
       // death checks for both damage and healing. No hint is sent and the returned value is the
       // request, not the HP actually gained.
-      this.mUnit.ReduceHP(-HPChange, null, null, false, null, false, DamageSource.Invalid);
-      return HPChange;
+      this.mUnit.ReduceHP(-hp, null, null, false, null, false, DamageSource.Invalid);
+      return hp;
     }
 
     public void AddEnergyByItem(int value)
@@ -423,7 +422,7 @@ namespace XmdsCommonServer.Plugin
       // The sign is flipped so a positive argument shows as a loss. Callers pass the change as a
       // gain.
       battleHint.Value = -value;
-      battleHint.State = 0;
+      battleHint.State = (byte)UnitHitEventState.Normal;
       battleHint.TargetObjID = this.mUnit.ID;
       mUnit.queueEvent(battleHint, false);
     }
@@ -439,7 +438,7 @@ namespace XmdsCommonServer.Plugin
       battleHint.Value = -value;
       // State 7 marks the number as an MP change, where SendHPChangeMessage uses 0. objID is
       // ignored and the hint always targets this unit.
-      battleHint.State = (byte)7;
+      battleHint.State = (byte)UnitHitEventState.MP;
       battleHint.TargetObjID = this.mUnit.ID;
       mUnit.queueEvent(battleHint, false);
     }
@@ -710,9 +709,9 @@ namespace XmdsCommonServer.Plugin
 
     protected void SyncPlayerVisibleData()
     {
-      if (mUnit.VisibleInfo is XmdsCommon.Message.PlayerVisibleDataB2C)
+      if (mUnit.VisibleInfo is PlayerVisibleDataB2C)
       {
-        XmdsCommon.Message.PlayerVisibleDataB2C data = mUnit.VisibleInfo as XmdsCommon.Message.PlayerVisibleDataB2C;
+        PlayerVisibleDataB2C data = mUnit.VisibleInfo as PlayerVisibleDataB2C;
         data.AvatarList = mProp.ServerData.AvatarList;
         data.BaseInfo = mProp.ServerData.BaseInfo;
         data.UnitPKInfo = mProp.ServerData.UnitPKInfo;
@@ -878,11 +877,7 @@ namespace XmdsCommonServer.Plugin
 
     public bool CanUseItem()
     {
-      bool canUse = true;
-
-      canUse = !mUnit.IsSilent;       //如果存在使用禁止的BUFF则禁止，否则不禁止
-
-      return canUse;
+      return !mUnit.IsSilent;       //如果存在使用禁止的BUFF则禁止，否则不禁止
     }
 
     public virtual void SyncHeirsInfo(string name, int hpPercent, XmdsUnitPro protype)
