@@ -26,10 +26,10 @@ public class PlayerRebirthEventR2B : PlayerEvent
     /// <summary>
     /// HP and MP stay 0 unless set after construction.
     /// </summary>
-    public PlayerRebirthEventR2B(byte t, ConsumeItemEventB2R c)
+    public PlayerRebirthEventR2B(byte rebirthType, ConsumeItemEventB2R callback)
     {
-        type = t;
-        Callback = c;
+        type = rebirthType;
+        Callback = callback;
     }
 
     public override void WriteExternal(IOutputStream output)

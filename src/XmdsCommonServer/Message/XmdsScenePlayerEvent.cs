@@ -21,12 +21,12 @@ namespace XmdsCommonServer.Message
         {
         }
 
-        public ConsumeItemEventB2R(string p, string t, int q, string r)
+        public ConsumeItemEventB2R(string player, string type, int qty, string reason)
         {
-            playerId = p;
-            Type = t;
-            Qty = q;
-            Reason = r;
+            playerId = player;
+            Type = type;
+            Qty = qty;
+            Reason = reason;
         }
 
         /// <summary>

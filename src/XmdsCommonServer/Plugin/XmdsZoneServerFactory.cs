@@ -31,7 +31,7 @@ namespace XmdsCommonServer.Plugin
             : base()
         {
         }
-        public override EditorScene CreateEditorScene(TemplateManager templates, InstanceZoneListener listener, SceneData data, CommonAI.Data.GSCreateAreaData createData, string bindGameSrvId)
+        public override EditorScene CreateEditorScene(TemplateManager templates, InstanceZoneListener listener, SceneData data, GSCreateAreaData createData, string bindGameSrvId)
         {
             return XmdsSceneFactory.CreateScene(templates, listener, data, createData, bindGameSrvId);
         }
@@ -73,8 +73,7 @@ namespace XmdsCommonServer.Plugin
         public override InstanceUnit CreateUnit(InstanceZone zone, UnitInfo info, string name, int force, int alliesForce, int level)
         {
             XmdsUnitProperties props = info.Properties as XmdsUnitProperties;
-            UnitInfo.UnitType type = info.UType;
-            switch (type)
+            switch (info.UType)
             {
                 case UnitInfo.UnitType.TYPE_NPC:
                 // Pets from templates become NPC instances; the XmdsInstancePet class is built
@@ -112,7 +111,7 @@ namespace XmdsCommonServer.Plugin
         /// Terrain, path finder and area generator are cached per scene ID and shared by all bot
         /// layers while ClientSaveMemory is true.
         /// </summary>
-        private static CommonLang.HashMap<int, BotMapInfo> s_maps = new HashMap<int, BotMapInfo>();
+        private static HashMap<int, BotMapInfo> s_maps = new HashMap<int, BotMapInfo>();
         private static bool s_save_memory = true;
 
         /// <summary>

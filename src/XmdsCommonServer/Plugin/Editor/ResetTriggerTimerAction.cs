@@ -24,10 +24,10 @@ namespace XmdsCommonServer.Plugin.Editor
         /// </summary>
         public override void DoAction(EventTriggerAdapter api, EventArguments args)
         {
-            EventTriggerAdapter a = api.Group.GetEditEvent(TriggerName);
-            if (a != null)
+            EventTriggerAdapter trigger = api.Group.GetEditEvent(TriggerName);
+            if (trigger != null)
             {
-                a.ResetTimeTask();
+                trigger.ResetTimeTask();
             }
         }
     }

@@ -29,9 +29,9 @@ namespace XmdsCommonServer.Plugin.Editor
             InstancePlayer player = Unit.GetValue(api, args) as InstancePlayer;
             if (player != null)
             {
-                BattleFloatTipsEventB2C battleFloatTipsEventB2C = new BattleFloatTipsEventB2C();
-                battleFloatTipsEventB2C.Type = Type;
-                (player.Virtual as XmdsVirtual).SendBattleFloatTipsEventB2C(battleFloatTipsEventB2C);
+                BattleFloatTipsEventB2C tipsEvent = new BattleFloatTipsEventB2C();
+                tipsEvent.Type = Type;
+                (player.Virtual as XmdsVirtual).SendBattleFloatTipsEventB2C(tipsEvent);
             }
         }
     }

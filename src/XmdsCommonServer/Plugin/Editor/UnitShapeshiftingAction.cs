@@ -49,7 +49,7 @@ namespace XmdsCommonServer.Plugin.Editor
             InstanceUnit.ForceStateActionTime state = new InstanceUnit.ForceStateActionTime(unit, PreAnimationTimeSEC.GetValue(api, args), PreAnimationName);
             // The replacement must be built before the original is removed, because it copies the
             // original's name, force, level, position, direction, HP and target.
-            state.AddStopOnce(delegate(InstanceUnit obj, InstanceUnit.State st) {
+            state.AddStopOnce(delegate(InstanceUnit owner, InstanceUnit.State stoppedState) {
                 addShapeshifting(api, args, unit);
                 api.ZoneAPI.RemoveObject(unit);
             });
@@ -57,8 +57,8 @@ namespace XmdsCommonServer.Plugin.Editor
         }
         private void addShapeshifting(EventTriggerAdapter api, EventArguments args, InstanceGuard src)
         {
-            UnitInfo tp = api.ZoneAPI.Templates.getUnit(ShapeshiftingTemplateID);
-            InstanceGuard unit = api.ZoneAPI.AddUnit(tp, src.Name, src.Force, src.Level, src.X, src.Y, src.Direction) as InstanceGuard;
+            UnitInfo template = api.ZoneAPI.Templates.getUnit(ShapeshiftingTemplateID);
+            InstanceGuard unit = api.ZoneAPI.AddUnit(template, src.Name, src.Force, src.Level, src.X, src.Y, src.Direction) as InstanceGuard;
             // HP keeps the same percentage: 40% of a 2000 MaxHP replacement gives 800.
             unit.CurrentHP = CUtils.CastInt(src.CurrentHP_Pct * 0.01f * unit.MaxHP);
             InstanceUnit target = src.TracingTarget;

@@ -128,7 +128,7 @@ namespace XmdsCommonServer.Plugin.Quest
         /// <summary>
         /// 当任务状态改变时调用
         /// </summary>
-        public virtual void OnStatusChanged(string key,string v)
+        public virtual void OnStatusChanged(string key,string value)
         {
 
         }
@@ -155,7 +155,7 @@ namespace XmdsCommonServer.Plugin.Quest
         public InstanceUnit[] AddUnitsInRegion(string region_name, int unit_template_id, int count, int force, 
             bool aoi = true, string unit_name = null, int level = 0, string attack_to = null)
         {
-            InstanceUnit[] tret = new InstanceUnit[count];
+            InstanceUnit[] units = new InstanceUnit[count];
             ZoneRegion region = Zone.GetEditFlag(region_name) as ZoneRegion;
             if (region != null)
             {
@@ -163,14 +163,14 @@ namespace XmdsCommonServer.Plugin.Quest
                 {
                     TVector2 pos = region.getRandomPos(Zone.RandomN);
                     InstanceUnit unit = AddUnit(pos, unit_template_id, force, aoi, unit_name, level, attack_to);
-                    tret[i] = unit;
+                    units[i] = unit;
                 }
             }
             else
             {
                 log.Error("Region not exist : " + region_name);
             }
-            return tret;
+            return units;
         }
 
         public InstanceUnit AddUnitInRegion(string region_name, int unit_template_id, int force, 

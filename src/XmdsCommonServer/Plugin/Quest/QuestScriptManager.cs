@@ -36,13 +36,13 @@ namespace XmdsCommonServer.Plugin.Quest
                 return;
             try
             {
-                Type QuestScript_t = typeof(QuestScript);
+                Type scriptBaseType = typeof(QuestScript);
                 // Only QuestScript subclasses that carry a listen attribute get registered; others
                 // are skipped silently.
-                List<Type> lists = ReflectionUtil.GetNoneVirtualSubTypes(QuestScript_t);
-                foreach (Type type in lists)
+                List<Type> subTypes = ReflectionUtil.GetNoneVirtualSubTypes(scriptBaseType);
+                foreach (Type type in subTypes)
                 {
-                    if (!type.IsSubclassOf(QuestScript_t))
+                    if (!type.IsSubclassOf(scriptBaseType))
                         continue;
                     QuestListenAttribute attr = PropertyUtil.GetAttribute<QuestListenAttribute>(type);
                     if (attr != null)
@@ -84,25 +84,25 @@ namespace XmdsCommonServer.Plugin.Quest
                 string secretTransfer = data.Attributes.Get("SecretTransfer");
 				// An id-specific script wins over a task-type script because of the short-circuit
 				// order.
-				if (QuestTypes.TryGetValue(quest_id, out Type qt) || QuestTypeTypes.TryGetValue(task_type, out qt))
+				if (QuestTypes.TryGetValue(quest_id, out Type scriptType) || QuestTypeTypes.TryGetValue(task_type, out scriptType))
                 {
-                    script = ReflectionUtil.CreateInstance(qt) as QuestScript;
+                    script = ReflectionUtil.CreateInstance(scriptType) as QuestScript;
 				}
 				if (!string.IsNullOrEmpty(secretTransfer))
                 {
-                    string[] sts = secretTransfer.Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
-                    int sceneId = int.Parse(sts[0]);
+                    string[] parts = secretTransfer.Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
+                    int sceneId = int.Parse(parts[0]);
                     // The transfer hook is only wired when the player is already in the scene
                     // named by SecretTransfer.
                     if (sceneId == (player.Parent as EditorScene).Data.GetID()) 
 					{// 2018.3.28添加无人秘境传送。
 
-                        ZoneRegion zr = player.Parent.getFlagAs<ZoneRegion>(sts[1]);
+                        ZoneRegion region = player.Parent.getFlagAs<ZoneRegion>(parts[1]);
                         // Counts only this player inside the region; a player already standing in
                         // it gets no hook, so the transfer fires only on a later entry.
-                        int c = zr.getObjectsCountInRegion<InstancePlayer>(delegate(InstancePlayer ip) { return ip == player; }, null);
+                        int playerCount = region.getObjectsCountInRegion<InstancePlayer>(delegate(InstancePlayer ip) { return ip == player; }, null);
 
-						if (c <= 0)
+						if (playerCount <= 0)
                         {
 
                             // A plain script is created so the region hook has an owner with start
@@ -144,14 +144,14 @@ namespace XmdsCommonServer.Plugin.Quest
                             // a finished quest.
                             script.DisposeEvent += delegate(QuestScript s)
                             {
-                                zr.OnUnitEnter -= enterHandler;
+                                region.OnUnitEnter -= enterHandler;
                             };
 
                             // The handler is attached only on start, so it is live just between
                             // start and dispose.
                             script.StartEvent += delegate(QuestScript s)
                             {
-                                zr.OnUnitEnter += enterHandler;
+                                region.OnUnitEnter += enterHandler;
                             };
                         }
                     }

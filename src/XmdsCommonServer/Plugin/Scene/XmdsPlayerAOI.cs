@@ -116,18 +116,18 @@ namespace XmdsCommonServer.Plugin.Scene
             }
         }
 
-        protected override void onObjectEnter(InstanceZoneObject o)
+        protected override void onObjectEnter(InstanceZoneObject zoneObject)
         {
-            base.onObjectEnter(o);
+            base.onObjectEnter(zoneObject);
         }
 
-        protected override void onObjectLeave(InstanceZoneObject o)
+        protected override void onObjectLeave(InstanceZoneObject zoneObject)
         {
-            base.onObjectLeave(o);
+            base.onObjectLeave(zoneObject);
             // 玩家离开以后,清理剩余的对象
-            if (o == m_owner)
+            if (zoneObject == m_owner)
             {
-                (o as InstancePlayer).OnDead -= new InstanceUnit.DeadHandler(onOwnerDead);
+                (zoneObject as InstancePlayer).OnDead -= new InstanceUnit.DeadHandler(onOwnerDead);
                 Cleanup();
             }
 
@@ -151,19 +151,19 @@ namespace XmdsCommonServer.Plugin.Scene
             // Objects during the loop.
             using (ListObjectPool<InstanceZoneObject>.AutoReleaseList objs = ListObjectPool<InstanceZoneObject>.AllocAutoRelease(Objects))
             {
-                foreach (InstanceZoneObject o in objs)
+                foreach (InstanceZoneObject zoneObject in objs)
                 {
-                    if (o == m_owner)
+                    if (zoneObject == m_owner)
                         continue;
 
                     //假如AOI中还存在其他玩家的话，则将玩家移出
-                  if(o is InstancePlayer)
+                  if(zoneObject is InstancePlayer)
                    {
-                        (o as InstancePlayer).setAoiStatus(null);
+                        (zoneObject as InstancePlayer).setAoiStatus(null);
                     }                   
                     else
                     {
-                        m_zone.RemoveObjectByID(o.ID);
+                        m_zone.RemoveObjectByID(zoneObject.ID);
                     }
                 }
             }

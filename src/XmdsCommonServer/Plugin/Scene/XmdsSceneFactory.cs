@@ -27,14 +27,14 @@ namespace XmdsCommonServer.Plugin.Scene
 
             var sceneTypes = ReflectionUtil.GetNoneVirtualSubTypes(typeof(XmdsServerScene));
 
-            foreach (Type T in sceneTypes)
+            foreach (Type type in sceneTypes)
             {
-                XmdsExtensionZoneAttribute attr = PropertyUtil.GetAttribute<XmdsExtensionZoneAttribute>(T);
+                XmdsExtensionZoneAttribute attr = PropertyUtil.GetAttribute<XmdsExtensionZoneAttribute>(type);
                 if (attr != null)
                 {
                     // With two classes on the same template number, the later one scanned replaces
                     // the earlier.
-                    m_ExtensionTypes.Put(attr.TemplateID, T);
+                    m_ExtensionTypes.Put(attr.TemplateID, type);
                 }
             }
 
@@ -47,12 +47,12 @@ namespace XmdsCommonServer.Plugin.Scene
         /// </summary>
         public static XmdsServerScene CreateScene(TemplateManager templates, InstanceZoneListener listener, SceneData data, GSCreateAreaData gsData, string bindGameSrvId)
         {
-            Type tp;
-            if (m_ExtensionTypes.TryGetValue(data.TemplateID, out tp))
+            Type extensionType;
+            if (m_ExtensionTypes.TryGetValue(data.TemplateID, out extensionType))
             {
                 // The chosen type needs a constructor taking these five arguments in this order;
                 // unlike the fallback it gets no space-division size.
-                return ReflectionUtil.CreateInstance(tp, new object[] { templates, listener, data, gsData, bindGameSrvId }) as XmdsServerScene;
+                return ReflectionUtil.CreateInstance(extensionType, new object[] { templates, listener, data, gsData, bindGameSrvId }) as XmdsServerScene;
             }
             return new XmdsServerScene(templates, listener, data, gsData, bindGameSrvId, CYVATROModule.GetSpaceDiveSize(data.sceneType));
         }

@@ -35,11 +35,11 @@ namespace XmdsCommonServer.Plugin.Scene
         /// The public constructor seeds the scene's random source from the current millisecond, so
         /// the seed falls in 0..999.
         /// </summary>
-        public XmdsServerScene(TemplateManager templates, InstanceZoneListener listener, SceneData data, CommonAI.Data.GSCreateAreaData gsData, string bindGameSrvId, int spaceDiv = 11)
+        public XmdsServerScene(TemplateManager templates, InstanceZoneListener listener, SceneData data, GSCreateAreaData gsData, string bindGameSrvId, int spaceDiv = 11)
             : this(templates, listener, data, gsData, spaceDiv, DateTime.Now.Millisecond, bindGameSrvId)
         {
         }
-        protected XmdsServerScene(TemplateManager templates, InstanceZoneListener listener, SceneData data, CommonAI.Data.GSCreateAreaData gsData, int spaceDiv, int rarndomSeed, string bindGameSrvId)
+        protected XmdsServerScene(TemplateManager templates, InstanceZoneListener listener, SceneData data, GSCreateAreaData gsData, int spaceDiv, int rarndomSeed, string bindGameSrvId)
             : base(templates, listener, data, gsData, spaceDiv, rarndomSeed)
         {
             // Quest events are wired here so quest scripts follow the player's quest list: created
@@ -462,26 +462,26 @@ namespace XmdsCommonServer.Plugin.Scene
         protected override void InitEditRegion(RegionData rdata)
         {
             base.InitEditRegion(rdata);
-            ZoneRegion flag = getFlag(rdata.Name) as ZoneRegion;
-            if (flag != null)
+            ZoneRegion region = getFlag(rdata.Name) as ZoneRegion;
+            if (region != null)
             {
                 if (rdata.Abilities != null)
                 {
                     List<ZoneRegion> rebirths = null;
-                    foreach (AbilityData ad in rdata.Abilities)
+                    foreach (AbilityData ability in rdata.Abilities)
                     {
-                        if (ad is XmdsRebirthAbility)
+                        if (ability is XmdsRebirthAbility)
                         {
-                            XmdsRebirthAbility rt = ad as XmdsRebirthAbility;
-                            if (mRebirthRegionMap.TryGetValue(rt.START_Force, out rebirths))
+                            XmdsRebirthAbility rebirthAbility = ability as XmdsRebirthAbility;
+                            if (mRebirthRegionMap.TryGetValue(rebirthAbility.START_Force, out rebirths))
                             {
-                                rebirths.Add(flag);
+                                rebirths.Add(region);
                             }
                             else
                             {
                                 rebirths = new List<ZoneRegion>();
-                                rebirths.Add(flag);
-                                mRebirthRegionMap.Add(rt.START_Force, rebirths);
+                                rebirths.Add(region);
+                                mRebirthRegionMap.Add(rebirthAbility.START_Force, rebirths);
                             }
                         }
                     }
@@ -498,8 +498,7 @@ namespace XmdsCommonServer.Plugin.Scene
                 // without skipping any.
                 for (int i = regions.Count - 1; i >= 0; --i)
                 {
-                    ZoneRegion rgn = regions[i];
-                    action(rgn);
+                    action(regions[i]);
                 }
             }
         }
@@ -540,22 +539,22 @@ namespace XmdsCommonServer.Plugin.Scene
             using (ListObjectPool<ZoneRegion>.AllocAutoRelease())
             {
                 ZoneRegion ret = null;
-                List<ZoneRegion> rgs = null;
-                mRebirthRegionMap.TryGetValue(regionForce,out rgs);
-                if (rgs == null)
+                List<ZoneRegion> regions = null;
+                mRebirthRegionMap.TryGetValue(regionForce,out regions);
+                if (regions == null)
                 {
-                    mRebirthRegionMap.TryGetValue(-1, out rgs);
+                    mRebirthRegionMap.TryGetValue(-1, out regions);
                 }
-                if (rgs != null)
+                if (regions != null)
                 {
                     // Next(0, Count) returns a value from 0 to Count - 1. An empty list still
                     // throws when indexed.
-                    int rd = RandomN.Next(0, rgs.Count);
-                    if (rd > rgs.Count)
+                    int index = RandomN.Next(0, regions.Count);
+                    if (index > regions.Count)
                     {
-                        rd = rgs.Count - 1;
+                        index = regions.Count - 1;
                     }
-                    return rgs[rd];
+                    return regions[index];
                 }
                 return ret;
             }
