@@ -90,22 +90,22 @@ namespace XmdsCommonServer.Plugin
             {
                 if (o is InstanceUnit)
                 {
-                    InstanceUnit iu = o as InstanceUnit;
-                    if (iu.Parent.IsAttackable(unit, iu, exceptTarget, reason, unit.Info))
+                    InstanceUnit target = o as InstanceUnit;
+                    if (target.Parent.IsAttackable(unit, target, exceptTarget, reason, unit.Info))
                     {
-                        if (CMath.includeRoundPoint(x, y, range, iu.X, iu.Y))
+                        if (CMath.includeRoundPoint(x, y, range, target.X, target.Y))
                         {
-                            do_action(iu);
+                            do_action(target);
                         }
                     }
                 }
             });
         }
 
-        public static bool BuffIsStealthAbility(XmdsCommon.Plugin.XmdsBuffProperties.XmdsBuffAbility ability)
+        public static bool BuffIsStealthAbility(XmdsBuffProperties.XmdsBuffAbility ability)
         {
             bool isstealth = false;
-            if (ability == XmdsCommon.Plugin.XmdsBuffProperties.XmdsBuffAbility.STEALTH)
+            if (ability == XmdsBuffProperties.XmdsBuffAbility.STEALTH)
             {
                 isstealth = true;
             }

@@ -26,7 +26,7 @@ namespace XmdsCommonServer.Plugin
         public static XmdsGameConfig Instance { get; private set; }
 
         /// <summary>
-        /// Per the existing note, -1 disables this feature.
+        /// -1 disables this feature.
         /// </summary>
         public int PK_ATK_ADD = 0; //杀人增加1条数据value：变成紫名 0是直接变成黑名的 -1这个功能不要了
         public int PK_KILL_ADD = 100;    //数据增加的点数
@@ -113,87 +113,87 @@ namespace XmdsCommonServer.Plugin
         /// </summary>
         public override int OnHit(InstanceUnit attacker, AttackSource source, InstanceUnit targget)
         {
-            XmdsVirtual a = attacker.Virtual as XmdsVirtual;
-            XmdsVirtual t = targget.Virtual as XmdsVirtual;
+            XmdsVirtual attackerVirtual = attacker.Virtual as XmdsVirtual;
+            XmdsVirtual targetVirtual = targget.Virtual as XmdsVirtual;
 
-            return t.OnHit(a, source);
+            return targetVirtual.OnHit(attackerVirtual, source);
         }
 
         public override void OnUnitDead(InstanceUnit targget, InstanceUnit killer)
         {
-            XmdsVirtual t = targget.Virtual as XmdsVirtual;
+            XmdsVirtual targetVirtual = targget.Virtual as XmdsVirtual;
             // A null killer means a death with no killer unit, so no OnKillUnit call happens.
             if (killer == null)
             {
-                t.OnUnitDead(null);
+                targetVirtual.OnUnitDead(null);
             }
             else
             {
-                XmdsVirtual k = killer.Virtual as XmdsVirtual;
+                XmdsVirtual killerVirtual = killer.Virtual as XmdsVirtual;
                 // The target's death is handled before the killer's kill callback.
-                t.OnUnitDead(k);
-                k.OnKillUnit(t);
-                k.DispatchKillOtherEvent(k, t);
+                targetVirtual.OnUnitDead(killerVirtual);
+                killerVirtual.OnKillUnit(targetVirtual);
+                killerVirtual.DispatchKillOtherEvent(killerVirtual, targetVirtual);
             }
         }
 
         public override void OnUnitRemoved(InstanceUnit unit)
         {
-            XmdsVirtual u = unit.Virtual as XmdsVirtual;
-            u.OnUnitRemoved();
+            XmdsVirtual unitVirtual = unit.Virtual as XmdsVirtual;
+            unitVirtual.OnUnitRemoved();
         }
 
         public override void OnTriggerStart(InstanceUnit unit, InstanceUnit.TriggerState trigger, InstanceUnit target)
         {
-            XmdsVirtual u = unit.Virtual as XmdsVirtual;
-            XmdsVirtual t = target.Virtual as XmdsVirtual;
+            XmdsVirtual unitVirtual = unit.Virtual as XmdsVirtual;
+            XmdsVirtual targetVirtual = target.Virtual as XmdsVirtual;
 
-            u.OnTriggerStart(trigger, t);
+            unitVirtual.OnTriggerStart(trigger, targetVirtual);
         }
 
         public override void OnUnitHandleNetMessage(InstanceUnit unit, ObjectAction action)
         {
-            XmdsVirtual u = unit.Virtual as XmdsVirtual;
+            XmdsVirtual unitVirtual = unit.Virtual as XmdsVirtual;
 
-            u.OnHandleNetMessage(action);
+            unitVirtual.OnHandleNetMessage(action);
         }
 
         public override void OnBuffBegin(InstanceUnit unit, InstanceUnit.BuffState buff, InstanceUnit sender)
         {
-            XmdsVirtual u = unit.Virtual as XmdsVirtual;
-            XmdsVirtual s = sender.Virtual as XmdsVirtual;
+            XmdsVirtual unitVirtual = unit.Virtual as XmdsVirtual;
+            XmdsVirtual senderVirtual = sender.Virtual as XmdsVirtual;
 
-            u.OnBuffBegin(buff, s);
+            unitVirtual.OnBuffBegin(buff, senderVirtual);
         }
 
         public override void OnBuffUpdate(InstanceUnit unit, InstanceUnit.BuffState buff, int time)
         {
-            XmdsVirtual u = unit.Virtual as XmdsVirtual;
+            XmdsVirtual unitVirtual = unit.Virtual as XmdsVirtual;
 
-            u.OnBuffUpdate(buff, time);
+            unitVirtual.OnBuffUpdate(buff, time);
         }
 
         public override void OnBuffEnd(InstanceUnit unit, InstanceUnit.BuffState buff, string result, bool replace)
         {
-            XmdsVirtual u = unit.Virtual as XmdsVirtual;
+            XmdsVirtual unitVirtual = unit.Virtual as XmdsVirtual;
 
-            u.OnBuffEnd(buff, result, replace);
+            unitVirtual.OnBuffEnd(buff, result, replace);
         }
 
         public override bool TryLaunchSkill(InstanceUnit unit, InstanceUnit.SkillState skill, ref InstanceUnit.LaunchSkillParam param)
         {
-            XmdsVirtual u = unit.Virtual as XmdsVirtual;
+            XmdsVirtual unitVirtual = unit.Virtual as XmdsVirtual;
 
-            return u.TryLaunchSkill(skill, ref param);
+            return unitVirtual.TryLaunchSkill(skill, ref param);
         }
 
         public override bool TriggerPetSkill(InstanceUnit unit, InstanceUnit.SkillState skill, ref InstanceUnit.LaunchSkillParam param)
         {
-            XmdsVirtual u = unit.Virtual as XmdsVirtual;
+            XmdsVirtual unitVirtual = unit.Virtual as XmdsVirtual;
 
             // The pet skill's cooldown restarts only when a handler consumed the event. The method
             // always returns true.
-            if (u.DispatchTriggerPetSkillEvent(ref skill, ref param))
+            if (unitVirtual.DispatchTriggerPetSkillEvent(ref skill, ref param))
             {
                 skill.StartCD(0);
             }
@@ -203,27 +203,27 @@ namespace XmdsCommonServer.Plugin
 
         public override bool TryLaunchSpell(InstanceUnit launcher, LaunchSpell launch, ref SpellTemplate spell, out CYVATROCreateSpellData createData,ref float startX, ref float startY)
         {
-            XmdsVirtual u = launcher.Virtual as XmdsVirtual;
+            XmdsVirtual launcherVirtual = launcher.Virtual as XmdsVirtual;
 
-            return u.TryLaunchSpell(launch, ref spell, out createData, ref startX, ref startY);
+            return launcherVirtual.TryLaunchSpell(launch, ref spell, out createData, ref startX, ref startY);
         }
 
         public override bool TryAddBuff(InstanceUnit unit, InstanceUnit sender, ref BuffTemplate buff, out Object tag)
         {
-            XmdsVirtual u = unit.Virtual as XmdsVirtual;
-            XmdsVirtual s = sender.Virtual as XmdsVirtual;
+            XmdsVirtual unitVirtual = unit.Virtual as XmdsVirtual;
+            XmdsVirtual senderVirtual = sender.Virtual as XmdsVirtual;
 
             // The sender decides whether the buff is applied, with the receiving unit as its
             // target.
-            return s.TrySendBuff(ref buff, u, out tag);
+            return senderVirtual.TrySendBuff(ref buff, unitVirtual, out tag);
         }
 
         public override void SendAddBuffEvent(InstanceUnit unit, InstanceUnit sender, BuffTemplate buff)
         {
-            XmdsVirtual u = unit.Virtual as XmdsVirtual;
-            XmdsVirtual s = sender.Virtual as XmdsVirtual;
+            XmdsVirtual unitVirtual = unit.Virtual as XmdsVirtual;
+            XmdsVirtual senderVirtual = sender.Virtual as XmdsVirtual;
 
-            s.SendAddBuffEvent(u, buff);
+            senderVirtual.SendAddBuffEvent(unitVirtual, buff);
         }
 
         /// <summary>
@@ -238,14 +238,14 @@ namespace XmdsCommonServer.Plugin
         /// </summary>
         public override void OnUpdateTriggerSkill(InstanceUnit unit, int intervalMS, bool slowRefresh)
         {
-            XmdsVirtual u = unit.Virtual as XmdsVirtual;
-            if (u == null)
+            XmdsVirtual unitVirtual = unit.Virtual as XmdsVirtual;
+            if (unitVirtual == null)
             {
                 Console.WriteLine("Xmds virtual is null : " + unit.Info?.ToString());
                 return;
             }
 
-            u.OnUpdateTriggerSkill(intervalMS, slowRefresh);
+            unitVirtual.OnUpdateTriggerSkill(intervalMS, slowRefresh);
         }
 
         private void InitRelationModule()

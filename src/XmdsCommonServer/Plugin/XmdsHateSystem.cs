@@ -43,16 +43,16 @@ namespace XmdsCommonServer.Plugin
             this.mSwithHeirsExpire = new TimeExpire<int>(10 * 1000);
         }
 
-        public void SetFindHeirs(bool flag)
+        public void SetFindHeirs(bool findHeirs)
         {
             // Turning tracking off drops the current heir at once. Turning it on does not pick an
             // heir until the next hit.
-            if (!flag && mFindHeirs != flag)
+            if (!findHeirs && mFindHeirs != findHeirs)
             {
                 RemoveHeirs();
             }
 
-            this.mFindHeirs = flag;
+            this.mFindHeirs = findHeirs;
         }
 
         public override void Update(int intervalMS)
@@ -170,15 +170,15 @@ namespace XmdsCommonServer.Plugin
             base.onOwnerHitted(attacker, attack, reduceHP);
         }
 
-        private void AddHeirs(XmdsVirtual zv)
+        private void AddHeirs(XmdsVirtual heir)
         {
-            if (zv is XmdsVirtual_Player)
+            if (heir is XmdsVirtual_Player)
             {
-                var up = zv.mUnit.Info.Properties as XmdsUnitProperties;
+                var props = heir.mUnit.Info.Properties as XmdsUnitProperties;
                 // Bot test players never become the heir.
-                if (!up.BotTestTemplate)
+                if (!props.BotTestTemplate)
                 {
-                    this.mHeirs = zv;
+                    this.mHeirs = heir;
                 
                     // A heal by any unit the heir's heal event reports adds threat to this
                     // monster, and the heir leaving combat drops it. Both handlers must be removed
@@ -188,8 +188,8 @@ namespace XmdsCommonServer.Plugin
                     {
                         // HP is sent as a share of 10000, so 3000 of 6000 HP gives 5000. MaxHP
                         // must be nonzero here.
-                        int per = (int)(mHeirs.mUnit.current_hp * 10000L / mHeirs.mProp.ServerData.Prop.MaxHP);
-                        this.Virtual.SyncHeirsInfo(mHeirs.mProp.ServerData.BaseInfo.name, per, mHeirs.mProp.ServerData.BaseInfo.ProType);
+                        int hpPercent = (int)(mHeirs.mUnit.current_hp * 10000L / mHeirs.mProp.ServerData.Prop.MaxHP);
+                        this.Virtual.SyncHeirsInfo(mHeirs.mProp.ServerData.BaseInfo.name, hpPercent, mHeirs.mProp.ServerData.BaseInfo.ProType);
 
                         mHeirs.OnHealEventHandle += MHeres_OnHealEventHandle;
                         mHeirs.OnCombatStateChangeHandle += MHeres_OnCombatStateChangeHandle;
@@ -298,20 +298,20 @@ namespace XmdsCommonServer.Plugin
                     // Only hits from the heir's own player or, between players, from a player on
                     // the heir's team list keep the heir. Hits from anyone else let the timer run
                     // down.
-                    bool flag = (mHeirs.GetPlayerUUID() == attacker.GetPlayerUUID());
-                    if (!flag)
+                    bool keepHeir = (mHeirs.GetPlayerUUID() == attacker.GetPlayerUUID());
+                    if (!keepHeir)
                     {
                         if (mHeirs is XmdsVirtual_Player && attacker is XmdsVirtual_Player)
                         {
                             //队友
-                            var list = mHeirs.TeamList as List<string>;
-                            if (list != null)
+                            var teamList = mHeirs.TeamList as List<string>;
+                            if (teamList != null)
                             {
-                                for (int i = 0; i < list.Count; ++i)
+                                for (int i = 0; i < teamList.Count; ++i)
                                 {
-                                    if (attacker.GetPlayerUUID() == list[i])
+                                    if (attacker.GetPlayerUUID() == teamList[i])
                                     {
-                                        flag = true;
+                                        keepHeir = true;
                                         break;
                                     }
                                 }
@@ -320,7 +320,7 @@ namespace XmdsCommonServer.Plugin
                     }
 
                     //重置仇恨移除的时间
-                    if (flag)
+                    if (keepHeir)
                     {
                         mSwithHeirsExpire.Reset();
                     }

@@ -140,7 +140,7 @@ namespace XmdsCommonServer.Plugin
 
         public override void SetCombatState(BattleStatus value, byte reason = 0, string pvpTriggerID = "")
         {
-            // Monsters never keep the AttkPlayer state; it is folded into Combat, and the PvP
+            // Monsters never keep the PVP state; it is folded into PVE, and the PvP
             // trigger id is always dropped.
             if(value == BattleStatus.PVP)
             {
@@ -319,13 +319,13 @@ namespace XmdsCommonServer.Plugin
         {
             // The new unit spawns at the origin position if there is one, otherwise at the current
             // spot.
-            Vector2 p = ((XmdsInstanceMonster)mUnit).GetOrginPosition();
+            Vector2 originPos = ((XmdsInstanceMonster)mUnit).GetOrginPosition();
             float x = 0;
             float y = 0;
-            if (p != null)
+            if (originPos != null)
             {
-                x = p.X;
-                y = p.Y;
+                x = originPos.X;
+                y = originPos.Y;
             }
             else
             {
@@ -404,10 +404,10 @@ namespace XmdsCommonServer.Plugin
                 {
                     uid = group[i];
                     //在地图中存在
-                    InstancePlayer p = mUnit.Parent.getPlayerByUUID(uid);
-                    if (p != null)
+                    InstancePlayer member = mUnit.Parent.getPlayerByUUID(uid);
+                    if (member != null)
                     {
-                        float dis = CMath.getDistance(mUnit.X, mUnit.Y, p.X, p.Y);
+                        float dis = CMath.getDistance(mUnit.X, mUnit.Y, member.X, member.Y);
                         // 校验距离
                         if (dis <= XmdsConfig.Instance.SHARED_AWARD_MAX_RANGE)
                         {
@@ -428,11 +428,11 @@ namespace XmdsCommonServer.Plugin
 
         private void MUnit_OnDead(InstanceUnit unit, InstanceUnit attacker)
         {
-            XmdsVirtual xv = unit.Virtual as XmdsVirtual;
-            if (xv != null && mSummonList != null)
+            XmdsVirtual summon = unit.Virtual as XmdsVirtual;
+            if (summon != null && mSummonList != null)
             {
                 unit.OnDead -= MUnit_OnDead;
-                mSummonList.Remove(xv);
+                mSummonList.Remove(summon);
             }
         }
 
@@ -755,7 +755,7 @@ namespace XmdsCommonServer.Plugin
 
             if (destProp.AttackSpeed <= 0)
             {
-                destProp.AttackSpeed = (int)GlobalData.DEFAULT_ATTACK_SPEED;
+                destProp.AttackSpeed = GlobalData.DEFAULT_ATTACK_SPEED;
             }
 
             destProp.ShieldValue = md.MPValue;

@@ -34,7 +34,7 @@ namespace XmdsCommonServer.Plugin
             MonsterVisibleDataB2C visInfo = new MonsterVisibleDataB2C();
             // The lookup uses the unit's current level; the table row's level then replaces it, so
             // the unit level is only valid after Init.
-            NPCData data = XmdsDataMgr.GetInstance().GetNPCData(mUnit.Info.ID, (int)mUnit.Level);
+            NPCData data = XmdsDataMgr.GetInstance().GetNPCData(mUnit.Info.ID, mUnit.Level);
             string displayName = mUnit.Name;
             if (data != null)
             {

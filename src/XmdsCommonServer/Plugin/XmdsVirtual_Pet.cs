@@ -132,12 +132,12 @@ namespace XmdsCommonServer.Plugin
             if (includeSelf && this.mUnit == target.mUnit)
                 return true;
 
-            InstanceUnit summerUnit = (mUnit as InstancePet).SummonerUnit;
+            InstanceUnit summonerUnit = (mUnit as InstancePet).SummonerUnit;
 
-            if (summerUnit != null)
+            if (summonerUnit != null)
             {
-                XmdsVirtual virt = summerUnit.Virtual as XmdsVirtual;
-                return virt.IsMember(target, mode, includeSelf, onlyForTeam);
+                XmdsVirtual summoner = summonerUnit.Virtual as XmdsVirtual;
+                return summoner.IsMember(target, mode, includeSelf, onlyForTeam);
             }
 
             return base.IsMember(target, mode, includeSelf, onlyForTeam);
@@ -145,13 +145,13 @@ namespace XmdsCommonServer.Plugin
 
         public bool IsMaster(XmdsVirtual target)
         {
-            bool rc = false;
+            bool isMaster = false;
 
             if ((mUnit as InstancePet).Master == target.mUnit)
             {
-                rc = true;
+                isMaster = true;
             }
-            return rc;
+            return isMaster;
         }
 
         public XmdsVirtual GetMaster()
@@ -184,10 +184,10 @@ namespace XmdsCommonServer.Plugin
             {
                 if (dead.IsPlayerUnit() && dead.GetCurPKLevel() == PKLevel.NONE)
                 {
-                    XmdsInstancePlayer unit = (mUnit as InstancePet).Master as XmdsInstancePlayer;
-                    if (unit != null)
+                    XmdsInstancePlayer masterPlayer = (mUnit as InstancePet).Master as XmdsInstancePlayer;
+                    if (masterPlayer != null)
                     {
-                        (unit.Virtual as XmdsVirtual).OnKillUnit(dead);
+                        (masterPlayer.Virtual as XmdsVirtual).OnKillUnit(dead);
                     }
                 }
             }
@@ -213,23 +213,23 @@ namespace XmdsCommonServer.Plugin
         /// </summary>
         public override bool IsPlayerUnit()
         {
-            bool rc = false;
-            InstanceUnit unit = (mUnit as InstancePet).Master;
-            if (unit is XmdsInstancePlayer)
+            bool isPlayer = false;
+            InstanceUnit master = (mUnit as InstancePet).Master;
+            if (master is XmdsInstancePlayer)
             {
-                rc = true;
+                isPlayer = true;
             }
 
-            return rc;
+            return isPlayer;
         }
         public override XmdsVirtual_Player GetPlayerUnit()
         {
             XmdsVirtual_Player result = null;
 
-            InstanceUnit unit = (mUnit as InstancePet).Master;
-            if (unit != null && unit is XmdsInstancePlayer)
+            InstanceUnit master = (mUnit as InstancePet).Master;
+            if (master != null && master is XmdsInstancePlayer)
             {
-                result = unit.Virtual as XmdsVirtual_Player;
+                result = master.Virtual as XmdsVirtual_Player;
             }
 
             return result;
@@ -252,8 +252,8 @@ namespace XmdsCommonServer.Plugin
 
             if (mUnit.VisibleInfo is PetVisibleDataB2C)
             {
-                PetVisibleDataB2C pvis = mUnit.VisibleInfo as PetVisibleDataB2C;
-                pvis.BaseInfo = info;
+                PetVisibleDataB2C visInfo = mUnit.VisibleInfo as PetVisibleDataB2C;
+                visInfo.BaseInfo = info;
 
                 PetBaseInfoChangeEventB2C evt = new PetBaseInfoChangeEventB2C();
                 evt.BaseInfo = info;
@@ -316,7 +316,7 @@ namespace XmdsCommonServer.Plugin
         {
             FormatLog("OnRceivePropertyChangeOrder");
 
-            bool showBuff = false;
+            bool hpAdded = false;
             // A positive Duration spreads the HP change over time through the combined HP/MP task,
             // while zero or less applies it at once. The NPC type fully restores HP and MP, and
             // only when either one is below its maximum.
@@ -329,7 +329,7 @@ namespace XmdsCommonServer.Plugin
                     }
                     else
                     {
-                        showBuff = AddHP(evt.ChangeValueType, evt.ChangeValue, false);
+                        hpAdded = AddHP(evt.ChangeValueType, evt.ChangeValue, false);
                     }
 
                     break;

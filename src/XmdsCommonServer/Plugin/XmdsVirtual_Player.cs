@@ -74,7 +74,7 @@ namespace XmdsCommonServer.Plugin
             }
         }
 
-        public override int GetPetTalentAddition(CommonAI.Data.UnitFateType type)
+        public override int GetPetTalentAddition(UnitFateType type)
         {
             if (mPet != null)
             {
@@ -183,10 +183,10 @@ namespace XmdsCommonServer.Plugin
         }
 
         //计算攻击者相关的点数
-        public override int OnHit(XmdsVirtual attacker, CommonAI.Zone.Formula.AttackSource source)
+        public override int OnHit(XmdsVirtual attacker, AttackSource source)
         {
-            int ret = base.OnHit(attacker, source);
-            if (ret > 0)
+            int damage = base.OnHit(attacker, source);
+            if (damage > 0)
             {
                 //PK 攻击记录刷新
                 if (attacker is XmdsVirtual_Player)
@@ -196,7 +196,7 @@ namespace XmdsCommonServer.Plugin
                     mPkTime = CUtils.CurrentTimeMS;
                 }
             }
-            return ret;
+            return damage;
         }
 
         public override void OnHitOthter(XmdsVirtual target)
@@ -227,8 +227,8 @@ namespace XmdsCommonServer.Plugin
 
         public override bool TryLaunchSkill(InstanceUnit.SkillState skill, ref InstanceUnit.LaunchSkillParam param)
         {
-            bool ret = base.TryLaunchSkill(skill, ref param);
-            if (ret)
+            bool launched = base.TryLaunchSkill(skill, ref param);
+            if (launched)
             {
                 if (param.TargetUnitID != 0)
                 {
@@ -244,7 +244,7 @@ namespace XmdsCommonServer.Plugin
                     }
                 }
             }
-            return ret;
+            return launched;
         }
 
 
@@ -261,10 +261,10 @@ namespace XmdsCommonServer.Plugin
             }
         }
 
-        protected override void OnCombatStateChange(CommonAI.Data.BattleStatus status)
+        protected override void OnCombatStateChange(BattleStatus status)
         {
             base.OnCombatStateChange(status);
-            if (status == CommonAI.Data.BattleStatus.None)
+            if (status == BattleStatus.None)
             {
                 // Leaving combat clears the attack record, so the same target can add the attack
                 // penalty again in a later fight.
@@ -272,11 +272,11 @@ namespace XmdsCommonServer.Plugin
             }
         }
 
-        protected override bool JudgeChangeCombatStateChange(CommonAI.Data.BattleStatus status, byte reason)
+        protected override bool JudgeChangeCombatStateChange(BattleStatus status, byte reason)
         {
             // Only an ordinary exit from combat (reason zero) is blocked; the player stays in
             // combat while any summon or the pet is still fighting.
-            if (status == CommonAI.Data.BattleStatus.None && reason == 0)
+            if (status == BattleStatus.None && reason == 0)
             {
                 if (mSummonList != null && mSummonList.Count > 0)
                 {
@@ -300,7 +300,7 @@ namespace XmdsCommonServer.Plugin
         /// Spreads the player's combat state to summons and a living pet, passing reason zero to
         /// them.
         /// </summary>
-        protected override void CombatStateConnect(CommonAI.Data.BattleStatus status, byte reason)
+        protected override void CombatStateConnect(BattleStatus status, byte reason)
         {
             if (mSummonList != null && mSummonList.Count > 0)
             {
@@ -471,15 +471,15 @@ namespace XmdsCommonServer.Plugin
                 case SceneType.ACTIVITY:
                 case SceneType.DUNGEON:
                 case SceneType.DUNGEON_STORY:
-                    (mUnit as XmdsInstancePlayer).SetGuardSearchRange(XmdsCommon.Plugin.XmdsConfig.Instance.DUNGEON_AUTO_GUARD_RANGE);
+                    (mUnit as XmdsInstancePlayer).SetGuardSearchRange(XmdsConfig.Instance.DUNGEON_AUTO_GUARD_RANGE);
                     break;
                 case SceneType.PVP:
                 case SceneType.ARENA:
-                    (mUnit as XmdsInstancePlayer).SetGuardSearchRange(XmdsCommon.Plugin.XmdsConfig.Instance.PVP_AUTO_GUARD_RANGE);
+                    (mUnit as XmdsInstancePlayer).SetGuardSearchRange(XmdsConfig.Instance.PVP_AUTO_GUARD_RANGE);
                     break;
                 default:
                     //默认为野外
-                    (mUnit as XmdsInstancePlayer).SetGuardSearchRange(XmdsCommon.Plugin.XmdsConfig.Instance.NORMALSCENE_AUTO_GUARD_RANGE);
+                    (mUnit as XmdsInstancePlayer).SetGuardSearchRange(XmdsConfig.Instance.NORMALSCENE_AUTO_GUARD_RANGE);
                     break;
             }
         }
@@ -603,36 +603,36 @@ namespace XmdsCommonServer.Plugin
 
         private bool IsInPKProtect(uint objID)
         {
-            bool ret = false;
+            bool isProtected = false;
             // 安全区域不处理
             if (GetCurSceneType() != "Normal-World") 
             {
-                return ret;
+                return isProtected;
             }
             int curPlayerLv = GetUnitLv();
             int tarPlayerLv = 0;
             uint id = objID;
             if (id != 0 && id != mUnit.ID)
             {//技能目标非自己
-                InstanceUnit tar = mUnit.Parent.getUnit(id);
-                if (tar != null)
+                InstanceUnit target = mUnit.Parent.getUnit(id);
+                if (target != null)
                 {
                     // The target's owner UUID is used, so hitting a pet or summon checks its
                     // owner's level.
-                    string tuuid = (tar.Virtual as XmdsVirtual).GetPlayerUUID();
-                    InstancePlayer tarPlayer = mUnit.Parent.getPlayerByUUID(tuuid);
+                    string targetUUID = (target.Virtual as XmdsVirtual).GetPlayerUUID();
+                    InstancePlayer tarPlayer = mUnit.Parent.getPlayerByUUID(targetUUID);
                     if (tarPlayer != null)
                     {
                         tarPlayerLv = (tarPlayer.Virtual as XmdsVirtual).GetUnitLv();
                         // Protection applies when either side is at or below the protected level.
-                        if (tarPlayerLv <= XmdsCommon.Plugin.XmdsConfig.Instance.PK_PROTECT_LV || curPlayerLv <= XmdsCommon.Plugin.XmdsConfig.Instance.PK_PROTECT_LV)
+                        if (tarPlayerLv <= XmdsConfig.Instance.PK_PROTECT_LV || curPlayerLv <= XmdsConfig.Instance.PK_PROTECT_LV)
                         {
-                            ret = true;
+                            isProtected = true;
                         }
                     }
                 }
             }
-            return ret;
+            return isProtected;
         }
 
         public override bool IsAttackable(XmdsVirtual attacker)
@@ -656,11 +656,11 @@ namespace XmdsCommonServer.Plugin
         /// </summary>
         private void MUnit_OnDead(InstanceUnit unit, InstanceUnit attacker)
         {
-            XmdsVirtual_SummonUnit vir = unit.Virtual as XmdsVirtual_SummonUnit;
-            if (vir != null && mSummonList != null)
+            XmdsVirtual_SummonUnit summon = unit.Virtual as XmdsVirtual_SummonUnit;
+            if (summon != null && mSummonList != null)
             {
                 unit.OnDead -= MUnit_OnDead;
-                mSummonList.Remove(vir);
+                mSummonList.Remove(summon);
             }
         }
 
@@ -725,29 +725,29 @@ namespace XmdsCommonServer.Plugin
                 XmdsVirtual.log.Error(" SummonPetData  pos = null");
                 return;
             }
-            UnitInfo temp = XmdsBattleSkill.GetUnitInfo(XmdsConstConfig.DEFAULT_PET_TEMPLATE_ID);
-            if (temp == null)
+            UnitInfo petTemplate = XmdsBattleSkill.GetUnitInfo(XmdsConstConfig.DEFAULT_PET_TEMPLATE_ID);
+            if (petTemplate == null)
             {
-                XmdsVirtual.log.Warn("找不到宠物模板:" + CommonAI.XmdsConstConfig.DEFAULT_PET_TEMPLATE_ID);
+                XmdsVirtual.log.Warn("找不到宠物模板:" + XmdsConstConfig.DEFAULT_PET_TEMPLATE_ID);
                 return;
             }
             AddUnitEvent addUnitEvt = null;
-            XmdsUnitProperties prop = temp.Properties as XmdsUnitProperties;
+            XmdsUnitProperties prop = petTemplate.Properties as XmdsUnitProperties;
             // These writes go to the properties of the shared default pet template before AddUnit,
             // so each summon overwrites them with this pet's data.
             prop.ServerData.BaseInfo.UnitLv = data.BaseInfo.level;
             prop.ServerData.BaseInfo.StateLv = data.BaseInfo.StateLv;
             prop.ServerData.Prop = data.UnitProp;
             prop.ServerData.Skills = data.SkillInfo;
-            XmdsInstancePet unit = mUnit.Parent.AddUnit(temp, temp.Name, mUnit.Force, data.BaseInfo.level, pos.PosX, pos.PosY, mUnit.Direction, ref addUnitEvt, this.mUnit) as XmdsInstancePet;
-            XmdsVirtual_Pet vir = unit.Virtual as XmdsVirtual_Pet;
+            XmdsInstancePet unit = mUnit.Parent.AddUnit(petTemplate, petTemplate.Name, mUnit.Force, data.BaseInfo.level, pos.PosX, pos.PosY, mUnit.Direction, ref addUnitEvt, this.mUnit) as XmdsInstancePet;
+            XmdsVirtual_Pet pet = unit.Virtual as XmdsVirtual_Pet;
             // The master ID is written into the pet data before the visible data is initialised,
             // so clients can link the pet to this player.
             data.BaseInfo.MasterID = mUnit.ID;
-            vir.InitVisibleData(data.BaseInfo);
-            vir.SetMaster(this);
-            vir.SetFollowMode(data.PetConfig.Mode);
-            mPet = vir;
+            pet.InitVisibleData(data.BaseInfo);
+            pet.SetMaster(this);
+            pet.SetFollowMode(data.PetConfig.Mode);
+            mPet = pet;
             // The new pet copies the master's current combat state so it does not start out of
             // step with the player.
             mPet.SetCombatState(this.CombatState, 0);
@@ -951,14 +951,14 @@ namespace XmdsCommonServer.Plugin
                         break;
                     case 3:
                         XmdsServerScene scene = mUnit.Parent as XmdsServerScene;
-                        var temp = scene.GetNearestRebirthRegion(mUnit.X, mUnit.Y, mUnit.Force);
-                        if (temp == null)
+                        var nearestRegion = scene.GetNearestRebirthRegion(mUnit.X, mUnit.Y, mUnit.Force);
+                        if (nearestRegion == null)
                         {//没有复活区域
                             DoRebirthInStartRegion(msg);
                         }
                         else
                         {
-                            mUnit.transport(temp.X, temp.Y);
+                            mUnit.transport(nearestRegion.X, nearestRegion.Y);
                             mUnit.startRebirth(msg.HP, msg.MP);
                             mUnit.queueEvent(msg.Callback);
                         }
@@ -970,14 +970,14 @@ namespace XmdsCommonServer.Plugin
                         break;
                     case 5:
                         XmdsServerScene scene2 = mUnit.Parent as XmdsServerScene;
-                        var temp2 = scene2.GetRandomRebirthRegion(mUnit.Force);
-                        if (temp2 == null)
+                        var randomRegion = scene2.GetRandomRebirthRegion(mUnit.Force);
+                        if (randomRegion == null)
                         {
                             DoRebirthInStartRegion(msg);
                         }
                         else
                         {
-                            mUnit.transport(temp2.X, temp2.Y);
+                            mUnit.transport(randomRegion.X, randomRegion.Y);
                             mUnit.startRebirth(msg.HP, msg.MP);
                             mUnit.queueEvent(msg.Callback);
                         }
@@ -991,10 +991,10 @@ namespace XmdsCommonServer.Plugin
             // Falls back to the unit's birth position when the scene has no start region for this
             // force.
             var editScene = mUnit.Parent as EditorScene;
-            var temp = editScene.GetEditStartRegion(mUnit.Force);
-            if (temp != null)
+            var startRegion = editScene.GetEditStartRegion(mUnit.Force);
+            if (startRegion != null)
             {
-                mUnit.transport(temp.X, temp.Y);
+                mUnit.transport(startRegion.X, startRegion.Y);
             }
             else
             {
@@ -1051,7 +1051,7 @@ namespace XmdsCommonServer.Plugin
             {
                 InstanceUnit.BuffState state = null;
                 List<XmdsBuffVirtual> virtuals = null;
-                XmdsBuffProperties mBuffProperties = null;
+                XmdsBuffProperties buffProperties = null;
                 BuffTemplate buffDataTemplate = null;
                 mUnit.GetAllBuffStatus(lStates);
                 if (lStates != null && lStates.Count > 0)
@@ -1060,8 +1060,8 @@ namespace XmdsCommonServer.Plugin
                     {
                         state = lStates[i];
                         buffDataTemplate = state.Data;
-                        mBuffProperties = buffDataTemplate.Properties as XmdsBuffProperties;
-                        virtuals = mBuffProperties.GetBuffVirtualList();
+                        buffProperties = buffDataTemplate.Properties as XmdsBuffProperties;
+                        virtuals = buffProperties.GetBuffVirtualList();
                         if (virtuals == null || virtuals.Count == 0)
                         {
                             continue;
@@ -1069,10 +1069,10 @@ namespace XmdsCommonServer.Plugin
                         for (int j = 0; j < virtuals.Count; j++)
                         {
                             // 魂吸技能都是魂吸
-                            UnitBuff temp = virtuals[j] as UnitBuff;
+                            UnitBuff unitBuff = virtuals[j] as UnitBuff;
                             // Buffs holding an ability with ID 20 are removed when mounting; the
                             // buff is removed once per matching ability it holds.
-                            if (temp.GetAbilityID() == 20)
+                            if (unitBuff.GetAbilityID() == 20)
                             {
                                 mUnit.removeBuff(buffDataTemplate.ID, "summonmount");
                             }
@@ -1122,8 +1122,7 @@ namespace XmdsCommonServer.Plugin
             FormatLog("OnReceivePlayerPKValueChangeEventR2B");
             // The incoming change is relative and added to the current value, then clamped by
             // SyncPKValue.
-            int pkV = mProp.ServerData.UnitPKInfo.CurPKValue + evt.ChangeValue;
-            SyncPKValue(pkV);
+            SyncPKValue(mProp.ServerData.UnitPKInfo.CurPKValue + evt.ChangeValue);
         }
 
 

@@ -60,25 +60,25 @@ namespace XmdsCommonServer.Plugin
             mProp.ServerData.BaseInfo.UnitLv = lv;
             // StateLv is 0 up to level 79 and then rises by one per ten levels, e.g. level 95
             // gives (95 - 70) / 10 = 2. Max keeps levels under 70 from going negative.
-            mProp.ServerData.BaseInfo.StateLv = (byte)Math.Max(0, (lv - 70) / 10);
+            mProp.ServerData.BaseInfo.StateLv = (byte)Math.Max(0, (lv - INIT_SWITCH_LV) / 10);
             // This cast only succeeds if the summon unit is also a monster instance; otherwise the
             // monster-only settings below are skipped.
-            XmdsInstanceMonster m = mUnit as XmdsInstanceMonster;
+            XmdsInstanceMonster monster = mUnit as XmdsInstanceMonster;
             if (data.Fight_Type == 1)
             {
-                MonsterProp prop2 = XmdsDataMgr.GetInstance().GetSingleMonsterProp(lv, data.Type);
-                initProp(prop2, data, prop);
+                MonsterProp monsterProp = XmdsDataMgr.GetInstance().GetSingleMonsterProp(lv, data.Type);
+                initProp(monsterProp, data, prop);
             }
             else if (data.Fight_Type == 2)
             {
-                MonsterProp prop2 = XmdsDataMgr.GetInstance().GetMultipleMonsterProp(lv, data.Type);
-                initProp(prop2, data, prop);
+                MonsterProp monsterProp = XmdsDataMgr.GetInstance().GetMultipleMonsterProp(lv, data.Type);
+                initProp(monsterProp, data, prop);
             }
             else if (data.Fight_Type == 4)
             {
                 lv = data.Level;
-                MonsterProp prop2 = XmdsDataMgr.GetInstance().GetSingleMonsterProp(lv, data.Type);
-                initProp(prop2, data, prop);
+                MonsterProp monsterProp = XmdsDataMgr.GetInstance().GetSingleMonsterProp(lv, data.Type);
+                initProp(monsterProp, data, prop);
             }
             else
             {
@@ -94,9 +94,9 @@ namespace XmdsCommonServer.Plugin
             // HP is set only after every change to BaseMaxHP, otherwise the unit would spawn with
             // unscaled or stale health.
             prop.HP = prop.BaseMaxHP;
-            if (m != null)
+            if (monster != null)
             {
-                m.MonsterID = data.ID;
+                monster.MonsterID = data.ID;
                 if (data.isAttack == 0)
                 {
                     // Non-attacking entries get no guard range, so they never pick up targets on
@@ -204,9 +204,9 @@ namespace XmdsCommonServer.Plugin
             InstanceUnit summonerUnit = (mUnit as XmdsInstanceSummonUnit).SummonerUnit;
             if (summonerUnit != null)
             {
-                XmdsVirtual virtual_player = summonerUnit.Virtual as XmdsVirtual;
+                XmdsVirtual summoner = summonerUnit.Virtual as XmdsVirtual;
                 // includeSelf was checked against the summon itself above; onlyForTeam is passed on.
-                return virtual_player.IsMember(target, mode, includeSelf, onlyForTeam);
+                return summoner.IsMember(target, mode, includeSelf, onlyForTeam);
             }
             return base.IsMember(target, mode, includeSelf, onlyForTeam);
         }
@@ -215,13 +215,13 @@ namespace XmdsCommonServer.Plugin
             bool validPKValue = CalPKValue(dead);
             // Kill credit passes to the summoner only for a valid PK kill of a player at PK level
             // 0, and only when the summoner is a player.
-            if (validPKValue && dead.IsPlayerUnit() && dead.GetCurPKLevel() == 0)
+            if (validPKValue && dead.IsPlayerUnit() && dead.GetCurPKLevel() == PKLevel.NONE)
             {
                 XmdsInstancePlayer summonerUnit = (mUnit as XmdsInstanceSummonUnit).SummonerUnit as XmdsInstancePlayer;
                 if (summonerUnit != null)
                 {
-                    XmdsVirtual virtual_player = summonerUnit.Virtual as XmdsVirtual;
-                    virtual_player.OnKillUnit(dead);
+                    XmdsVirtual summoner = summonerUnit.Virtual as XmdsVirtual;
+                    summoner.OnKillUnit(dead);
                 }
             }
         }
@@ -232,13 +232,13 @@ namespace XmdsCommonServer.Plugin
         /// </summary>
         public override bool IsPlayerUnit()
         {
-            bool isME = false;
+            bool isPlayer = false;
             InstanceUnit summonerUnit = (mUnit as XmdsInstanceSummonUnit).SummonerUnit;
             if (summonerUnit != null && summonerUnit is XmdsInstancePlayer)
             {
-                isME = true;
+                isPlayer = true;
             }
-            return isME;
+            return isPlayer;
         }
 
         public override XmdsVirtual_Player GetPlayerUnit()

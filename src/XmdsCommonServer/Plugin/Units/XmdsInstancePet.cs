@@ -245,7 +245,7 @@ namespace XmdsCommonServer.Plugin.Units
                         }
                     }
                     // In DefendEnemy mode the pet's own enemies are only considered when its own
-                    // battle status is above War.
+                    // battle status is above COMBAT.
                     if (Virtual.GetBattleStatus() > BattleStatus.COMBAT)
                     {
                         if (TryAtkSelfEnemy())
