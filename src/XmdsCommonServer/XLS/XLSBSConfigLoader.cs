@@ -21,7 +21,7 @@ namespace XmdsCommonServer.XLS
             byte[] data = Resource.LoadData(path);
             if (data == null)
             {
-                throw new System.Exception("Can not read xls file : " + path);
+                throw new Exception("Can not read xls file : " + path);
             }
             using (MemoryStream memStream = new MemoryStream(data))
             {
@@ -42,7 +42,7 @@ namespace XmdsCommonServer.XLS
                     }
                     catch (Exception e)
                     {
-                        throw new System.Exception(string.Format("XLSRandomMonsterSkillLoader 初始化怪物配置错误SheetName = {0},Error = {1}", sheet.SheetName, e.ToString()));
+                        throw new Exception(string.Format("XLSRandomMonsterSkillLoader 初始化怪物配置错误SheetName = {0},Error = {1}", sheet.SheetName, e.ToString()));
                     }
                 }
 
@@ -71,7 +71,7 @@ namespace XmdsCommonServer.XLS
             }
             catch (Exception e)
             {
-                throw new System.Exception(string.Format("XLSRandomMonsterSkillLoader Error : index  = {0} Error = {1}", index, e.ToString()));
+                throw new Exception(string.Format("XLSRandomMonsterSkillLoader Error : index  = {0} Error = {1}", index, e.ToString()));
             }
             log.Info(string.Format("loadSheet【{0}】Complete", sheet.SheetName));
         }

@@ -14,33 +14,33 @@ namespace XmdsCommonServer.XLS
         public XLSBuffConfigLoader(String path)
         {
 
-            byte[] data = CommonLang.IO.Resource.LoadData(path);
+            byte[] data = Resource.LoadData(path);
             if (data == null)
             {
-                throw new System.Exception("Can not read xls file : " + path);
+                throw new Exception("Can not read xls file : " + path);
             }
-            using (System.IO.MemoryStream ms = new System.IO.MemoryStream(data))
+            using (MemoryStream ms = new MemoryStream(data))
             {
-                IWorkbook hssfwb = null;
+                IWorkbook workbook = null;
                 if (path.Contains(".xlsx"))
                 {
-                    hssfwb = new XSSFWorkbook(ms);
+                    workbook = new XSSFWorkbook(ms);
                 }
                 else if (path.Contains(".xls"))
                 {
-                    hssfwb = new HSSFWorkbook(ms);   //HSSFWorkbook表格整个对象，SheetAt工作表
+                    workbook = new HSSFWorkbook(ms);   //HSSFWorkbook表格整个对象，SheetAt工作表
                 }
-                for (int i = 0; i < hssfwb.NumberOfSheets; i++)
+                for (int i = 0; i < workbook.NumberOfSheets; i++)
                 {
-                    ISheet sheet = hssfwb.GetSheetAt(i);
+                    ISheet sheet = workbook.GetSheetAt(i);
                     try
                     {
                         // Every sheet in the workbook is read as BuffConfig rows.
                         LoadSheet(sheet);
                     }
-                    catch (System.Exception ex)
+                    catch (Exception ex)
                     {
-                        throw new System.Exception(string.Format("XLSBuffConfigLoader 初始化Buff配置表SheetName = {0},Error = {1}", sheet.SheetName, ex.ToString()));
+                        throw new Exception(string.Format("XLSBuffConfigLoader 初始化Buff配置表SheetName = {0},Error = {1}", sheet.SheetName, ex.ToString()));
                     }
                 }
             }
@@ -64,9 +64,9 @@ namespace XmdsCommonServer.XLS
             }
             log.Info(string.Format("loadSheet【{0}】Complete", sheet.SheetName));
         }
-        public BuffConfig GetBuffData(int BuffID)
+        public BuffConfig GetBuffData(int triggerID)
         {
-            return BuffDatas.Get(BuffID);
+            return BuffDatas.Get(triggerID);
         }
 
         public HashMap<int, BuffConfig> GetAllDatas()

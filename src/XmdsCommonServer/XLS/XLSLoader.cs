@@ -23,7 +23,7 @@ namespace XmdsCommonServer.XLS
             public string mFieldName;
         }
 
-        public static readonly CommonLang.Log.Logger log = CommonLang.Log.LoggerFactory.GetLogger("XmdsXLSLoader");
+        public static readonly Logger log = LoggerFactory.GetLogger("XmdsXLSLoader");
 
         public XLSLoader() { }
 
@@ -62,9 +62,9 @@ namespace XmdsCommonServer.XLS
                     }
                 }
             }
-            catch (System.Exception er)
+            catch (Exception er)
             {
-                throw new System.Exception(string.Format("LoadSheetError,sheetname = {0} row_headIndex = {1} cellNum = {2},error = {3}", sheet.SheetName, row_head_index, cellIndex,er.ToString()));
+                throw new Exception(string.Format("LoadSheetError,sheetname = {0} row_headIndex = {1} cellNum = {2},error = {3}", sheet.SheetName, row_head_index, cellIndex,er.ToString()));
             }
 
             int rowIndex = 0;
@@ -143,10 +143,10 @@ namespace XmdsCommonServer.XLS
                 }
                 return list;
             }
-            catch (System.Exception er)
+            catch (Exception er)
             {
                 // Row and column are reported counting from 1, to match how the sheet shows them.
-                throw new System.Exception(string.Format("LoadSheetError: 表名 = {0} 行 = {1} ，列= {2}, 列名={3}, 列内容={4} ,error = {5}", sheet.SheetName, rowIndex + 1, cellIndex + 1, currentFiled, currentValue, er.ToString()));
+                throw new Exception(string.Format("LoadSheetError: 表名 = {0} 行 = {1} ，列= {2}, 列名={3}, 列内容={4} ,error = {5}", sheet.SheetName, rowIndex + 1, cellIndex + 1, currentFiled, currentValue, er.ToString()));
             }
         }
     }

@@ -35,7 +35,7 @@ namespace XmdsCommonServer.XLS
             byte[] data = Resource.LoadData(path);
             if (data == null)
             {
-                throw new System.Exception("Can not read xls file : " + path);
+                throw new Exception("Can not read xls file : " + path);
             }
             using (MemoryStream memStream = new MemoryStream(data))
             {
@@ -79,23 +79,23 @@ namespace XmdsCommonServer.XLS
             int index = 0;
           
             MonsterData monsterData = null;
-            System.Random random = new System.Random();
-            foreach(MonsterData q in XLSLoader.LoadSheet<MonsterData>(sheet, 1, 3))
+            Random random = new Random();
+            foreach(MonsterData row in XLSLoader.LoadSheet<MonsterData>(sheet, 1, 3))
             {
                 if (isAnyingmoData)
                 {
                     // Anyingmo rows are keyed by id and level, e.g. "301_40", which is the key
                     // GetSummonMonsterAbility builds; other sheets key by id alone, so a repeated
                     // id throws and aborts the rest of that sheet.
-                    keyword = string.Format("{0}_{1}", q.ID, q.Level);
+                    keyword = string.Format("{0}_{1}", row.ID, row.Level);
                 }
                 else
                 {
-                    keyword = q.ID.ToString();
+                    keyword = row.ID.ToString();
                 }
-                q.InitData(random);
-                monsterData = q;
-                sceneDatas.Add(keyword, q);
+                row.InitData(random);
+                monsterData = row;
+                sceneDatas.Add(keyword, row);
                 index++;
             }
             log.Info(string.Format("loadSheet【{0}】Complete", sheet.SheetName));
@@ -105,12 +105,12 @@ namespace XmdsCommonServer.XLS
         /// Returns null and logs when the id is missing; an unknown scene type returns null without
         /// any log.
         /// </summary>
-        public MonsterData GetMonsterAbility(string sceneType, int unit_template_id, System.Random random, bool needFormat = true)
+        public MonsterData GetMonsterAbility(string sceneType, int unit_template_id, Random random, bool needFormat = true)
         {
             MonsterData memberData = null;
-            HashMap<string, MonsterData> hm = null;
+            HashMap<string, MonsterData> sceneTable = null;
 
-            if (mSceneData.TryGetValue(sceneType, out hm))
+            if (mSceneData.TryGetValue(sceneType, out sceneTable))
             {
                 // Pass needFormat false when the id already carries the elite or hero offset, or
                 // it would be added twice.
@@ -127,7 +127,7 @@ namespace XmdsCommonServer.XLS
                     }
                 }
                 int id = unit_template_id;
-                hm.TryGetValue(id.ToString(), out memberData);
+                sceneTable.TryGetValue(id.ToString(), out memberData);
                 // With a random source the row may redirect to another id; that second id is
                 // looked up in the same scene table and may itself be missing.
                 if (memberData != null && random != null)
@@ -136,7 +136,7 @@ namespace XmdsCommonServer.XLS
                     if(id != unit_template_id)
                     {
                         memberData = null;
-                        hm.TryGetValue(id.ToString(), out memberData);
+                        sceneTable.TryGetValue(id.ToString(), out memberData);
                     }
                 }
                    
@@ -152,16 +152,16 @@ namespace XmdsCommonServer.XLS
 		/// Looks up the id_level key, so it only finds rows in sheets keyed that way, such as
 		/// Anyingmo.
 		/// </summary>
-		public MonsterData GetSummonMonsterAbility(string sceneType, int unit_template_id, int unit_level, System.Random random)
+		public MonsterData GetSummonMonsterAbility(string sceneType, int unit_template_id, int unit_level, Random random)
 		{
 			MonsterData memberData = null;
-			HashMap<string, MonsterData> hm = null;
+			HashMap<string, MonsterData> sceneTable = null;
 
-			if (mSceneData.TryGetValue(sceneType, out hm))
+			if (mSceneData.TryGetValue(sceneType, out sceneTable))
 			{
 
                 int id = unit_template_id;
-                hm.TryGetValue(string.Format("{0}_{1}", id, unit_level), out memberData);
+                sceneTable.TryGetValue(string.Format("{0}_{1}", id, unit_level), out memberData);
 				if (memberData == null)
 				{
 					log.Error(string.Format("XLSLoader GetMonsterAbility Error:sceneType = {0} id = {1} level = {2}", sceneType, id, unit_level));

@@ -41,7 +41,7 @@ namespace XmdsCommonServer.XLS
             byte[] data = Resource.LoadData(path);
             if (data == null)
             {
-                throw new System.Exception("Can not read xls file : " + path);
+                throw new Exception("Can not read xls file : " + path);
             }
             using (MemoryStream memStream = new MemoryStream(data))
             {
@@ -205,19 +205,19 @@ namespace XmdsCommonServer.XLS
 
             try
             {
-                foreach(MonsterProp q in XLSLoader.LoadSheet<MonsterProp>(sheet, 1, 3))
+                foreach(MonsterProp row in XLSLoader.LoadSheet<MonsterProp>(sheet, 1, 3))
                 {
                     // Keep this key format in step with GetSingleMonsterProp and
                     // GetMultipleMonsterProp, or every lookup misses.
-                    key = string.Format("{0}_{1}", q.Mon_Level, q.Mon_Type);
-                    map.Add(key, q);
+                    key = string.Format("{0}_{1}", row.Mon_Level, row.Mon_Type);
+                    map.Add(key, row);
                 }
             }
             catch (Exception e)
             {
                 // index is never advanced here, so the message always reports 0; key holds the
                 // last key built, which is the failing row's key only if the failure was in Add.
-                throw new System.Exception(string.Format("XLSMonsterProp Error : index  = {0} name = {1} Error = {2}", index, key,e.ToString()));
+                throw new Exception(string.Format("XLSMonsterProp Error : index  = {0} name = {1} Error = {2}", index, key,e.ToString()));
             }
         }
 
@@ -235,7 +235,7 @@ namespace XmdsCommonServer.XLS
             }
             catch (Exception e)
             {
-                throw new System.Exception(string.Format("XLSOrigData Error : index  = {0} Error = {1}", index, e.ToString()));
+                throw new Exception(string.Format("XLSOrigData Error : index  = {0} Error = {1}", index, e.ToString()));
             }
         }
 
@@ -253,7 +253,7 @@ namespace XmdsCommonServer.XLS
             }
             catch (Exception e)
             {
-                throw new System.Exception(string.Format("XLSUserDefineConfig Error : index  = {0} Error = {1}", index, e.ToString()));
+                throw new Exception(string.Format("XLSUserDefineConfig Error : index  = {0} Error = {1}", index, e.ToString()));
             }
         }
 
@@ -271,7 +271,7 @@ namespace XmdsCommonServer.XLS
             }
             catch (Exception e)
             {
-                throw new System.Exception(string.Format("XLSDungeonMonsterRatio Error : index  = {0} Error = {1}", index, e.ToString()));
+                throw new Exception(string.Format("XLSDungeonMonsterRatio Error : index  = {0} Error = {1}", index, e.ToString()));
             }
         }
 
@@ -288,7 +288,7 @@ namespace XmdsCommonServer.XLS
             }
             catch (Exception e)
             {
-                throw new System.Exception(string.Format("XLSTowerMonsterRatio Error : index  = {0} Error = {1}", index, e.ToString()));
+                throw new Exception(string.Format("XLSTowerMonsterRatio Error : index  = {0} Error = {1}", index, e.ToString()));
             }
         }
 
@@ -304,7 +304,7 @@ namespace XmdsCommonServer.XLS
             }
             catch (Exception e)
             {
-                throw new System.Exception(string.Format("XLSTowerMonsterRatio Error : index  = {0} Error = {1}", index, e.ToString()));
+                throw new Exception(string.Format("XLSTowerMonsterRatio Error : index  = {0} Error = {1}", index, e.ToString()));
             }
         }
 
@@ -321,7 +321,7 @@ namespace XmdsCommonServer.XLS
             }
             catch (Exception e)
             {
-                throw new System.Exception(string.Format("XLSGuildBossRatio Error : index  = {0} Error = {1}", index, e.ToString()));
+                throw new Exception(string.Format("XLSGuildBossRatio Error : index  = {0} Error = {1}", index, e.ToString()));
             }
         }
 
@@ -344,7 +344,7 @@ namespace XmdsCommonServer.XLS
             }
             catch (Exception e)
             {
-                throw new System.Exception(string.Format("XLSDungeonMonsterRatio Error : index  = {0} Error = {1}", index, e.ToString()));
+                throw new Exception(string.Format("XLSDungeonMonsterRatio Error : index  = {0} Error = {1}", index, e.ToString()));
             }
         }
     }

@@ -21,27 +21,27 @@ namespace XmdsCommonServer.XLS
             // Both static tables are cleared, so a reload keeps no removed kings.
             mMapMountainKing.Clear();
             mKings.Clear();
-            byte[] data = CommonLang.IO.Resource.LoadData(path);
+            byte[] data = Resource.LoadData(path);
             if (data == null)
             {
-                throw new System.Exception("Can not read xls file : " + path);
+                throw new Exception("Can not read xls file : " + path);
             }
-            using (System.IO.MemoryStream ms = new System.IO.MemoryStream(data))
+            using (MemoryStream ms = new MemoryStream(data))
             {
-                IWorkbook hssfwb = null;
+                IWorkbook workbook = null;
                 // ".xlsx" is checked first because that name also contains ".xls". A path with
                 // neither suffix leaves the workbook null, and the sheet loop then throws.
                 if (path.Contains(".xlsx"))
                 {
-                    hssfwb = new XSSFWorkbook(ms);
+                    workbook = new XSSFWorkbook(ms);
                 }
                 else if (path.Contains(".xls"))
                 {
-                    hssfwb = new HSSFWorkbook(ms);   //HSSFWorkbook表格整个对象，SheetAt工作表
+                    workbook = new HSSFWorkbook(ms);   //HSSFWorkbook表格整个对象，SheetAt工作表
                 }
-                for (int i = 0; i < hssfwb.NumberOfSheets; i++)
+                for (int i = 0; i < workbook.NumberOfSheets; i++)
                 {
-                    ISheet sheet = hssfwb.GetSheetAt(i);
+                    ISheet sheet = workbook.GetSheetAt(i);
                     try
                     {
                         // Only the sheet named MountainKingConfig is read; all other sheets are
@@ -51,9 +51,9 @@ namespace XmdsCommonServer.XLS
                             LoadSheet(sheet);
                         }
                     }
-                    catch (System.Exception ex)
+                    catch (Exception ex)
                     {
-                        throw new System.Exception(string.Format("XLSRandomMonsterSkillLoader 初始化怪物配置错误SheetName = {0},Error = {1}", sheet.SheetName, ex.ToString()));
+                        throw new Exception(string.Format("XLSRandomMonsterSkillLoader 初始化怪物配置错误SheetName = {0},Error = {1}", sheet.SheetName, ex.ToString()));
                     }
                 }
             }

@@ -21,7 +21,7 @@ namespace XmdsCommonServer.XLS
             byte[] data = Resource.LoadData(path);
             if (data == null)
             {
-                throw new System.Exception("Can not read xls file : " + path);
+                throw new Exception("Can not read xls file : " + path);
             }
             using (MemoryStream memStream = new MemoryStream(data))
             {
@@ -60,19 +60,19 @@ namespace XmdsCommonServer.XLS
             try
             {
 
-                foreach(NPCData q in XLSLoader.LoadSheet<NPCData>(sheet, 1, 3))
+                foreach(NPCData row in XLSLoader.LoadSheet<NPCData>(sheet, 1, 3))
                 {
-                    keyword = q.NpcID.ToString();
-                    npcdata = q;
+                    keyword = row.NpcID.ToString();
+                    npcdata = row;
                     // A repeated NpcID throws, stopping the sheet at that row; index and keyword
                     // then name that row.
-                    NPCDatas.Add(keyword, q);
+                    NPCDatas.Add(keyword, row);
                     index++;
                 }
             }
             catch (Exception e)
             {
-                throw new System.Exception(string.Format("XLSNPCDataLoader Error : index  = {0} name = {1} Error = {2}", index, keyword, e.ToString()));
+                throw new Exception(string.Format("XLSNPCDataLoader Error : index  = {0} name = {1} Error = {2}", index, keyword, e.ToString()));
             }
             log.Info(string.Format("loadSheet【{0}】Complete", sheet.SheetName));
         }

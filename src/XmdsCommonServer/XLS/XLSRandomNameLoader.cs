@@ -19,27 +19,27 @@ namespace XmdsCommonServer.XLS
 
         public XLSRandomNameLoader(String path)
         {
-            byte[] data = CommonLang.IO.Resource.LoadData(path);
+            byte[] data = Resource.LoadData(path);
             if (data == null)
             {
-                throw new System.Exception("Can not read xls file : " + path);
+                throw new Exception("Can not read xls file : " + path);
             }
-            using (System.IO.MemoryStream ms = new System.IO.MemoryStream(data))
+            using (MemoryStream ms = new MemoryStream(data))
             {
-                IWorkbook hssfwb = null;
+                IWorkbook workbook = null;
                 // ".xlsx" is tested before ".xls" because the longer suffix contains the shorter
                 // one.
                 if (path.Contains(".xlsx"))
                 {
-                    hssfwb = new XSSFWorkbook(ms);
+                    workbook = new XSSFWorkbook(ms);
                 }
                 else if (path.Contains(".xls"))
                 {
-                    hssfwb = new HSSFWorkbook(ms);   //HSSFWorkbook表格整个对象，SheetAt工作表
+                    workbook = new HSSFWorkbook(ms);   //HSSFWorkbook表格整个对象，SheetAt工作表
                 }
-                for (int i = 0; i < hssfwb.NumberOfSheets; i++)
+                for (int i = 0; i < workbook.NumberOfSheets; i++)
                 {
-                    ISheet sheet = hssfwb.GetSheetAt(i);
+                    ISheet sheet = workbook.GetSheetAt(i);
                     try
                     {
                         // Rows from the sheet named Prefix go to the prefix list and rows from the
@@ -62,9 +62,9 @@ namespace XmdsCommonServer.XLS
                         // lists have at least one entry, whatever order the sheets come in.
                         mHasData = mPrefixName.Count > 0 && mSuffixName.Count > 0;
                     }
-                    catch (System.Exception ex)
+                    catch (Exception ex)
                     {
-                        throw new System.Exception(string.Format("XLSZhanYaoDataLoader 初始化斩妖配置错误SheetName = {0},Error = {1}", sheet.SheetName, ex.ToString()));
+                        throw new Exception(string.Format("XLSZhanYaoDataLoader 初始化斩妖配置错误SheetName = {0},Error = {1}", sheet.SheetName, ex.ToString()));
                     }
                 }
             }
@@ -81,10 +81,10 @@ namespace XmdsCommonServer.XLS
             }
             // Next() is never negative, so the modulo always gives a valid index. The prefix and
             // suffix are picked independently.
-            int nIndex = GlobalData.gRandom.Next() % mPrefixName.Count;
-            int sIndex = GlobalData.gRandom.Next() % mSuffixName.Count;
+            int prefixIndex = GlobalData.gRandom.Next() % mPrefixName.Count;
+            int suffixIndex = GlobalData.gRandom.Next() % mSuffixName.Count;
 
-            return mPrefixName[nIndex].prefix + mSuffixName[sIndex].suffix;
+            return mPrefixName[prefixIndex].prefix + mSuffixName[suffixIndex].suffix;
         }
     }
 }

@@ -3,6 +3,7 @@ using NPOI.SS.UserModel;
 using System;
 using System.IO;
 using System.Linq;
+using XmdsCommon.Plugin;
 using XmdsCommonServer.Plugin;
 using XmdsCommonServer.XLS.Data;
 
@@ -38,7 +39,7 @@ namespace XmdsCommonServer.XLS
 
             if (data == null)
             {
-                throw new System.Exception("Can not read xls file : " + path);
+                throw new Exception("Can not read xls file : " + path);
             }
 
             // 加载xls
@@ -74,7 +75,7 @@ namespace XmdsCommonServer.XLS
                         // forced to 6.
                         LoadSheet(sheet, sheet.SheetName == CARD_SKILL);
                     }
-                    catch (System.Exception e)
+                    catch (Exception e)
                     {
                         throw new Exception(
                             string.Format(
@@ -114,7 +115,7 @@ namespace XmdsCommonServer.XLS
                     Plugin.Base.XmdsGlobalData.PutSkillBreakShieldValue(data.SkillID, data.BreakShieldValue);
 
                     if (isCardSKill)
-                        data.SkillType = 6;
+                        data.SkillType = (int)XmdsSkillType.CARD;
 
                     // Add on a skill ID that is already present, within one sheet or across
                     // sheets, lands in the catch below and aborts the load.
@@ -124,11 +125,11 @@ namespace XmdsCommonServer.XLS
                     if (isBoss)
                     {
                         // Boss配强制配置的主动/被动技能
-                        if (1 == data.SkillExt)
+                        if ((int)XmdsSkillData.XmdsSkillExtKey.BossComActiveSkill == data.SkillExt)
                         {
                             bossComActiveSkillTemp.Add(data.SkillID, data);
                         }
-                        else if (2 == data.SkillExt)
+                        else if ((int)XmdsSkillData.XmdsSkillExtKey.BossComPassiveSkill == data.SkillExt)
                         {
                             bossComPassiveSkillTemp.Add(data.SkillID, data);
                         }
@@ -143,9 +144,9 @@ namespace XmdsCommonServer.XLS
                     this.bossComPassiveSkill = bossComPassiveSkillTemp.Values.ToArray();
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
-                throw new System.Exception(
+                throw new Exception(
                     string.Format(
                         "XLSSkillCfgLoader Error : index  = {0} Error = {1}",
                         rowIndex,

@@ -21,7 +21,7 @@ namespace XmdsCommonServer.XLS
 
             if (data == null)
             {
-                throw new System.Exception("Can not read xls file : " + path);
+                throw new Exception("Can not read xls file : " + path);
             }
             // 加载xls
             using (var ms = new MemoryStream(data))
@@ -49,7 +49,7 @@ namespace XmdsCommonServer.XLS
                             LoadSheet(sheet);
                         }
                     }
-                    catch (System.Exception e)
+                    catch (Exception e)
                     {
                         throw new Exception(
                               string.Format(
@@ -83,9 +83,9 @@ namespace XmdsCommonServer.XLS
                     rowIndex++;
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
-                throw new System.Exception(
+                throw new Exception(
                     string.Format(
                         "XLSZhanYaoDataLoader Error : index  = {0} Error = {1}",
                         rowIndex,

@@ -56,14 +56,14 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate
             return skillConfig;
         }
 
-        private static Dictionary<int, int> DictoryParserValue(string context)
+        private static Dictionary<int, int> DictoryParserValue(string content)
         {
             Dictionary<int, int> dictory = new Dictionary<int, int>();
             // A VALUE such as "{10,20,30}" becomes {0:10, 1:20, 2:30}, keyed by index from zero.
             // Any number that fails to parse throws.
-            context = context.Replace('{', ' ');
-            context = context.Replace('}', ' ');
-            string[] values = context.Split(',');
+            content = content.Replace('{', ' ');
+            content = content.Replace('}', ' ');
+            string[] values = content.Split(',');
             if (values != null)
             {
                 int value = 0;
@@ -80,13 +80,13 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate
 
         public int GetXmdsSkillData(int formualID, int lv)
         {
-            Dictionary<int, int> dic = null;
+            Dictionary<int, int> levelValues = null;
             int value = 0;
-            if (mSkillData.TryGetValue(formualID, out dic))
+            if (mSkillData.TryGetValue(formualID, out levelValues))
             {
                 // Levels start at 1 and keys at 0, so level 3 reads index 2. A missing formula or
                 // level is logged and gives 0.
-                if (dic.TryGetValue(lv - 1, out value))
+                if (levelValues.TryGetValue(lv - 1, out value))
                     return value;
                 else
                     XmdsVirtual.FormatLog("GetXmdsSkillData Error:公式ID = {0}等级 = {1}", formualID, lv);

@@ -72,11 +72,11 @@ namespace XmdsCommonServer.XLS.Data
         // 从ID转为生成的ID
         public int GetRandomID(int srcID, Random random)
         {
-            int des = 0;
+            int resultID = 0;
 
             if (Prob1 == 0)
             {
-                des = srcID;
+                resultID = srcID;
             }
             else
             {
@@ -89,28 +89,28 @@ namespace XmdsCommonServer.XLS.Data
                 int prob3end = Prob1 + Prob2 + Prob3;
                 int prob4end = Prob1 + Prob2 + Prob3 + Prob4;
 
-                int num = random.Next(0, 10000);
+                int roll = random.Next(0, 10000);
                 // Empty bands are skipped through the end-equals-start checks, so a zero weight
                 // can never be chosen.
-                if (prob3end != prob4end && IsInRange(num, prob3end, prob4end))
+                if (prob3end != prob4end && IsInRange(roll, prob3end, prob4end))
                 {
-                    des = this.ReviveID4;
+                    resultID = this.ReviveID4;
                 }
-                else if (prob2end != prob3end && IsInRange(num, prob2end, prob3end))
+                else if (prob2end != prob3end && IsInRange(roll, prob2end, prob3end))
                 {
-                    des = this.ReviveID3;
+                    resultID = this.ReviveID3;
                 }
-                else if (prob1end != prob2end && IsInRange(num, prob1end, prob2end))
+                else if (prob1end != prob2end && IsInRange(roll, prob1end, prob2end))
                 {
-                    des = this.ReviveID2;
+                    resultID = this.ReviveID2;
                 }
-                else if (prob1end != 0 && IsInRange(num, 0, prob1end))
+                else if (prob1end != 0 && IsInRange(roll, 0, prob1end))
                 {
-                    des = this.ReviveID1;
+                    resultID = this.ReviveID1;
                 }
             }
 
-            return des;
+            return resultID;
         }
 
         static bool IsInRange(int value, int min, int max)
@@ -134,12 +134,12 @@ namespace XmdsCommonServer.XLS.Data
                 // 怪物技能列表
                 this.AbilityList = new List<int>();
                 // Ability uses ';' as its separator, while the two HP lists below use '|'.
-                string[] array = this.Ability.Split(';');
-                if (array != null && array.Length > 0)
+                string[] parts = this.Ability.Split(';');
+                if (parts != null && parts.Length > 0)
                 {
-                    for (int i = 0; i < array.Length; i++)
+                    for (int i = 0; i < parts.Length; i++)
                     {
-                        ParseStrAddList(ref AbilityList, array[i]);// 分析技能ID
+                        ParseStrAddList(ref AbilityList, parts[i]);// 分析技能ID
                     }
                 }
                 
@@ -148,12 +148,12 @@ namespace XmdsCommonServer.XLS.Data
                 if (!string.IsNullOrEmpty(this.CallAbilityPerHP))
                 {
                     this.AbilityPerHPList = new List<int>();
-                    array = this.CallAbilityPerHP.Split('|');
-                    if (array != null && array.Length > 0)
+                    parts = this.CallAbilityPerHP.Split('|');
+                    if (parts != null && parts.Length > 0)
                     {
-                        for (int i = 0; i < array.Length; i++)
+                        for (int i = 0; i < parts.Length; i++)
                         {
-                            this.ParseStrAddList(ref this.AbilityPerHPList, array[i]);
+                            this.ParseStrAddList(ref this.AbilityPerHPList, parts[i]);
                         }
                     }
                 }
@@ -161,12 +161,12 @@ namespace XmdsCommonServer.XLS.Data
                 if (!string.IsNullOrEmpty(this.AbilityPar))
                 {
                     this.AbilityParList = new List<int>();
-                    array = AbilityPar.Split('|');
-                    if (array != null && array.Length > 0)
+                    parts = AbilityPar.Split('|');
+                    if (parts != null && parts.Length > 0)
                     {
-                        for (int i = 0; i < array.Length; i++)
+                        for (int i = 0; i < parts.Length; i++)
                         {
-                            this.ParseStrAddList(ref this.AbilityParList, array[i]);
+                            this.ParseStrAddList(ref this.AbilityParList, parts[i]);
                         }
                     }
                 }

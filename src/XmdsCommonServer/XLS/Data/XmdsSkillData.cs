@@ -147,9 +147,7 @@ namespace XmdsCommonServer.XLS.Data
 
         private XmdsSkillValue CreateSkillValue(string content)
         {
-            XmdsSkillValue value = null;
-            value = ParserContent(SkillID, content);
-            return value;
+            return ParserContent(SkillID, content);
         }
 
         // 解析分类批次

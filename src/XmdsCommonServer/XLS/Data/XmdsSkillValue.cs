@@ -251,18 +251,18 @@ namespace XmdsCommonServer.XLS.Data
             if (IsValid(lv, mList.Count))
                 index = lv - 1;
 
-            List<int> mCurrLvlList = mList[index];
+            List<int> levelList = mList[index];
 
-            if (IsValid(ext, mCurrLvlList.Count))
+            if (IsValid(ext, levelList.Count))
             {
-                return mCurrLvlList[ext - 1];
+                return levelList[ext - 1];
             }
-            else if (mCurrLvlList.Count > 0)
+            else if (levelList.Count > 0)
             {                
                 var stack = new System.Diagnostics.StackTrace().ToString();
 
                 XmdsBattleHelper.LogError(string.Format("XmdsSkillValue_List1 get Value Error:skillcontent = {0}访问lv,ext: {1}, {2}", mContent, lv, ext + ", stack: " + stack));
-                return mCurrLvlList[0];
+                return levelList[0];
             }
             else
             {

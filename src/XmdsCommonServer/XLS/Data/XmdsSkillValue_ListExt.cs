@@ -23,17 +23,17 @@ namespace XmdsCommonServer.XLS.Data
     /// </summary>
     public class XmdsSkillValue_ListExt : XmdsSkillValue
     {
-        protected System.Collections.Generic.List<System.Collections.Generic.List<IntIntData>> mList = null;
+        protected List<List<IntIntData>> mList = null;
         /// <summary>
         /// The list starts empty and is filled through SetValue, one call per level in call order.
         /// </summary>
         public XmdsSkillValue_ListExt(String content) : base(content, true)
         {
-            this.mList = new System.Collections.Generic.List<System.Collections.Generic.List<IntIntData>>();
+            this.mList = new List<List<IntIntData>>();
         }
 
         // 1,2:1,3/2,3:2,3
-        internal void SetValue(System.Collections.Generic.List<IntIntData> list)
+        internal void SetValue(List<IntIntData> list)
         {
             // A null or empty level list is rejected, so every stored inner list has at least one
             // entry.
@@ -57,7 +57,7 @@ namespace XmdsCommonServer.XLS.Data
             {
                 index = lv - 1;
             }
-            System.Collections.Generic.List<IntIntData> datalist = this.mList[index];
+            List<IntIntData> datalist = this.mList[index];
             // A valid ext maps to ext - 1. For example, ext = 2 reads the second pair.
             if (this.IsValid(ext, datalist.Count))
             {
@@ -92,7 +92,7 @@ namespace XmdsCommonServer.XLS.Data
             {
                 index = lv - 1;
             }
-            System.Collections.Generic.List<IntIntData> datalist = this.mList[index];
+            List<IntIntData> datalist = this.mList[index];
             if (this.IsValid(ext, datalist.Count))
             {
                 return datalist[ext - 1].value2;

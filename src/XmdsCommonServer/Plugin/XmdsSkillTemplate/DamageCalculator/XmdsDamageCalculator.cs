@@ -89,7 +89,7 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.DamageCalculator
         {
             int accRange = 100000;
             int parry = 0;
-            int hit = CUtils.CastInt(criRate * accRange);
+            int critThreshold = CUtils.CastInt(criRate * accRange);
             int CritMinValue = 0;
             int CritMaxValue = 0;
             int ParryMinValue = 0;
@@ -98,27 +98,27 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.DamageCalculator
             int HitMaxValue = 0;
             // Above 100% crit there is no normal or parry band, so every roll lands in the crit
             // band.
-            float lv = (hit - accRange);
-            if (lv > 0)
+            float excess = (critThreshold - accRange);
+            if (excess > 0)
             {
                 ParryMaxValue = HitMaxValue;
                 ParryMinValue = ParryMaxValue;
                 CritMinValue = 0;
-                CritMaxValue = CritMinValue + hit;
+                CritMaxValue = CritMinValue + critThreshold;
             }
             else
             {
-                parry = accRange - hit;
-                HitMinValue = hit;
+                parry = accRange - critThreshold;
+                HitMinValue = critThreshold;
                 HitMaxValue = HitMinValue + parry;
                 // The parry band is empty (min equals max), so ParryAttack is never returned.
                 ParryMaxValue = HitMaxValue;
                 ParryMinValue = ParryMaxValue;
                 CritMinValue = 0;
-                // Normal band is [hit, 100000) and crit band is [0, hit). Example: criRate 0.3
-                // gives crit [0,30000), so a dice of 10000 is a crit and a dice of 50000 is a
-                // normal hit.
-                CritMaxValue = CritMinValue + hit;
+                // Normal band is [critThreshold, 100000) and crit band is [0, critThreshold).
+                // Example: criRate 0.3 gives crit [0,30000), so a dice of 10000 is a crit and a
+                // dice of 50000 is a normal hit.
+                CritMaxValue = CritMinValue + critThreshold;
             }
 
             int dice = random.Next(0, accRange);
@@ -145,9 +145,9 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.DamageCalculator
         /// <summary>
         /// Half-open interval: start is included, end is excluded.
         /// </summary>
-        private static bool IsBetween(int num, int start, int end)
+        private static bool IsBetween(int value, int start, int end)
         {
-            if (num >= start && num < end)
+            if (value >= start && value < end)
             {
                 return true;
             }
@@ -155,13 +155,12 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.DamageCalculator
         }
 
         /// <summary>
-        /// Random.Next(range) yields 0..range-1 and the test is &lt;, so val of range outcomes
-        /// pass; val 0 never passes.
+        /// Random.Next(range) yields 0..range-1 and the test is &lt;, so chance of range outcomes
+        /// pass; chance 0 never passes.
         /// </summary>
-        public static bool IsInRandomRange(int val, Random random, int range)
+        public static bool IsInRandomRange(int chance, Random random, int range)
         {
-            var res = random.Next(range) < val ? true : false;
-            return res;
+            return random.Next(range) < chance;
         }
 
         /// <summary>
@@ -176,9 +175,7 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.DamageCalculator
         /// </summary>
         public static int GetSkillDamage(int CharDamage, float PerDamage, int ExdDamge)
         {
-            int DamageRes = 0;
-            DamageRes = CUtils.CastInt(CharDamage * ((PerDamage / PERER)) + ExdDamge);
-            return DamageRes;
+            return CUtils.CastInt(CharDamage * ((PerDamage / PERER)) + ExdDamge);
         }
         public static float PERER = 10000f;
         /// <summary>
@@ -187,12 +184,12 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.DamageCalculator
         /// </summary>
         public static int GetCritDamage(int damage, XmdsVirtual attacker, XmdsVirtual hitter)
         {
-            int Res = attacker.MirrorProp.CritDamage - hitter.MirrorProp.CritDamageRes;
+            int critBonus = attacker.MirrorProp.CritDamage - hitter.MirrorProp.CritDamageRes;
             if (attacker.IsPlayerUnit() && hitter.IsBoss())
             {
-                Res += attacker.MirrorProp.ToBossCritDamage;
+                critBonus += attacker.MirrorProp.ToBossCritDamage;
             }
-            return Res;
+            return critBonus;
         }
         public static int GetCritHealDamage(int damage, XmdsVirtual attacker, XmdsVirtual hitter)
         {
@@ -362,10 +359,9 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.DamageCalculator
         public static int GetPetDamage(int damageBaseValue, XmdsVirtual pet)
         {
             float defValue = pet.MirrorProp.Defence;
-            float defDamagePer = (float)(1 - defValue / (defValue + GetDefenceAddition(pet.GetStateLv())));
+            float defDamagePer = 1 - defValue / (defValue + GetDefenceAddition(pet.GetStateLv()));
             float totalDamageAdd = GetFinalDamageValue(pet.MirrorProp.AllDmgAdd - pet.MirrorProp.AllDmgReduce);
-            int result = Math.Max(1,(int)(damageBaseValue * PET_HIT_DAMAGE_K * defDamagePer * totalDamageAdd));
-            return result;
+            return Math.Max(1,(int)(damageBaseValue * PET_HIT_DAMAGE_K * defDamagePer * totalDamageAdd));
         }
 
         /// <summary>

@@ -39,19 +39,19 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills
         /// Orders by Category first, then by SkillID. Throws if either type lacks
         /// SkillTypeAttribute.
         /// </summary>
-        public int CompareTo(AbstractSkill obj)
+        public int CompareTo(AbstractSkill other)
         {
-            var t1 = PropertyUtil.GetAttribute<SkillTypeAttribute>(this.GetType());
-            var t2 = PropertyUtil.GetAttribute<SkillTypeAttribute>(obj.GetType());
+            var thisAttr = PropertyUtil.GetAttribute<SkillTypeAttribute>(this.GetType());
+            var otherAttr = PropertyUtil.GetAttribute<SkillTypeAttribute>(other.GetType());
            
-            var cmp = t1.Category.CompareTo(t2.Category);
+            var cmp = thisAttr.Category.CompareTo(otherAttr.Category);
             if(cmp != 0)
             {
                 return cmp;
             }
             // The ids are subtracted; with ids at or above 1, as the loader requires, the result
             // cannot overflow.
-            return this.SkillID - obj.SkillID;
+            return this.SkillID - other.SkillID;
         }
 
         /// <summary>

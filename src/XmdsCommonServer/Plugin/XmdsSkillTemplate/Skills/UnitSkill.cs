@@ -88,8 +88,7 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills
     
         private int OnHitProcess(XmdsVirtual attacker, XmdsVirtual hitter, AttackSource source, GameSkill gs, ref XmdsVirtual.AtkResult result)
         {
-            int damage = 0;
-            return damage;
+            return 0;
         }
 
         /// <summary>
@@ -100,12 +99,12 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills
             return true;
         }
 
-        protected virtual bool OnUnitLaunchSkillEvent(GameSkill info, ref CommonAI.Zone.Instance.InstanceUnit.SkillState skill, XmdsVirtual launcher, ref CommonAI.Zone.Instance.InstanceUnit.LaunchSkillParam param)
+        protected virtual bool OnUnitLaunchSkillEvent(GameSkill info, ref InstanceUnit.SkillState skill, XmdsVirtual launcher, ref InstanceUnit.LaunchSkillParam param)
         {
             return true;
         }
 
-        protected virtual int OnUnitLaunchSkillOver(GameSkill info, XmdsVirtual attacker, CommonAI.Zone.Instance.InstanceUnit.SkillState state)
+        protected virtual int OnUnitLaunchSkillOver(GameSkill info, XmdsVirtual attacker, InstanceUnit.SkillState state)
         {
             return 0;
         }
@@ -122,7 +121,7 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills
             }
         }
 
-        public virtual bool SkillAutoLaunchTest(CommonAI.Zone.Instance.InstanceUnit.SkillState ss, XmdsVirtual launcher)         
+        public virtual bool SkillAutoLaunchTest(InstanceUnit.SkillState ss, XmdsVirtual launcher)         
         {
             return true;
         }

@@ -55,14 +55,14 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills
                     // logged and skipped without stopping the rest.
                     try
                     {
-                        BattleFunctionEvent func = ReflectionUtil.CreateInstance(st) as BattleFunctionEvent;
+                        BattleFunctionEvent funcEvent = ReflectionUtil.CreateInstance(st) as BattleFunctionEvent;
                         // Base events are created with Init(0, 0); only those returning true are
                         // registered, under the id they report themselves.
-                        if (func.Init(0, 0))
+                        if (funcEvent.Init(0, 0))
                         {
                             // Add throws on a duplicate event id, and the catch above logs it, so
                             // the first type found keeps the id.
-                            BattleFunctionEventMap.Add(func.GetEventID(), func);
+                            BattleFunctionEventMap.Add(funcEvent.GetEventID(), funcEvent);
                         }
                     }
                     catch (Exception ei)
@@ -85,38 +85,38 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills
 
                 foreach (Type st in ReflectionUtil.GetNoneVirtualSubTypes(tp))
                 {
-                    UnitSkill temp = ReflectionUtil.CreateInstance(st) as UnitSkill;
+                    UnitSkill skill = ReflectionUtil.CreateInstance(st) as UnitSkill;
                     XmdsSkillData skillData;
 
                     // An id below 1 marks a script with no table entry to check against, so it is
                     // skipped.
-                    if (temp.SkillID < 1)
+                    if (skill.SkillID < 1)
                     {
-                        if (!temp.GetType().IsAbstract)
-                            log.Warn("异常技能1, ID = " + temp.SkillID + ", name=" + temp.ToString());
+                        if (!skill.GetType().IsAbstract)
+                            log.Warn("异常技能1, ID = " + skill.SkillID + ", name=" + skill.ToString());
                         continue;
                     }
 
-                    skillData = XmdsDataMgr.GetInstance().GetXmdsSkillData(temp.SkillID);
+                    skillData = XmdsDataMgr.GetInstance().GetXmdsSkillData(skill.SkillID);
                     // A script with no skill-table row is not registered, so GetUnitSkill returns
                     // null for that id.
                     if (skillData == null)
                     {
-                        log.Warn("技能表未配置数据:" + temp.SkillID + ", 伤害走通用序列：" + temp.ToString());
+                        log.Warn("技能表未配置数据:" + skill.SkillID + ", 伤害走通用序列：" + skill.ToString());
                         continue;
                     }
 
 
-                    if (UnitSkillMap.ContainsKey(temp.SkillID))
+                    if (UnitSkillMap.ContainsKey(skill.SkillID))
                     {
-                        throw new Exception("主动技能脚本ID重复:" + temp.SkillID);
+                        throw new Exception("主动技能脚本ID重复:" + skill.SkillID);
                     }
                     else
                     {
-                        UnitSkillMap.Add(temp.SkillID, st);
+                        UnitSkillMap.Add(skill.SkillID, st);
                         // The type is registered before InitSkillParam runs on this throwaway
                         // instance; if it throws, the id stays mapped while the loop stops.
-                        temp.InitSkillParam(skillData);
+                        skill.InitSkillParam(skillData);
                     }
 
                 }
@@ -137,28 +137,28 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills
                 // table row.
                 foreach (Type st in ReflectionUtil.GetNoneVirtualSubTypes(tpp))
                 {
-                    UnitPassiveSkill temp = ReflectionUtil.CreateInstance(st) as UnitPassiveSkill;
-                    if (temp.SkillID < 1)
+                    UnitPassiveSkill skill = ReflectionUtil.CreateInstance(st) as UnitPassiveSkill;
+                    if (skill.SkillID < 1)
                     {
-                        log.Info("异常技能2, ID = " + temp.SkillID + ", name=" + temp.ToString());
+                        log.Info("异常技能2, ID = " + skill.SkillID + ", name=" + skill.ToString());
                         continue;
                     }
 
-                    if (XmdsDataMgr.GetInstance().GetXmdsSkillData(temp.SkillID) == null)
+                    if (XmdsDataMgr.GetInstance().GetXmdsSkillData(skill.SkillID) == null)
                     {
-                        log.Error("skillData表未找到技能配置数据:" + temp.SkillID);
+                        log.Error("skillData表未找到技能配置数据:" + skill.SkillID);
                         continue;
                     }
 
 
-                    if (UnitPassiveSkillMap.ContainsKey(temp.SkillID))
+                    if (UnitPassiveSkillMap.ContainsKey(skill.SkillID))
                     {
-                        throw new Exception("被动技能脚本ID重复:" + temp.SkillID);
+                        throw new Exception("被动技能脚本ID重复:" + skill.SkillID);
                     }
                     else
                     {
-                        UnitPassiveSkillMap.Add(temp.SkillID, st);
-                        temp.InitSkillParam();
+                        UnitPassiveSkillMap.Add(skill.SkillID, st);
+                        skill.InitSkillParam();
                     }
                 }
             }
@@ -171,20 +171,20 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills
 
             // Needs UnitSkillMap to be filled: the default damage script must have passed the
             // table check above.
-            Type t = null;
-            UnitSkillMap.TryGetValue(DefaultSkillScriptID, out t);
-            if (t != null)
+            Type defaultType = null;
+            UnitSkillMap.TryGetValue(DefaultSkillScriptID, out defaultType);
+            if (defaultType != null)
             {
                 GameSkill gsInfo = new GameSkill(DefaultSkillScriptID);
 
-                UnitSkill temp = ReflectionUtil.CreateInstance(t) as UnitSkill;
+                UnitSkill defaultSkill = ReflectionUtil.CreateInstance(defaultType) as UnitSkill;
                 // Needs mTemplates to be set first, which is why Init assigns it before calling
                 // LoadSkillDll.
-                SkillTemplate stp = XmdsBattleSkill.GetSkillTemplate(DefaultSkillScriptID);
+                SkillTemplate template = XmdsBattleSkill.GetSkillTemplate(DefaultSkillScriptID);
                 // Initialised with no unit, so no damage or launch events are registered on any
                 // unit; the instance only supplies the damage callback.
-                temp.Init(gsInfo, null, ref stp);
-                mDefDamgageHandler = new XmdsVirtual.OnCalDmageHandler(temp.OnCallDamageProcess, gsInfo, false, 0);
+                defaultSkill.Init(gsInfo, null, ref template);
+                mDefDamgageHandler = new XmdsVirtual.OnCalDmageHandler(defaultSkill.OnCallDamageProcess, gsInfo, false, 0);
             }
             else
             {
@@ -238,8 +238,7 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills
         /// </summary>
         public static UnitInfo GetUnitInfo(int templateID)
         {
-            UnitInfo temp = mTemplates.getUnit(templateID);
-            return temp;
+            return mTemplates.getUnit(templateID);
         }
 
         /// <summary>
@@ -248,10 +247,10 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills
         public static UnitSkill GetUnitSkill(int id)
         {
             UnitSkill skill = null;
-            Type t = null;
-            if (UnitSkillMap.TryGetValue(id, out t))
+            Type skillType = null;
+            if (UnitSkillMap.TryGetValue(id, out skillType))
             {
-                skill = ReflectionUtil.CreateInstance(t) as UnitSkill;
+                skill = ReflectionUtil.CreateInstance(skillType) as UnitSkill;
             }
             return skill;
         }
@@ -259,10 +258,10 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills
         public static UnitPassiveSkill GetPassiveSkill(int id)
         {
             UnitPassiveSkill skill = null;
-            Type t = null;
-            if (UnitPassiveSkillMap.TryGetValue(id, out t))
+            Type skillType = null;
+            if (UnitPassiveSkillMap.TryGetValue(id, out skillType))
             {
-                skill = ReflectionUtil.CreateInstance(t) as UnitPassiveSkill;
+                skill = ReflectionUtil.CreateInstance(skillType) as UnitPassiveSkill;
             }
             return skill;
         }
@@ -307,8 +306,8 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills
                             log.Warn("没有实现的基础触发事件：" + data.TriggerID + ", base: " + data.BaseFunID);
                             continue;
                         }
-                        BattleFunctionEvent ex = ReflectionUtil.CreateInstance(ev.GetType()) as BattleFunctionEvent;
-                        if (ex == null)
+                        BattleFunctionEvent extEvent = ReflectionUtil.CreateInstance(ev.GetType()) as BattleFunctionEvent;
+                        if (extEvent == null)
                         {
                             log.Warn("创建扩展事件失败：" + data.TriggerID + ", base: " + data.BaseFunID);
                             continue;
@@ -316,11 +315,11 @@ namespace XmdsCommonServer.Plugin.XmdsSkillTemplate.Skills
 
                         // The copy keeps the base event's bound buff id and takes the trigger id
                         // as its own event id.
-                        if (ex.Init(data.TriggerID, ev.GetBindBuffID()))
+                        if (extEvent.Init(data.TriggerID, ev.GetBindBuffID()))
                         {
                             // Add throws if the id is already taken; the catch logs it and moves
                             // on to the next entry.
-                            BattleFunctionEventMap.Add(data.TriggerID, ex);
+                            BattleFunctionEventMap.Add(data.TriggerID, extEvent);
                         }
                     }
                     catch (Exception e)
