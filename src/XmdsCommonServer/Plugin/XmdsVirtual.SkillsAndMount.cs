@@ -597,7 +597,7 @@ namespace XmdsCommonServer.Plugin
                 }
             }
         }
-        private void CreateCreateCardModule()
+        private void CreateCardModule()
         {
             if (IsPlayerUnit())
             {

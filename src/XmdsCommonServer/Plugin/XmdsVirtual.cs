@@ -237,7 +237,7 @@ namespace XmdsCommonServer.Plugin
         // The card module is created only once, so a second OnInit keeps the existing one.
         if (mCardModule == null)
         {
-          CreateCreateCardModule();
+          CreateCardModule();
         }
 
         InitSkillInfo(mProp.ServerData);

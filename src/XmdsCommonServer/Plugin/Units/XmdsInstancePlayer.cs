@@ -103,7 +103,7 @@ namespace XmdsCommonServer.Plugin.Units
                         }
                         else
                         {
-                            stateFollow.Follower = leadingMan;
+                            stateFollow.Leader = leadingMan;
                         }
                     }
                 }

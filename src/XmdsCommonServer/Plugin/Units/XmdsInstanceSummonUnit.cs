@@ -10,26 +10,26 @@ using XmdsCommon.Plugin;
 namespace XmdsCommonServer.Plugin.Units {
 	public class StateFollowLeader : InstanceUnit.VStateFollowLeader
     {
-		private InstanceZoneObject follower;
-		public InstanceZoneObject Follower {
-			get { return follower;}
+		private InstanceZoneObject leader;
+		public InstanceZoneObject Leader {
+			get { return leader;}
 			set {
-				follower = value;
-				// Setting the follower also retargets the base state, keeping the two references
+				leader = value;
+				// Setting the leader also retargets the base state, keeping the two references
 				// in step.
-				target = follower;
+				target = leader;
 			}
 		}
 		
 		public StateFollowLeader(InstanceUnit unit, InstanceZoneObject target, int holdTime = 0)
 				:base(unit, target, holdTime) { 
-			follower = target;
+			leader = target;
 		}
 		
 		protected override void onStart() {
-			if(follower != null) {
+			if(leader != null) {
 				unit.SetActionStatus(UnitActionStatus.Follow);
-				MoveAI.FindPath(follower);
+				MoveAI.FindPath(leader);
 			}
 		}
 		
@@ -39,10 +39,10 @@ namespace XmdsCommonServer.Plugin.Units {
 			if(FollowState == MoveState.Move) {
 				var vr = unit.Virtual as XmdsVirtual;
 				// Only when moving, not mounted, not debuffed and farther than the team follow
-				// limit from the follower does it ask to summon a mount. This repeats every move
+				// limit from the leader does it ask to summon a mount. This repeats every move
 				// tick, so the receiver is expected to tolerate repeated requests.
 				if(!vr.IsMounted && !vr.IsInDebuffStatus() &&
-				   !CMath.includeRoundPoint(unit.X, unit.Y, unit.Templates.CFG.TEAMER_FOLLOW_DISTANCE_LIMIT, follower.X, follower.Y)) {
+				   !CMath.includeRoundPoint(unit.X, unit.Y, unit.Templates.CFG.TEAMER_FOLLOW_DISTANCE_LIMIT, leader.X, leader.Y)) {
 					var msg = new XmdsCommonServer.Message.PlayerSummonMountEventR2B(){
 						TimeMS = 0,
 						IsSummonMount = true,
@@ -61,7 +61,7 @@ namespace XmdsCommonServer.Plugin.Units {
 		protected override void onChangedToMove(IPositionObject target) {
 			var vr = unit.Virtual as XmdsVirtual;
 			if(!vr.IsMounted && !vr.IsInDebuffStatus() &&
-			   !CMath.includeRoundPoint(unit.X, unit.Y, unit.Templates.CFG.TEAMER_FOLLOW_DISTANCE_LIMIT, follower.X, follower.Y)) {
+			   !CMath.includeRoundPoint(unit.X, unit.Y, unit.Templates.CFG.TEAMER_FOLLOW_DISTANCE_LIMIT, leader.X, leader.Y)) {
 				var msg = new XmdsCommonServer.Message.PlayerSummonMountEventR2B(){
 					TimeMS = 0,
 					IsSummonMount = true,
